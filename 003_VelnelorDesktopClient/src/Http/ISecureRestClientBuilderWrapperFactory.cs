@@ -1,0 +1,7 @@
+namespace Velnelor.Desktop.Client.Http
+{
+    public interface ISecureRestClientBuilderWrapperFactory
+    {
+        ISecureRestClientBuilderWrapper CreateRestClientBuilder();
+    }
+}

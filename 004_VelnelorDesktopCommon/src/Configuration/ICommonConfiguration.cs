@@ -1,0 +1,30 @@
+namespace Velnelor.Desktop.Common.Configuration
+{
+    /// <summary>
+    /// Settings shared by all client apps.
+    /// </summary>
+    public interface ICommonConfiguration
+    {
+        /// <summary>
+        /// Write-only overrides; the matching getter returns the override once one is set.
+        /// </summary>
+        string OverrideClientId { set; }
+        string ClientId { get; }
+        string OverrideRedirectUri { set; }
+        string RedirectUri { get; }
+        string TopLevelDomain { get; }
+        string SsoIdpString { get; set; }
+        string AnalyticsKey { get; }
+        bool AnalyticsEnabled { get; set; }
+        bool ShowDevTools { get; set; }
+        int PreOpenDelayMs { get; set; }
+        bool IsMac { get; }
+        int ClientTimeoutForUploadDownloadOfFile { get; set; }
+        int PingTimeoutMs { get; set; }
+
+        /// <summary>
+        /// Replaces ClientId only when the registry holds a value for this app type.
+        /// </summary>
+        void SetClientIdOverrideIfPresentInRegistry(ApplicationTypes appType, IRegistryReader regReader);
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Velnelor.Desktop.Core.AutoUpdate
+{
+    public interface ILocalVersionRetriever
+    {
+        Version GetLocalVersion();
+    }
+}

@@ -1,0 +1,9 @@
+namespace Velnelor.Desktop.Core.CommandProcessor;
+
+/// <summary>
+/// Resumes every paused command queue.
+/// </summary>
+public interface IResumeQueue
+{
+    void ResumeAllQueues();
+}

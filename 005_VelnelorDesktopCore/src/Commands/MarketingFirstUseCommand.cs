@@ -1,0 +1,10 @@
+using Velnelor.Desktop.Core.CommandProcessor;
+
+namespace Velnelor.Desktop.Core.Commands;
+
+/// <summary>
+/// Carries no data; only its type signals the event.
+/// </summary>
+public class MarketingFirstUseCommand : Command
+{
+}

@@ -1,0 +1,11 @@
+using TinyMessenger;
+
+namespace Velnelor.Desktop.Core.TinyMessages.UIEvent;
+
+/// <summary>
+/// Payload-free message; Sender is never assigned.
+/// </summary>
+public class UISigningOutEvent : ITinyMessage
+{
+    public object Sender { get; private set; }
+}
