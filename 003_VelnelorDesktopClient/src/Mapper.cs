@@ -36,7 +36,7 @@ public static class Mapper
     /// actionedFrom, fileSize and fileExtension, become the JSON keys, so renaming a variable
     /// changes the payload.
     /// </summary>
-    public static string JsonForAction(FileEventActionedFrom actionedFrom)
+    public static string JsonForAction(this FileEventActionedFrom actionedFrom)
     {
         return new
                {
@@ -45,7 +45,7 @@ public static class Mapper
            .ToJson();
     }
 
-    public static string JsonForFileSizeExtension(long fileSize, string fileExtension)
+    public static string JsonForFileSizeExtension(this long fileSize, string fileExtension)
     {
         return new
                {

@@ -14,7 +14,7 @@ public interface IContentManager
     /// <summary>
     /// Returns whether a download happened. The default reason is that the file is not on disk.
     /// </summary>
-    bool DownloadIfNeeded(DesktopFile desktopFile, Document document, IVelnelorApiFacade apiCaller, ILocalEventStore localEventsStore, DownloadReasonTypes reason = DownloadReasonTypes.BecauseNotOnDisk);
+    bool DownloadIfNeeded(DesktopFile desktopFile, Document document, IVelnelorApiFacade apiCaller, ILocalEventStore localEventsStore, DownloadReasonTypes reason = DownloadReasonTypes.General);
 
     /// <summary>
     /// Copies the file content to a new path. The document argument describes read-only state at

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Velnelor.Desktop.Common.Extensions;
 using Velnelor.Desktop.Common.Model;
 using Velnelor.Desktop.Data.Entities;
-using Velnelor.Desktop.Libraries.ApiClientLibrary;
 using Microsoft.Extensions.Logging;
 using SQLite;
 using Workspace = Velnelor.Desktop.Common.Model.Workspace;

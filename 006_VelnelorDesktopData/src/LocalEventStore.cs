@@ -112,7 +112,7 @@ namespace Velnelor.Desktop.Data
             // SingleOrDefault expects at most one download event per path.
             var dbObject =
                 SingleOrDefault(
-                    led => led.ChangeType == FileSystemEventType.Download.ToString() && led.FilePath == filePath);
+                    led => led.ChangeType == FileSystemEventType.Downloaded.ToString() && led.FilePath == filePath);
 
             if(dbObject == null)
             {

@@ -8,6 +8,10 @@ namespace Velnelor.Desktop.Client.Exceptions
     /// </summary>
     public class TransientConnectionIssueException : Exception
     {
+        public TransientConnectionIssueException(string message) : base(message)
+        {
+        }
+
         public TransientConnectionIssueException(string message, System.Exception innerException) : base(message, innerException)
         {
         }

@@ -4,6 +4,10 @@ namespace Velnelor.Desktop.Client.Exceptions
 {
     public class TransientServerIssueException : Exception
     {
+        public TransientServerIssueException(string message) : base(message)
+        {
+        }
+
         /// <summary>
         /// The cause passed here stays reachable through InnerException for callers.
         /// </summary>

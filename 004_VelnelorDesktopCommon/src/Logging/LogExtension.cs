@@ -55,5 +55,20 @@ namespace Velnelor.Desktop.Common.Logging
         }
 
         public static bool IsTraceEnabled(this ILogger log) => log.IsEnabled(LogLevel.Trace);
+
+        /// <summary>
+        /// Logs an exception as an error, or as information for failures that are expected.
+        /// </summary>
+        public static void LogException(this ILogger log, Exception ex, bool logAsInfo = false)
+        {
+            if (logAsInfo)
+            {
+                log.LogInformation(ex, "{Message}", ex.Message);
+            }
+            else
+            {
+                log.LogError(ex, "{Message}", ex.Message);
+            }
+        }
     }
 }

@@ -9,6 +9,7 @@ namespace Velnelor.Desktop.Common.Model
         Changed,
         Deleted,
         Renamed,
-        Downloaded
+        Downloaded,
+        Pause
     }
 }

@@ -7,6 +7,7 @@ namespace Velnelor.Desktop.Common.Model
     {
         Pending,
         Processing,
-        Complete
+        Complete,
+        Default
     }
 }

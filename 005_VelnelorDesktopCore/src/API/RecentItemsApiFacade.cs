@@ -104,10 +104,10 @@ public class RecentItemsApiFacade : IRecentItemsApiFacade
 
     private RestOperationResponse HttpGet(Uri location, DateTime? modifiedSinceDate)
     {
-        var feedResponse = _httpWrapper.Get(location, RestService.Desktop, modifiedSinceDate);
+        var feedResponse = _httpWrapper.Get(location, RestService.Json, modifiedSinceDate);
         // The retry delegate repeats the identical request, allowing it to be replayed once after
         // the credentials are refreshed.
-        Func<RestOperationResponse> retryAction = () => _httpWrapper.Get(location, RestService.Desktop, modifiedSinceDate);
+        Func<RestOperationResponse> retryAction = () => _httpWrapper.Get(location, RestService.Json, modifiedSinceDate);
         return ProcessRestOperationResponse(feedResponse, false, retryAction);
     }
 

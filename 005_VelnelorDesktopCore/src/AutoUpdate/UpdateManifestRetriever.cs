@@ -31,7 +31,7 @@ namespace Velnelor.Desktop.Core.AutoUpdate
                 _wrapper.WithoutOAuth();
                 try
                 {
-                    var response = _wrapper.Get(_manifestUri, HttpMethod.Post).ResponseText;
+                    var response = _wrapper.Get(_manifestUri, HttpMethod.Json).ResponseText;
                     return response.FromJson<UpdateManifest>();
                 }
                 finally

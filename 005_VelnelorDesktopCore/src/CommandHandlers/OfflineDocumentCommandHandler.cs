@@ -100,7 +100,7 @@ public class OfflineDocumentCommandHandler : RetryableHandler<OfflineDocumentCom
         _offlineFileStore.AddOrUpdateOfflineFile(velnelorDocument.Map(command.OfflineItemUri));
 	    _log.LogDebug("About to download offline docUri:{0} hudd:version:{3} desktop version:{1} fp:{2} existed:{4}", command.DocumentUri, localDocument.Version, localDocument.FilePath, velnelorDocument.Version, docinfo.DesktopFile != null);
 	    var onDisk = _contentManager.DownloadIfNeeded(localDocument, velnelorDocument, _apiFacade, _localEventsStore,
-            DownloadReasonTypes.Offline);
+            DownloadReasonTypes.OfflineFile);
 	    _log.LogInformation("Was on disk offline file " + command.DocumentUri + " onDisk: " + onDisk);
 
 	    // First time offline: announce availability whatever the download result.

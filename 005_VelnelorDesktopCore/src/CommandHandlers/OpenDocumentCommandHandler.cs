@@ -84,7 +84,7 @@ public class OpenDocumentCommandHandler : RetryableHandler<OpenDocumentCommand>
             velnelorDoc = _documentModule.LockDocument(velnelorDoc.SelfLink);
 
         // onDisk false means content must be fetched, so the interface is told a download started.
-        var onDisk = _contentManager.DownloadIfNeeded(localDoc, velnelorDoc, _apiFacade, _localEventsStore, DownloadReasonTypes.Editor);
+        var onDisk = _contentManager.DownloadIfNeeded(localDoc, velnelorDoc, _apiFacade, _localEventsStore, DownloadReasonTypes.OpeningFile);
 
         if (!onDisk)
         {

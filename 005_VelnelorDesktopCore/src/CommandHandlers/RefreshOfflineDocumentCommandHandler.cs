@@ -16,7 +16,6 @@ using Velnelor.Desktop.Core.TinyMessages;
 using Velnelor.Desktop.Data;
 using Velnelor.Desktop.Data.Events;
 using Velnelor.Desktop.Data.Properties;
-using VelnelorRestException = Velnelor.Desktop.Client.Exceptions.VelnelorRestException;
 using Microsoft.Extensions.Logging;
 
 namespace Velnelor.Desktop.Core.CommandHandlers
@@ -71,7 +70,7 @@ namespace Velnelor.Desktop.Core.CommandHandlers
             // the download check always has a local side to compare.
             var document = documentTuple.DesktopFile ?? remoteDocument.Map();
             
-            var downloaded = _contentManager.DownloadIfNeeded(document, remoteDocument, _apiFacade, _localEventsStore, DownloadReasonTypes.UpdateAll);
+            var downloaded = _contentManager.DownloadIfNeeded(document, remoteDocument, _apiFacade, _localEventsStore, DownloadReasonTypes.OfflineFile);
 
             // The new-content event is raised only when DownloadIfNeeded returns false. Changing
             // what that return value means changes when this event fires.

@@ -60,7 +60,7 @@ namespace Velnelor.Desktop.Core.CommandProcessor
                     // matches, so only the loop condition ends the loop, after one failure.
                     if (_failureCount == _retryMaxTimes)
                     {
-                        throw new RetryThresholdReachedException(RetryFailureReason.TransientConnectionIssue);
+                        throw new RetryThresholdReachedException(RetryFailureReason.ConnectivityIssue);
                     }
                     SleepBeforeRetrying(_failureCount);
                 }
@@ -71,7 +71,7 @@ namespace Velnelor.Desktop.Core.CommandProcessor
                     IfRetryRunEvents(command);
                     if (_failureCount == _retryMaxTimes)
                     {
-                        throw new RetryThresholdReachedException(RetryFailureReason.TransientSystemIssue);
+                        throw new RetryThresholdReachedException(RetryFailureReason.ServerProblem);
                     }
                     SleepBeforeRetrying(_failureCount);
                 }

@@ -196,7 +196,7 @@ namespace Velnelor.Desktop.Core.Housekeeping
             // path sends it.
             var localEvent = new LocalEvent
             {
-                ChangeType = FileSystemEventType.Modified,
+                ChangeType = FileSystemEventType.Changed,
                 FilePath = filePath,
                 SelfLink = desktopFile.SelfLink,
                 ChangeDateTime = DateTime.UtcNow,

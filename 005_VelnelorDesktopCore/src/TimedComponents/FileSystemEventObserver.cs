@@ -143,10 +143,10 @@ public class FileSystemEventObserver : IFileSystemEventObserver
     {
         return changeType switch
         {
-            WatcherChangeTypes.Created      => FileSystemEventType.Create,
-            WatcherChangeTypes.Changed      => FileSystemEventType.Modify,
-            WatcherChangeTypes.Deleted      => FileSystemEventType.Delete,
-            WatcherChangeTypes.Renamed      => FileSystemEventType.Rename,
+            WatcherChangeTypes.Created      => FileSystemEventType.Created,
+            WatcherChangeTypes.Changed      => FileSystemEventType.Changed,
+            WatcherChangeTypes.Deleted      => FileSystemEventType.Deleted,
+            WatcherChangeTypes.Renamed      => FileSystemEventType.Renamed,
             _                               => throw new ArgumentException("Cannot recognise FileSystemEventType " + changeType.ToString())
         };
     }

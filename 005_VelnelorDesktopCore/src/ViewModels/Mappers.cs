@@ -1,6 +1,7 @@
 using System.Linq;
 using Velnelor.Desktop.Client.Helpers;
 using Velnelor.Desktop.Client.ResponseModel;
+using Velnelor.Desktop.Common;
 using Velnelor.Desktop.Common.Model;
 using Velnelor.Desktop.Core.UI;
 using Velnelor.Desktop.Core.UI.Traffic;
@@ -77,7 +78,7 @@ namespace Velnelor.Desktop.Core.ViewModels
                 IsLocked = velnelorItem.Lock != null,
                 IsViewerOnlineOnly = contentLink == null,
                 IsReadOnly = contentLink != null && createVersionLink == null,
-                WebLink = velnelorItem.Links.GetLink(LinkRelations.Alternate, ContentTypes.Html)?.AbsoluteUri,
+                WebLink = velnelorItem.Links.GetLink(RelTypes.Alternate, ContentTypes.Html)?.AbsoluteUri,
             };
 
 
@@ -112,7 +113,7 @@ namespace Velnelor.Desktop.Core.ViewModels
             return new FolderViewModel
             {
                 Title = huddleitem.Title,
-                SelfUri = huddleitem.Links.GetLink(LinkRelations.Self).AbsoluteUri,
+                SelfUri = huddleitem.Links.GetLink(RelTypes.Self).AbsoluteUri,
                 ItemType = huddleitem.Type
             };
         }

@@ -2,7 +2,6 @@ using System;
 using Velnelor.Desktop.Common.Extensions;
 using Velnelor.Desktop.Common.Model;
 using SQLite;
-using Velnelor.Desktop.Libraries.ApiClientLibrary;
 
 namespace Velnelor.Desktop.Data.Entities
 {

@@ -1,6 +1,6 @@
 namespace Velnelor.Desktop.Data.Entities
 {
-    using SQLite;
+    using global::SQLite;
 
     /// <summary>
     /// File marked for offline use, keyed by its self link.

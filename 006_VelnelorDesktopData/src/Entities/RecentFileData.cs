@@ -1,6 +1,6 @@
 namespace Velnelor.Desktop.Data.Entities
 {
-    using SQLite;
+    using global::SQLite;
 
     /// <summary>
     /// Recently opened file, keyed by self link so reopening updates the same row.

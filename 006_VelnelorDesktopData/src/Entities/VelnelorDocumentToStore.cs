@@ -2,7 +2,6 @@ using System;
 using System.Security.Cryptography;
 using Velnelor.Desktop.Common.Model;
 using SQLite;
-using Velnelor.Desktop.Libraries.ApiClientLibrary;
 
 namespace Velnelor.Desktop.Data.Entities
 {

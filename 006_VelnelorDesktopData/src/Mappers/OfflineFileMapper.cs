@@ -8,10 +8,10 @@ using System;
 public static class OfflineFileMapper
 {
     /// <summary>
-    /// Not an extension method, so it is called as OfflineFileMapper.Map(data). The model's
-    /// DocumentSelfLink comes from the stored SelfLink, and its SelfLink from OfflineItemLink.
+    /// The model's DocumentSelfLink comes from the stored SelfLink, and its SelfLink from
+    /// OfflineItemLink.
     /// </summary>
-    public static OfflineDocument Map(OfflineFileData offlineFileData)
+    public static OfflineDocument Map(this OfflineFileData offlineFileData)
     {
         return new OfflineDocument
         {

@@ -78,10 +78,10 @@ public class LoginResponseProcessor : ILoginResponseProcessor
             // Reasons other than the two handled here are swallowed with no event.
             switch (exception.Reason)
             {
-                case RetryFailureReason.Connectiivty:
+                case RetryFailureReason.ConnectivityIssue:
                     _messageHub.Publish(new ImpossibleToCompleteCommandBecauseOfBrokenConnectionEvent(this, _command));
                     break;
-                case RetryFailureReason.ServerDown:
+                case RetryFailureReason.ServerProblem:
                     _messageHub.Publish(new ImpossibleToCompleteCommandBecauseOfServerProblemEvent(this, _command));
                     break;
             }
