@@ -1,7 +1,6 @@
 using System;
 using Velnelor.Desktop.Common;
 using Velnelor.Desktop.Common.Abstractions.Common;
-using Velnelor.Desktop.Common.ExceptionTypes;
 using Velnelor.Desktop.Common.Logging;
 using Velnelor.Desktop.Common.Model;
 using Velnelor.Desktop.Common.Messaging;

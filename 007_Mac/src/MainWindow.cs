@@ -57,7 +57,7 @@ namespace Mac
 		{
 			// The timestamp in the file name gives each run its own report file, so reruns never
 			// append to an earlier report.
-			var logPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Library", "Logs", "Velnelor", "Velnelor", $"install-report-{DateTime.Now.ToString("yyyyMMddHHmmss")}.log");
+			var logPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Library", "Logs", "Velnelor", "Velnelor", $"install-report-{DateTime.Now.ToString("yyyyMMddHHmmss")}.log");
 			base.WindowDidLoad ();
 
 			try

@@ -63,6 +63,8 @@ namespace Velnelor.Desktop.Common.Configuration
         public int PreOpenDelayMs { get; set; }
         public int ClientTimeoutForUploadDownloadOfFile { get; set; }
         public int PingTimeoutMs { get; set; }
+        public string PingUri { get; private set; }
+        public string AnalyticsHost { get; private set; }
         private PlatformTypes RunningPlatformTypes { get; set; }
         public bool IsMac => RunningPlatformTypes == PlatformTypes.Mac;
 
@@ -88,6 +90,8 @@ namespace Velnelor.Desktop.Common.Configuration
             // 1200000 ms is 20 minutes.
             ClientTimeoutForUploadDownloadOfFile = 1200000;
             PingTimeoutMs = 5000;
+            PingUri = ConfigProvider.GetKey(Application, ApplicationPlatformTypes, "PingUri") ?? "https://ping.example/ping";
+            AnalyticsHost = ConfigProvider.GetKey(Application, ApplicationPlatformTypes, "AnalyticsHost");
         }
 
         

@@ -21,6 +21,11 @@ namespace Velnelor.Desktop.Common.Configuration
         bool IsMac { get; }
         int ClientTimeoutForUploadDownloadOfFile { get; set; }
         int PingTimeoutMs { get; set; }
+        /// <summary>
+        /// Base address of the connectivity check; a two-digit suffix 01 to 10 is appended.
+        /// </summary>
+        string PingUri { get; }
+        string AnalyticsHost { get; }
 
         /// <summary>
         /// Replaces ClientId only when the registry holds a value for this app type.

@@ -96,6 +96,18 @@ namespace Velnelor.Desktop.Common.Model
         [Description("desktopOnboardingShown")]
         DesktopOnboardingShown,
         [Description("desktopOnboardingCompleted")]
-        DesktopOnboardingCompleted
+        DesktopOnboardingCompleted,
+        [Description("DesktopInContextSearchStarted")]
+        InContextSearchStarted,
+        [Description("DesktopOpenVelnelorWeb")]
+        OpenVelnelorWeb,
+        [Description("DesktopDocumentFailedToOpen")]
+        DocumentFailToOpen,
+        [Description("DesktopSignInAttempt")]
+        UISignAttempt,
+        [Description("DesktopCreateDocumentSucceeded")]
+        DocumentCreated,
+        [Description("DesktopUploadNewVersionFailed")]
+        DocumentUploadedFailedPostUpdated
     }
 }

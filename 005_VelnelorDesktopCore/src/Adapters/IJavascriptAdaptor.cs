@@ -14,6 +14,10 @@ namespace Velnelor.Desktop.Core.Adapters
         string GetRecents();
         
         string GetBookmarks();
+
+        string GetBookmarkDebugInfo();
+
+        string RefreshBookmarks();
         
         string GetAllWorkspaces();
 

@@ -25,29 +25,6 @@ using File = System.IO.File;
 
 namespace Velnelor.Desktop.Core.Adapters
 {
-    #region Public interface
-    public interface IJavascriptAdaptor
-    {
-        void PageReady();
-        bool IsDebug();
-        void RunCommand(string operation, string uri, string actionedFrom);
-        string Search(string searchTerm);
-        string GetRecents();
-        string GetBookmarks();
-        string GetBookmarkDebugInfo();
-        string RefreshBookmarks();
-        string GetAllWorkspaces();
-        string GetDocument(string selfLink);
-        string GetWorkspacesForBrowse();
-        string GetFolderContents(string folderUri);
-        string GetUserData();
-        string GetLastBrowsedLocation();
-        string GetSettingsModel();
-        string GetAboutData();
-        string GetVersionEnvironmentData();
-    }
-    #endregion
-
     /// <summary>
     /// AutoDual with ComVisible makes these public members callable from the page's script through
     /// COM. Every public method here can therefore be invoked by the page.

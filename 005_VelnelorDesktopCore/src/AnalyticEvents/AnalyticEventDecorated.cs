@@ -107,7 +107,7 @@ public class AnalyticEventDecorated
     {
         return eventDescription switch
         {
-            AnalyticEventType.DocumentSynced => GenericFileVersionString,
+            AnalyticEventType.DesktopUploadNewVersionSucceeded => GenericFileVersionString,
             _ => null
         };
     }

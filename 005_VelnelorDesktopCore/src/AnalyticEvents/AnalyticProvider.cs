@@ -33,7 +33,7 @@ public class AnalyticProvider : IAnalyticProvider
         if (events.Length == 0) return;
         // The client is created for each call, with the queue size set to the number of events in
         // the batch.
-        var analyticClient = new Analytics(new Configuration(_analyticKey, events.Length));
+        var analyticClient = new Analytics(new Segment.Analytics.Configuration(_analyticKey, events.Length, _configuration.AnalyticsHost));
         string lastUserToSendIdentifyFor = string.Empty;
         foreach (var analyticEvent in events)
         {

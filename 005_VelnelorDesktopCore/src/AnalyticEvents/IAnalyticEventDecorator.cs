@@ -1,4 +1,3 @@
-using Velnelor.Desktop.Data.AnalyticEvents;
 using System.Collections.Generic;
 
 namespace Velnelor.Desktop.Core.AnalyticEvents

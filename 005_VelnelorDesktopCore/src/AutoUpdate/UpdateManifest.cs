@@ -29,14 +29,14 @@ namespace Velnelor.Desktop.Core.AutoUpdate
 						break;
 					}
 
-				case OperatingSystemTypes.WinX86:
+				case OperatingSystemTypes.Win32Bit:
 					{
 						path = InstallerWin32Msi;
 
 						break;
 					}
 
-				case OperatingSystemTypes.WinX64:
+				case OperatingSystemTypes.Win64Bit:
 					{
 						path = InstallerWin64Msi;
 
@@ -60,8 +60,8 @@ namespace Velnelor.Desktop.Core.AutoUpdate
 			{
 				case OperatingSystemTypes.OSX:
 					return VersionMac;
-				case OperatingSystemTypes.WinX86:
-				case OperatingSystemTypes.WinX64:
+				case OperatingSystemTypes.Win32Bit:
+				case OperatingSystemTypes.Win64Bit:
 				case OperatingSystemTypes.WinExe:
 					return VersionWindows;
 				default:

@@ -20,7 +20,7 @@ namespace Velnelor.Desktop.Core.AutoUpdate
             _wrapper = httpWrapper;
             this._wrapper.With(configuration);
 
-            _manifestUri = Configuration.GetUpdateManifestUri(configuration);
+            _manifestUri = Velnelor.Desktop.Common.Configuration.Configuration.GetUpdateManifestUri(configuration);
         }
 
         public UpdateManifest Get()

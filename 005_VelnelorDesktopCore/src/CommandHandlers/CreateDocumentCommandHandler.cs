@@ -8,7 +8,6 @@ using Velnelor.Desktop.Common.Configuration;
 using Velnelor.Desktop.Common.Extensions;
 using Velnelor.Desktop.Common.Logging;
 using Velnelor.Desktop.Common.Model;
-using Velnelor.Desktop.Common.Utils;
 using Velnelor.Desktop.Core.Commands;
 using Velnelor.Desktop.Core.CommandProcessor;
 using Velnelor.Desktop.Core.LoggingAndIoC;
@@ -66,7 +65,7 @@ public class CreateDocumentCommandHandler : RetryableHandler<CreateDocumentComma
     {
         _logger.LogDebug("Uploading document {0} to {1}", command.FilePath, command.CreateLink);
         var user = _userSettingStore.Get();
-        _analyticStore.SaveEvent(AnalyticEventType.DocumentCreateAttempted, user);
+        _analyticStore.SaveEvent(AnalyticEventType.DesktopCreateDocumenStarted, user);
         Document? document;
         try
         {
@@ -97,7 +96,7 @@ public class CreateDocumentCommandHandler : RetryableHandler<CreateDocumentComma
         // compensation, but no retry.
         if (document == null)
         {
-            _analyticStore.SaveEvent(AnalyticEventType.DocumentCreateFailed, user);
+            _analyticStore.SaveEvent(AnalyticEventType.DesktopCreateDocumentFailed, user);
             _notifier.DisplayNotification("Sorry something went wrong", "Please try again later", new EmptyClickAction(), NotificationType.General);
             _logger.LogError("Error Uploading document {0} to {1}.", command.FilePath, command.CreateLink);            
         }
@@ -147,7 +146,7 @@ public class CreateDocumentCommandHandler : RetryableHandler<CreateDocumentComma
         {
             
             var user = _userSettingStore.Get();
-            _analyticStore.SaveEvent(AnalyticEventType.DocumentCreateFailed, user);
+            _analyticStore.SaveEvent(AnalyticEventType.DesktopCreateDocumentFailed, user);
             _notifier.DisplayNotification("Sorry something went wrong", "Please try again later", new EmptyClickAction(), NotificationType.General);
             _logger.LogError("Error Uploading document {0} to {1}.", command.FilePath, command.CreateLink);
         }

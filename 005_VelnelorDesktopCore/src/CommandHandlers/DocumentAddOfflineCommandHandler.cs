@@ -114,6 +114,6 @@ public class DocumentAddOfflineCommandHandler: RetryableHandler<DocumentAddOffli
         _ = Enum.TryParse<FileEventActionedFrom>(actionSource, out var actionedFrom);
         var action = actionedFrom.JsonForAction();
 
-        _analyticStore.SaveEvent(AnalyticEventType.DocumentAddOfflineAttempted, user, command.DocumentSelfLink, action);
+        _analyticStore.SaveEvent(AnalyticEventType.FileAddBookmark, user, command.DocumentSelfLink, action);
     }
 }

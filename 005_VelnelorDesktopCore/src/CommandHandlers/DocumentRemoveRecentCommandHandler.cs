@@ -3,7 +3,6 @@ using Velnelor.Desktop.Common;
 using Velnelor.Desktop.Common.Configuration;
 using Velnelor.Desktop.Common.Logging;
 using Velnelor.Desktop.Common.Messaging;
-using Velnelor.Desktop.Common.Utils;
 using Velnelor.Desktop.Core.Commands;
 using Velnelor.Desktop.Core.CommandProcessor;
 using Velnelor.Desktop.Core.TinyMessages.UIEvent;

@@ -11,7 +11,6 @@ using Velnelor.Desktop.Core.Modules;
 using Velnelor.Desktop.Core.Push;
 using Velnelor.Desktop.Core.TinyMessages;
 using Velnelor.Desktop.Data;
-using Velnelor.Desktop.Core.UI.Enums;
 using Microsoft.Extensions.Logging;
 using TinyMessenger;
 
@@ -65,7 +64,7 @@ public class OpenDocumentCommandHandler : RetryableHandler<OpenDocumentCommand>
     {
         // Published asynchronously first, so listeners learn of the open even if metadata
         // retrieval then fails.
-        _messageHub.PublishAsync(new FileOpenedEvent(command.DocumentUri, command.Bag.Get<ActionedFrom>(BagPropertyName.ActionedFrom)));
+        _messageHub.PublishAsync(new FileOpenedEvent(command.DocumentUri, command.Bag.Get(BagPropertyName.ActionedFrom)));
 
         _log.LogInformation("Downloading document metadata for Uri: {0}", command.DocumentUri);
 

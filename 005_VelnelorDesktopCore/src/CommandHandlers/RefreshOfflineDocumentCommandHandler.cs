@@ -3,7 +3,6 @@ using System.Linq;
 using Velnelor.Desktop.Client;
 using Velnelor.Desktop.Client.Exceptions;
 using Velnelor.Desktop.Common.Configuration;
-using Velnelor.Desktop.Common.Exceptions;
 using Velnelor.Desktop.Common.Logging;
 using Velnelor.Desktop.Common.Messaging;
 using Velnelor.Desktop.Common.Model;
@@ -11,11 +10,9 @@ using Velnelor.Desktop.Core.CommandHandlers.Modules;
 using Velnelor.Desktop.Core.CommandProcessor;
 using Velnelor.Desktop.Core.Commands;
 using Velnelor.Desktop.Core.Modules;
-using Velnelor.Desktop.Core.Properties;
 using Velnelor.Desktop.Core.TinyMessages;
 using Velnelor.Desktop.Data;
 using Velnelor.Desktop.Data.Events;
-using Velnelor.Desktop.Data.Properties;
 using Microsoft.Extensions.Logging;
 
 namespace Velnelor.Desktop.Core.CommandHandlers

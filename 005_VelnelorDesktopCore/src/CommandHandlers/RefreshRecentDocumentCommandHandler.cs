@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Velnelor.Desktop.Common.Configuration;
-using Velnelor.Desktop.Common.Exceptions;
 using Velnelor.Desktop.Common.Logging;
 using Velnelor.Desktop.Common.Messaging;
 using Velnelor.Desktop.Core.CommandProcessor;
@@ -10,8 +9,6 @@ using Velnelor.Desktop.Core.Modules;
 using Velnelor.Desktop.Core.Push;
 using Velnelor.Desktop.Data;
 using Velnelor.Desktop.Data.Events;
-using Velnelor.Desktop.Core.Properties;
-using Velnelor.Desktop.Data.Properties;
 
 using DocumentExtension = Velnelor.Desktop.Common.Model.DocumentExtension;
 using Microsoft.Extensions.Logging;

@@ -7,7 +7,6 @@ using Velnelor.Desktop.Core.CommandProcessor;
 using Velnelor.Desktop.Core.Commands;
 using Velnelor.Desktop.Core.API;
 using Velnelor.Desktop.Core.Modules;
-using Velnelor.Desktop.Core.Properties;
 using Velnelor.Desktop.Core.TinyMessages;
 using Velnelor.Desktop.Common.Messaging;
 using Microsoft.Extensions.Logging;

@@ -5,7 +5,6 @@ using Velnelor.Desktop.Core.Modules;
 using Velnelor.Desktop.Core.CommandProcessor;
 using Velnelor.Desktop.Data;
 using Microsoft.Extensions.Logging;
-using Velnelor.Desktop.Core.Properties;
 
 namespace Velnelor.Desktop.Core.CommandHandlers
 {

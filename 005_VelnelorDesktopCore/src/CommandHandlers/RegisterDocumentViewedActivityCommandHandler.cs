@@ -1,9 +1,7 @@
 using Velnelor.Desktop.Common.Configuration;
-using Velnelor.Desktop.Common.Exceptions;
 using Velnelor.Desktop.Common.Logging;
 using Velnelor.Desktop.Core.API;
 using Velnelor.Desktop.Core.Commands;
-using Velnelor.Desktop.Core.Properties;
 using Velnelor.Desktop.Core.CommandProcessor;
 using Microsoft.Extensions.Logging;
 

@@ -255,7 +255,7 @@ namespace Velnelor.Desktop.Core.CommandHandlers
 			IssueDeleteIfNeeded(command.SelfLink, UploadLink);
 			// Only an unknown failure puts the event back to pending so it is tried again later;
 			// known failures are final and marked complete.
-			if (failureReason == CommandFailureReason.Unknown)
+			if (failureReason == CommandFailureReason.UnexpectedException)
 			{
 				_log.LogDebug($"Compensating by marking the document {command.SelfLink} as pending");
 				_localEventStore.MarkInProcessEventAsPending(command.SelfLink);

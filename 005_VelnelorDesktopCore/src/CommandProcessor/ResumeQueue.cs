@@ -5,7 +5,7 @@ namespace Velnelor.Desktop.Core.CommandProcessor
     using System.Linq;
     using Microsoft.Extensions.Logging;
     using Common.Logging;
-    using CommandProcessor.Channels;
+    using Velnelor.Desktop.Core.CommandProcessor.Channels;
     using Commands;
 
     /// <summary>

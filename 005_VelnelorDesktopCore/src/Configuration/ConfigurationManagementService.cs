@@ -183,7 +183,7 @@ public class ConfigurationManagementService : IConfigurationManagementService
                 Key = key,
                 OldValue = oldValue,
                 NewValue = finalValue,
-                Operation = oldValue == null ? ConfigurationChangeOperation.Created : ConfigurationChangeOperation.Updated,
+                Operation = oldValue == null ? ConfigurationChangeOperation.Added : ConfigurationChangeOperation.Updated,
                 Source = "ConfigurationManagement"
             });
 

@@ -8,9 +8,7 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using Velnelor.Desktop.Core.Models;
 using Velnelor.Desktop.Core.Services;
-using Velnelor.Desktop.Client.Services;
 
 namespace Velnelor.Desktop.Core.Configuration
 {

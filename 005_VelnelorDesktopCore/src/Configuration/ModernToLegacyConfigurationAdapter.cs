@@ -160,6 +160,10 @@ public class ModernToLegacyConfigurationAdapter : IConfiguration
         set => _pingTimeoutMs = value;
     }
 
+    public string PingUri => Config.Api.PingUri;
+
+    public string AnalyticsHost => Config.Analytics.Host;
+
     public void SetClientIdOverrideIfPresentInRegistry(ApplicationTypes application, IRegistryReader registryReader)
     {
         _logger.LogDebug("SetClientIdOverrideIfPresentInRegistry called - no-op in modern config");
@@ -297,16 +301,16 @@ public class ModernToLegacyConfigurationAdapter : IConfiguration
 
     /// <summary>
     /// Mac takes precedence over setup type. On Windows an "exe" setup type (any case) wins, and
-    /// only otherwise does process bitness choose Win64 or Win32.
+    /// only otherwise does process bitness choose Win64Bit or Win32Bit.
     /// </summary>
     public OperatingSystemTypes GetOsType()
     {
-        if (_isMac) return OperatingSystemTypes.MacOs;
+        if (_isMac) return OperatingSystemTypes.OSX;
         if (WindowsSetupType.Equals("exe", StringComparison.OrdinalIgnoreCase))
             return OperatingSystemTypes.WinExe;
         return Environment.Is64BitProcess
-            ? OperatingSystemTypes.Win64
-            : OperatingSystemTypes.Win32;
+            ? OperatingSystemTypes.Win64Bit
+            : OperatingSystemTypes.Win32Bit;
     }
 
     /// <summary>

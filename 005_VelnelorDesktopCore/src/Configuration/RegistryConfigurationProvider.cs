@@ -58,13 +58,15 @@ public class RegistryConfigurationProvider : IConfigurationProvider, IDisposable
     /// <param name="name">Provider name</param>
     /// <param name="priority">Provider priority</param>
     /// <param name="isReadOnly">Whether this provider should be read-only</param>
+    /// <param name="watchForChanges">Accepted for symmetry with the other providers; the registry is not watched</param>
     public RegistryConfigurationProvider(
         ILogger<RegistryConfigurationProvider> logger,
         string keyPath = @"SOFTWARE\Velnelor\Desktop",
         RegistryHive hive = RegistryHive.CurrentUser,
         string name = "Registry",
         int priority = 300,
-        bool isReadOnly = false)
+        bool isReadOnly = false,
+        bool watchForChanges = false)
     {
         // Logger and key path must be non-null; the name is stored as given.
         _logger = logger ?? throw new ArgumentNullException(nameof(logger));

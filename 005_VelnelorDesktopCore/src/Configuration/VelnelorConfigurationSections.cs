@@ -1,5 +1,3 @@
-using Velnelor.Desktop.Client.Configuration;
-
 namespace Velnelor.Desktop.Core.Configuration;
 
 /// <summary>
@@ -177,6 +175,11 @@ public class ApiSettings
     /// Gets or sets the timeout for ping operations in milliseconds.
     /// </summary>
     public int PingTimeoutMs { get; set; } = 5000;
+
+    /// <summary>
+    /// Gets or sets the base address of the connectivity check; a suffix 01 to 10 is appended.
+    /// </summary>
+    public string PingUri { get; set; } = "https://ping.example/ping";
 }
 
 /// <summary>
@@ -230,6 +233,11 @@ public class AnalyticsSettings
     /// Gets or sets the analytics key.
     /// </summary>
     public string Key { get; set; } = "YOUR_ANALYTICS_KEY";
+
+    /// <summary>
+    /// Gets or sets the address the analytics batches are sent to.
+    /// </summary>
+    public string? Host { get; set; }
 }
 
 /// <summary>

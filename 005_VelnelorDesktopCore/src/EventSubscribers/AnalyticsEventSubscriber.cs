@@ -110,37 +110,37 @@ public class AnalyticsEventSubscriber : IAnalyticsEventSubscriber
 
     private void OnDocumentSearchEvent(DocumentSearchEvent obj) => SaveAnalyticEvent(null, AnalyticEventType.InContextSearchStarted, Mapper.JsonForAction(obj.ActionedFrom));
 
-    private void OnOpenWorkspaceLink(OpenWorkspaceEvent obj) => SaveAnalyticEvent(null, AnalyticEventType.OpenWorkspaceLink, Mapper.JsonForAction(obj.ActionedFrom));
+    private void OnOpenWorkspaceLink(OpenWorkspaceEvent obj) => SaveAnalyticEvent(null, AnalyticEventType.DesktopLaunchWorkspace, Mapper.JsonForAction(obj.ActionedFrom));
 
-    private void OnCreateWorkspaceLink(CreateWorkspaceEvent obj) => SaveAnalyticEvent(null, AnalyticEventType.CreateWorkspaceLink, string.Empty);
+    private void OnCreateWorkspaceLink(CreateWorkspaceEvent obj) => SaveAnalyticEvent(null, AnalyticEventType.DesktopLaunchCreateWorkspace, string.Empty);
 
     private void OnFileOpenedEvent(FileOpenedEvent obj) => SaveAnalyticEvent(obj.DocumentUri, AnalyticEventType.FileOpened, Mapper.JsonForAction(obj.ActionedFrom));
 
-    private void OnFileUnLockedEvent(DocumentUnLockedEvent obj) => SaveAnalyticEvent(obj.DocumentUri, AnalyticEventType.FileUnLocked, Mapper.JsonForAction(obj.ActionedFrom));
+    private void OnFileUnLockedEvent(DocumentUnLockedEvent obj) => SaveAnalyticEvent(obj.DocumentUri, AnalyticEventType.FileUnlockAttempted, Mapper.JsonForAction(obj.ActionedFrom));
 
-    private void OnFileLockedEvent(DocumentLockedEvent obj) => SaveAnalyticEvent(obj.DocumentUri, AnalyticEventType.FileLocked, Mapper.JsonForAction(obj.ActionedFrom));
+    private void OnFileLockedEvent(DocumentLockedEvent obj) => SaveAnalyticEvent(obj.DocumentUri, AnalyticEventType.FileLockAttempted, Mapper.JsonForAction(obj.ActionedFrom));
 
-    private void OnDocumentRemovedOffline(DocumentRemovedOfflineEvent obj) => SaveAnalyticEvent(obj.DocumentUri, AnalyticEventType.FileRemovedOffline, Mapper.JsonForAction(obj.ActionedFrom));
+    private void OnDocumentRemovedOffline(DocumentRemovedOfflineEvent obj) => SaveAnalyticEvent(obj.DocumentUri, AnalyticEventType.FileRemovedBookmark, Mapper.JsonForAction(obj.ActionedFrom));
 
     private void OnOpenVelnelorWeb(UIOpenVelnelorWebEvent obj) => SaveAnalyticEvent(null, AnalyticEventType.OpenVelnelorWeb, string.Empty);
 
-    private void OnUploadVersionStarted(UploadVersionStartedEvent evt) => SaveAnalyticEvent(evt.DocumentSelfLink, AnalyticEventType.UploadNewFileVersionStart, Mapper.JsonForFileSizeExtension(evt.FileSize, evt.FileExtension));
+    private void OnUploadVersionStarted(UploadVersionStartedEvent evt) => SaveAnalyticEvent(evt.DocumentSelfLink, AnalyticEventType.DesktopUploadNewVersionStarted, Mapper.JsonForFileSizeExtension(evt.FileSize, evt.FileExtension));
 
-    private void OnUploadVersionSucceeded(UploadVersionSucceededEvent evt) => SaveAnalyticEvent(evt.DocumentSelfLink, AnalyticEventType.UploadNewFileVersionSuccess, Mapper.JsonForFileSizeExtension(evt.FileSize, evt.FileExtension));
+    private void OnUploadVersionSucceeded(UploadVersionSucceededEvent evt) => SaveAnalyticEvent(evt.DocumentSelfLink, AnalyticEventType.DesktopUploadNewVersionSucceeded, Mapper.JsonForFileSizeExtension(evt.FileSize, evt.FileExtension));
 
-    private void OnUploadFailedBecauseLocked(UploadFailedBecauseLockedEvent evt) => SaveAnalyticEvent(evt.DocumentSelfLink, AnalyticEventType.UploadFail_BecauseLocked, Mapper.JsonForFileSizeExtension(evt.FileSize, evt.FileExtension));
+    private void OnUploadFailedBecauseLocked(UploadFailedBecauseLockedEvent evt) => SaveAnalyticEvent(evt.DocumentSelfLink, AnalyticEventType.DesktopUploadFailedBecauseLocked, Mapper.JsonForFileSizeExtension(evt.FileSize, evt.FileExtension));
 
-    private void OnUploadNewVersionFailedBecauseLocked(UploadNewVersionFailedBecauseLockedEvent evt) => SaveAnalyticEvent(evt.DocumentSelfLink, AnalyticEventType.UploadFail_BecauseLocked, Mapper.JsonForFileSizeExtension(evt.FileSize, evt.FileExtension));
+    private void OnUploadNewVersionFailedBecauseLocked(UploadNewVersionFailedBecauseLockedEvent evt) => SaveAnalyticEvent(evt.DocumentSelfLink, AnalyticEventType.DesktopUploadFailedBecauseLocked, Mapper.JsonForFileSizeExtension(evt.FileSize, evt.FileExtension));
 
-    private void OnUploadFailedBecauseOfPermissions(UploadFailedBecauseOfPermissionsEvent evt) => SaveAnalyticEvent(evt.DocumentSelfLink, AnalyticEventType.UploadFail_BecauseOfPermissions, Mapper.JsonForFileSizeExtension(evt.FileSize, evt.FileExtension));
+    private void OnUploadFailedBecauseOfPermissions(UploadFailedBecauseOfPermissionsEvent evt) => SaveAnalyticEvent(evt.DocumentSelfLink, AnalyticEventType.DesktopUploadFailedBecauseOfPermissions, Mapper.JsonForFileSizeExtension(evt.FileSize, evt.FileExtension));
 
-    private void OnUploadFailedBecauseDeleted(UploadFailedBecauseDeletedEvent evt) => SaveAnalyticEvent(evt.DocumentSelfLink, AnalyticEventType.UploadFail_BecauseDeleted, Mapper.JsonForFileSizeExtension(evt.FileSize, evt.FileExtension));
+    private void OnUploadFailedBecauseDeleted(UploadFailedBecauseDeletedEvent evt) => SaveAnalyticEvent(evt.DocumentSelfLink, AnalyticEventType.DesktopUploadFailedBecauseDeleted, Mapper.JsonForFileSizeExtension(evt.FileSize, evt.FileExtension));
 
-    private void OnUploadFailedBecauseDeleted(UploadFailedForUnknownReasonEvent evt) => SaveAnalyticEvent(evt.DocumentSelfLink, AnalyticEventType.UploadFail_BecauseUnknown, Mapper.JsonForFileSizeExtension(evt.FileSize, evt.FileExtension));
+    private void OnUploadFailedBecauseDeleted(UploadFailedForUnknownReasonEvent evt) => SaveAnalyticEvent(evt.DocumentSelfLink, AnalyticEventType.DesktopUploadFailedForUnknownReason, Mapper.JsonForFileSizeExtension(evt.FileSize, evt.FileExtension));
 
     private void OnFailedToOpenDocument(FailedToOpenDocumentEvent evt) => SaveAnalyticEvent(evt.DocumentSelfLink, AnalyticEventType.DocumentFailToOpen, Mapper.JsonForFileExtension(evt.Extension));
 
-    private void OnSaveWhilstDisconnected(SaveDetectedWhilstNetworkUnavailable evt) => SaveAnalyticEvent(evt.DocumentSelfLink, AnalyticEventType.SaveWhilstOffline, Mapper.JsonForFileSizeExtension(evt.FileSize, evt.FileExtension));
+    private void OnSaveWhilstDisconnected(SaveDetectedWhilstNetworkUnavailable evt) => SaveAnalyticEvent(evt.DocumentSelfLink, AnalyticEventType.DesktopOfflineSave, Mapper.JsonForFileSizeExtension(evt.FileSize, evt.FileExtension));
 
     /// <summary>
     /// Builds the event directly so that UserId holds the partial user URI. EventData is null here
@@ -152,7 +152,7 @@ public class AnalyticsEventSubscriber : IAnalyticsEventSubscriber
         {
             UserId = GetUserPartialUri(),
             DocumentUri = evt.DocumentUri,
-            EventType = AnalyticEventType.OnDownloadUnknownError,
+            EventType = AnalyticEventType.DesktopDownloadFailed,
             EventData = null,
             EventDateTime = DateTime.UtcNow
         };
@@ -167,7 +167,7 @@ public class AnalyticsEventSubscriber : IAnalyticsEventSubscriber
         var analyticsEvent = new AnalyticsEvent
         {
             UserId = GetUserPartialUri(),
-            EventType = AnalyticEventType.UserLoggedIn,
+            EventType = AnalyticEventType.DesktopUserLogin,
             EventData = string.Empty,
             EventDateTime = DateTime.UtcNow
         };
@@ -180,7 +180,7 @@ public class AnalyticsEventSubscriber : IAnalyticsEventSubscriber
         var analyticsEvent = new AnalyticsEvent
         {
             UserId = GetUserPartialUri(),
-            EventType = AnalyticEventType.UserLoggedOut,
+            EventType = AnalyticEventType.DesktopSignOutClicked,
             EventData = string.Empty, 
             EventDateTime = DateTime.UtcNow
         };
@@ -200,7 +200,7 @@ public class AnalyticsEventSubscriber : IAnalyticsEventSubscriber
         var analyticsEvent = new AnalyticsEvent
         {
             UserId = GetUserPartialUri(),
-            EventType = AnalyticEventType.ApplicationExiting,
+            EventType = AnalyticEventType.DesktopQuitClicked,
             EventData = string.Empty,
             EventDateTime = DateTime.UtcNow
         };
@@ -229,7 +229,7 @@ public class AnalyticsEventSubscriber : IAnalyticsEventSubscriber
         var analyticsEvent = new AnalyticsEvent
         {
             UserId = GetUserPartialUri(),
-            EventType = AnalyticEventType.OnboardingStart,
+            EventType = AnalyticEventType.DesktopOnboardingShown,
             EventData = new { AppVersion = obj.CurrentVersion.ToString() }.ToJson(),
             EventDateTime = DateTime.UtcNow
         };
@@ -242,7 +242,7 @@ public class AnalyticsEventSubscriber : IAnalyticsEventSubscriber
         var analyticsEvent = new AnalyticsEvent
         {
             UserId = GetUserPartialUri(),
-            EventType = AnalyticEventType.OnboardingEnd,
+            EventType = AnalyticEventType.DesktopOnboardingCompleted,
             EventData = string.Empty,
             EventDateTime = DateTime.UtcNow
         };

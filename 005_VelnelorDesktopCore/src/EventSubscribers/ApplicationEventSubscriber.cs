@@ -342,7 +342,7 @@ namespace Velnelor.Desktop.Core.EventSubscribers
                     _commandProcessor.Send(new RefreshRecentListCommand());
                 }
                 var version = Assembly.GetExecutingAssembly().GetName().Version;
-                _autoUpdater.DownloadUpgradeIfAvailable(version, silent: true);
+                _autoUpdater.DownloadUpgradeIfAvailable(version, useAsync: true);
             }
         }
 

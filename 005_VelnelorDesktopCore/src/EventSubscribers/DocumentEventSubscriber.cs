@@ -45,13 +45,13 @@ public class DocumentEventSubscriber : IDocumentEventSubscriber
 
     private void OnDownloadReadOnlyNotEditLock(DocumentDownloadReadOnlyNotEditAsLockedEvent evt)
     {
-        ProcessDocumentOpen(AnalyticEventType.OpenAsReadOnlyDueToLock, evt.DocumentSelfLink, evt.FileName, evt.WebLink,
+        ProcessDocumentOpen(AnalyticEventType.DesktopLockedByAnotherUserWhenDownloading, evt.DocumentSelfLink, evt.FileName, evt.WebLink,
             evt.FileSize, evt.FileExtension);
     }
 
     private void OnDownloadReadOnlyNotEditPermissions(DocumentDownloadAsReadOnlyNotEditPermissionsEvent evt)
     {
-        ProcessDocumentOpen(AnalyticEventType.OpenAsReadOnlyDueToPermissions, evt.DocumentSelfLink, evt.FileName,
+        ProcessDocumentOpen(AnalyticEventType.DesktopOpenedAsReadOnlyNotEditPermissions, evt.DocumentSelfLink, evt.FileName,
             evt.WebLink,
             evt.FileSize, evt.FileExtension);
     }
@@ -66,20 +66,20 @@ public class DocumentEventSubscriber : IDocumentEventSubscriber
             // A first download is reported as a plain open. Otherwise the cached copy is reused,
             // and the event says whether it was reopened in the other mode.
             if (!evt.AlreadyDownloaded)
-                eventType = AnalyticEventType.OpenReadOnly;
+                eventType = AnalyticEventType.DesktopOpenReadOnly;
             else if (evt.ChangedToReadOnly)
-                eventType = AnalyticEventType.OpenReadOnlyAndRestartedForReadOnly;
+                eventType = AnalyticEventType.DesktopChangedToReadOnly;
             else
-                eventType = AnalyticEventType.OpenReadOnlyFromCache;
+                eventType = AnalyticEventType.DesktopOpenReadOnlyAlreadyOnDisk;
         }
         else
         {
             if (!evt.AlreadyDownloaded)
-                eventType = AnalyticEventType.OpenForEdit;
+                eventType = AnalyticEventType.DesktopOpenEdit;
             else if (evt.ChangedToEdit)
-                eventType = AnalyticEventType.OpenForEditAndRestartedForEdit;
+                eventType = AnalyticEventType.DesktopChangedToEdit;
             else
-                eventType = AnalyticEventType.OpenForEditFromCache;
+                eventType = AnalyticEventType.DesktopOpenEditAlreadyOnDisk;
         }
 
 
@@ -99,7 +99,7 @@ public class DocumentEventSubscriber : IDocumentEventSubscriber
             // document and its Workspace are dereferenced with no null check.
             var velnelorDocument = _metaDataStore.GetVelnelorDocumentFor(new Uri(obj.OfflineFileUri));
 
-            ProcessDocumentOpen(AnalyticEventType.OpenOfflineDocumentFromSyncFolder, velnelorDocument.SelfLink,
+            ProcessDocumentOpen(AnalyticEventType.DesktopOpenedOffline, velnelorDocument.SelfLink,
                 velnelorDocument.Title, velnelorDocument.DocumentWebLink, velnelorDocument.Size, velnelorDocument.Extension);
 
             // The analytics event and recent-file record are written before the file is opened. If

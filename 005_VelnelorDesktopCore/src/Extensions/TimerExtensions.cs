@@ -1,5 +1,6 @@
 using System;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using Velnelor.Desktop.Common.Logging;
 using Microsoft.Extensions.Logging;
 

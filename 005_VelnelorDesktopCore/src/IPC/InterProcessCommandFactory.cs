@@ -53,9 +53,9 @@ namespace Velnelor.Desktop.Core.IPC
                 return new List<Command> { new DesktopMessageLogin(command.Message), new Velnelor.Desktop.Core.Commands.RestoreWindowCommand() };
             }
 
-            if (commandBase as OpenDocumentCommand != null)
+            if (commandBase as Velnelor.Desktop.Core.IPC.Commands.OpenDocumentCommand != null)
             {
-                var command = commandBase as OpenDocumentCommand;
+                var command = commandBase as Velnelor.Desktop.Core.IPC.Commands.OpenDocumentCommand;
                 return new List<Command> { new OpenDocumentFromWebCommand(command.DocumentUri) };
             }
 

@@ -6,7 +6,6 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Http;
 using Velnelor.Desktop.Client;
 using Velnelor.Desktop.Common.Configuration;
-using Velnelor.Desktop.Common.Generic;
 using Velnelor.Desktop.Common.Messaging;
 using Velnelor.Desktop.Core.Abstractions.Common;
 using Velnelor.Desktop.Core.Adapters;

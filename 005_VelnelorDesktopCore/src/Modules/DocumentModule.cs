@@ -8,7 +8,6 @@ using Velnelor.Desktop.Common.Model;
 using Velnelor.Desktop.Core.CommandHandlers.Modules;
 using Velnelor.Desktop.Core.CommandProcessor;
 using Velnelor.Desktop.Core.Commands;
-using Velnelor.Desktop.Core.Constants;
 using Velnelor.Desktop.Core.Extensions;
 using Velnelor.Desktop.Data;
 using Microsoft.Extensions.Logging;
@@ -28,7 +27,7 @@ public class DocumentModule(
     {
         // Prefers a desktop file matching the requested read-only mode and falls back to any
         // latest copy of the document.
-        var desktopFile = metadataStore.GetLatestDesktopFileFor(documentUri, readOnly: readOnly) ?? metadataStore.GetLatestDesktopFileFor(documentUri);
+        var desktopFile = metadataStore.GetLatestDesktopFileFor(documentUri, readOnlyMode: readOnly) ?? metadataStore.GetLatestDesktopFileFor(documentUri);
         return SelectLatestDocumentVelnelorOrDesktop(documentUri, desktopFile);
     }
 

@@ -14,7 +14,7 @@ public class VelnelorPinger(IConfiguration configuration) : IVelnelorPinger
     /// The poll address ends in a two-digit suffix from 01 to 10, picked once per instance, so each
     /// pinger keeps hitting the same one of ten hosts.
     /// </summary>
-    private readonly Uri _offlinePollUri = new("https://ping.example/ping" + Random.Shared.Next(1, 11).ToString().PadLeft(2, '0'));
+    private readonly Uri _offlinePollUri = new(configuration.PingUri + Random.Shared.Next(1, 11).ToString().PadLeft(2, '0'));
 
     public bool IsVelnelorAccessible()
     {

@@ -16,5 +16,9 @@ namespace Velnelor.Desktop.Core.Push
         Task Connect(Uri pushLink, string accessToken, Action<string> receiveAction, Action disconnectAction,
            Action<Exception> errorAction, Func<string> tokenExpiredAction, Action<VelnelorPushConnectionStatus> connectAction);
         void SubscribeToUpdatesFor(IEnumerable<PushSubscriptionMessageItem> objects, string accessToken);
+        /// <summary>
+        /// Counterpart of SubscribeToUpdatesFor; the facade calls it from UnSubscribeDocumentUpdateFor.
+        /// </summary>
+        void UnsubscribeFromUpdatesFor(IEnumerable<PushSubscriptionMessageItem> objects, string accessToken);
     }
 }

@@ -1,14 +1,10 @@
 using System.IO;
 using System.Threading.Tasks;
-using Velnelor.Desktop.Common.Interfaces;
 using Velnelor.Desktop.Core.Browser;
 using Velnelor.Desktop.Core.Health;
 using Velnelor.Desktop.Core.Memory;
 using Velnelor.Desktop.Core.Performance;
-using Velnelor.Desktop.Core.Security;
 using Velnelor.Desktop.Core.Services;
-using Velnelor.Desktop.Data.Contexts;
-using Velnelor.Desktop.Data.Repositories.Interfaces;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;

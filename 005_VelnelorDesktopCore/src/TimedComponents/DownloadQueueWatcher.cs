@@ -2,7 +2,6 @@ using Velnelor.Desktop.Common.Logging;
 using Velnelor.Desktop.Core.Abstractions;
 using Velnelor.Desktop.Core.Commands;
 using Velnelor.Desktop.Core.CommandProcessor;
-using Velnelor.Desktop.Core.Utilities;
 using Velnelor.Desktop.Data;
 using Velnelor.Desktop.Data.Entities;
 using Microsoft.Extensions.Logging;
@@ -45,9 +44,9 @@ public class DownloadQueueWatcher : IDownloadQueueWatcher
         }
 
         _log.LogDebug($"Send OpenDocumentCommand for {fileToProcess.SelfLink}");
-        // The item is marked Processing before the command is sent, so a later tick does not pick
+        // The item is marked Downloading before the command is sent, so a later tick does not pick
         // the same item again.
-        _downloadQueue.UpdateStatus(fileToProcess.SelfLink, VelnelorDocumentToDownloadStatus.Processing);
+        _downloadQueue.UpdateStatus(fileToProcess.SelfLink, VelnelorDocumentToDownloadStatus.Downloading);
         // SelfLink is stored as a string; a malformed value makes the Uri constructor throw here.
         var command = new OpenDocumentCommand(new Uri(fileToProcess.SelfLink), fileToProcess.ReadOnly);
         _commandProcessor.Send(command);

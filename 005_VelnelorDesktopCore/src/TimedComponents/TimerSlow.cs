@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using System.Timers;
+using Timer = System.Timers.Timer;
 using Velnelor.Desktop.Client.Events;
 using Velnelor.Desktop.Common.Configuration;
 using Velnelor.Desktop.Common.Logging;

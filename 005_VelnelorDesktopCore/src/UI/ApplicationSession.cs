@@ -11,7 +11,6 @@ using Velnelor.Desktop.Core.Housekeeping;
 using Velnelor.Desktop.Core.IPC;
 using Velnelor.Desktop.Core.Modules;
 using Velnelor.Desktop.Core.Network;
-using Velnelor.Desktop.Core.PerformanceMonitoring;
 using Velnelor.Desktop.Core.Push;
 using Velnelor.Desktop.Core.Settings;
 using Velnelor.Desktop.Core.TimedComponents;
@@ -131,7 +130,7 @@ namespace Velnelor.Desktop.Core.UI
             {
                 var isStoredCredentials = _credentialsManager.GetStoredCredentials() != null;
 
-                var applicationState = isStoredCredentials ? ApplicationState.RUNNING : ApplicationState.SIGNEDOUT;
+                var applicationState = isStoredCredentials ? ApplicationState.LoggedIn : ApplicationState.NotLoggedIn;
 
                 _commandProcessor.Send(new ManifestDownloadCommand());
                 _commandProcessor.Send(new RefreshWebLinksCommand());

@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using Velnelor.Desktop.Client.Exceptions;
 using Velnelor.Desktop.Common;
-using Velnelor.Desktop.Core.Exceptions;
 
 namespace Velnelor.Desktop.Core.UI
 {

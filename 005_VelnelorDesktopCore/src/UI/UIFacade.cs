@@ -31,7 +31,7 @@ namespace Velnelor.Desktop.Core.UI
         /// Settable so the scheme can be changed at runtime; GetBytesForLocalFileUri and
         /// GetEmbeddedResourceName both read it.
         /// </summary>
-        public static string LocalFileProtocol { get; set; } = PlatformDetector.RunningPlatform() == PlatformTypes.MacOs ? "localfile" : "file";
+        public static string LocalFileProtocol { get; set; } = PlatformDetector.RunningPlatform() == PlatformTypes.Mac ? "localfile" : "file";
 
         readonly IJavascriptAdaptor _javascriptAdaptor;
         readonly IMessageHub _hub;

@@ -10,6 +10,8 @@ namespace Velnelor.Desktop.Core.UI
     {
         #region  "Notifications"
 
+        public const string ApplicationNameLocalisable = "Velnelor";
+
         public const string UploadStartedNotificationTitle = "Upload in progress";
         /// <summary>
         /// {0} is the file name, shown inside quotes.

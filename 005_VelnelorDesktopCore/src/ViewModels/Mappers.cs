@@ -95,9 +95,9 @@ namespace Velnelor.Desktop.Core.ViewModels
                     var avatar = avatarStore.GetAvatarData(user.SelfUri);
                     if (avatar != null && !string.IsNullOrEmpty(avatar.FilePath))
                     {
-                        // The result has the form LocalFileProtocol + "://" + the OS-safe path, so
+                        // The result has the form LocalFileProtocol + "://" + the escaped path, so
                         // the UI loads the avatar from local disk.
-                        result.LockOwnerAvatarPath = UIFacade.LocalFileProtocol + "://" + avatar.FilePath.OsSafePath();
+                        result.LockOwnerAvatarPath = UIFacade.LocalFileProtocol + "://" + Uri.EscapeDataString(avatar.FilePath);
                     }
                 }
             }

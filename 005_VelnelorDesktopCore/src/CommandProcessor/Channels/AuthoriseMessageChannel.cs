@@ -9,10 +9,8 @@ namespace Velnelor.Desktop.Core.CommandProcessor.Channels
     using Common.Configuration;
     using Common.Logging;
     using Common.Messaging;
-    using Data.TinyMessageReceivers;
     using Velnelor.Desktop.Core.Commands;
     using Velnelor.Desktop.Core.CommandHandlers.Modules;
-    using Velnelor.Desktop.Core.Exceptions;
     using Velnelor.Desktop.Core.TinyMessages;
     using Velnelor.Desktop.Core.UI;
     using Velnelor.Desktop.Core.UI.Presenters;

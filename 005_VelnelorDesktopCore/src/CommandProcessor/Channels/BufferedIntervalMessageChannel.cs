@@ -48,7 +48,7 @@ namespace Velnelor.Desktop.Core.CommandProcessor.Channels
                 if (_timer == null)
                 {
                     // One-shot timer: due after the interval and never repeating.
-                    _timer = new Timer(DelayedSend<T>, null, (long)this._interval.TotalMilliseconds, Timeout.Infinite);
+                    _timer = new Timer(DelayedSend<T>, null, (long)this._interval.TotalMilliseconds, (long)Timeout.Infinite);
                     base.SendInternal(command);
                 }
                 else

@@ -21,6 +21,8 @@ namespace Velnelor.Desktop.Core.Push.Models
         approvalUpdated,
         documentVersionDeleted,
         documentPublished,
-        documentUnpublished
+        documentUnpublished,
+        documentRenamed,
+        documentVersionNoteChanged
     }
 }

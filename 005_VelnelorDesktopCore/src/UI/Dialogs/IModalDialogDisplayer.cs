@@ -28,4 +28,11 @@ namespace Velnelor.Desktop.Core.UI.Dialogs
 	{
 		string ButtonNegativeText { get; }
 	}
+
+	/// <summary>
+	/// A warning whose positive button goes ahead and whose negative button cancels.
+	/// </summary>
+	public interface IModalDialogOneButtonAndCancel : IModalDialogTwoOptions
+	{
+	}
 }

@@ -1,3 +1,5 @@
+using Velnelor.Desktop.Common.Configuration;
+using Velnelor.Desktop.Common.Model;
 using System.Diagnostics.CodeAnalysis;
 
 namespace Velnelor.Desktop.Core.UI.Presenters;

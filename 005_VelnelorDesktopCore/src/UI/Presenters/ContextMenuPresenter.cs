@@ -1,3 +1,4 @@
+using Velnelor.Desktop.Common.Model;
 using System.Diagnostics.CodeAnalysis;
 using Velnelor.Desktop.Data.Events;
 
@@ -65,7 +66,7 @@ public class ContextMenuPresenter : IContextMenuPresenter
     {
         // Only the logged-in start state makes the user items visible. Any other state leaves them
         // hidden, as they were set at construction.
-        if (e.Content == Enums.ApplicationState.LoggedIn)
+        if (e.Content == Velnelor.Desktop.Core.UI.ApplicationState.LoggedIn)
         {
             SetItemsVisibility(true);
         }

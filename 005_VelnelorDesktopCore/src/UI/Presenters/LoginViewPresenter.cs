@@ -1,3 +1,4 @@
+using Velnelor.Desktop.Common.Configuration;
 using System.Diagnostics.CodeAnalysis;
 
 namespace Velnelor.Desktop.Core.UI.Presenters;

@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using Velnelor.Desktop.Common.Abstractions.Common;
 using Velnelor.Desktop.Common.Model;
-using Velnelor.Desktop.Common.Services;
 
 namespace Velnelor.Desktop.Core.UI.Traffic
 {

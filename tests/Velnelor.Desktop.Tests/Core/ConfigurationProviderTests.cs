@@ -1,0 +1,94 @@
+using System.Text.Json;
+using Microsoft.Extensions.Logging.Abstractions;
+using Velnelor.Desktop.Core.Configuration;
+
+namespace Velnelor.Desktop.Tests.Core;
+
+/// <summary>
+/// Configuration providers layer and override: the JSON file provider reads nested settings as
+/// colon keys and writes them back, and the environment provider stacks appsettings.json, the
+/// environment file and the user file so that a later layer's value wins.
+/// </summary>
+public class ConfigurationProviderTests : IDisposable
+{
+    private readonly string _folder = Path.Combine(Path.GetTempPath(), "velnelor-config-" + Guid.NewGuid().ToString("N"));
+
+    public ConfigurationProviderTests() => Directory.CreateDirectory(_folder);
+
+    public void Dispose() => Directory.Delete(_folder, recursive: true);
+
+    private string Write(string fileName, string json)
+    {
+        var path = Path.Combine(_folder, fileName);
+        File.WriteAllText(path, json);
+        return path;
+    }
+
+    private static JsonFileConfigurationProvider JsonProvider(string path, bool isReadOnly) =>
+        new(NullLogger<JsonFileConfigurationProvider>.Instance, path, "JsonFile", 100, watchForChanges: false, isReadOnly: isReadOnly);
+
+    [Fact]
+    public async Task JsonFileProviderLoadsNestedKeysAndSavesThemBack()
+    {
+        var path = Write("appsettings.json",
+            """{ "Velnelor": { "Api": { "Host": "http://127.0.0.1:5080", "PingTimeoutMs": 3000 }, "Hosts": [ "a", "b" ] } }""");
+        var provider = JsonProvider(path, isReadOnly: false);
+        var changes = 0;
+        provider.DataChanged += (_, _) => changes++;
+
+        Assert.True(await provider.InitializeAsync());
+        var loaded = await provider.LoadAsync();
+        Assert.Equal("http://127.0.0.1:5080", loaded["Velnelor:Api:Host"]);
+        Assert.Equal("3000", loaded["Velnelor:Api:PingTimeoutMs"]);
+        Assert.Equal("b", loaded["Velnelor:Hosts:1"]);
+
+        await provider.SaveAsync(new Dictionary<string, string>
+        {
+            ["Velnelor:Api:PingTimeoutMs"] = "5000",
+            ["Velnelor:Features:ShowDevTools"] = "true"
+        });
+        Assert.Equal(1, changes);
+
+        var reread = await JsonProvider(path, isReadOnly: true).LoadAsync();
+        Assert.Equal("5000", reread["Velnelor:Api:PingTimeoutMs"]);
+        Assert.Equal("true", reread["Velnelor:Features:ShowDevTools"]);
+        Assert.Equal("http://127.0.0.1:5080", reread["Velnelor:Api:Host"]);
+        Assert.Equal("a", reread["Velnelor:Hosts:0"]);
+
+        // The file stays nested JSON, with the number still a number and the array an array.
+        using (var file = JsonDocument.Parse(File.ReadAllText(path)))
+        {
+            var velnelor = file.RootElement.GetProperty("Velnelor");
+            Assert.Equal(5000, velnelor.GetProperty("Api").GetProperty("PingTimeoutMs").GetInt32());
+            Assert.Equal(JsonValueKind.Array, velnelor.GetProperty("Hosts").ValueKind);
+        }
+
+        // A change made outside the provider is picked up on reload and reported once.
+        Write("appsettings.json", """{ "Velnelor": { "Api": { "Host": "http://127.0.0.1:5081" } } }""");
+        await provider.ReloadAsync();
+        Assert.Equal(2, changes);
+        Assert.Equal("http://127.0.0.1:5081", (await provider.LoadAsync())["Velnelor:Api:Host"]);
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() => JsonProvider(path, isReadOnly: true).SaveAsync(new Dictionary<string, string> { ["A"] = "1" }));
+    }
+
+    [Fact]
+    public async Task LaterConfigurationLayersOverrideEarlierOnes()
+    {
+        Write("appsettings.json",
+            """{ "Velnelor": { "Api": { "Host": "http://127.0.0.1:5080", "PingTimeoutMs": 3000 } }, "LogLevel": "Information" }""");
+        Write("appsettings.qa.json", """{ "Velnelor": { "Api": { "Host": "http://127.0.0.1:5081" } } }""");
+        Write("appsettings.qa.user.json", """{ "Velnelor": { "Api": { "PingTimeoutMs": 100 } } }""");
+        var provider = new EnvironmentSpecificConfigurationProvider(
+            NullLogger<EnvironmentSpecificConfigurationProvider>.Instance, NullLoggerFactory.Instance, _folder);
+
+        var configuration = await provider.GetEnvironmentConfigurationAsync("qa");
+
+        Assert.Contains("qa", provider.SupportedEnvironments);
+        // The environment file beats the base file, the user file beats both, and keys no later
+        // layer sets keep the base value.
+        Assert.Equal("http://127.0.0.1:5081", configuration["Velnelor:Api:Host"]);
+        Assert.Equal("100", configuration["Velnelor:Api:PingTimeoutMs"]);
+        Assert.Equal("Information", configuration["LogLevel"]);
+    }
+}
