@@ -6,8 +6,8 @@ using Velnelor.Desktop.Common.Abstractions;
 namespace Velnelor.Desktop.Common.Logging
 {
     /// <summary>
-    /// Hands out loggers from the factory the application sets at start-up; until then they
-    /// write nothing.
+    /// Hands out loggers from the factory the application sets at start-up; before that, and once
+    /// the container has disposed it, they write nothing.
     /// </summary>
     public class VelnelorDesktopLogger : IVelnelorDesktopLogger
     {
@@ -20,7 +20,14 @@ namespace Velnelor.Desktop.Common.Logging
 
         public static ILogger GetALog<T>()
         {
-            return _loggerFactory.CreateLogger<T>();
+            try
+            {
+                return _loggerFactory.CreateLogger<T>();
+            }
+            catch (ObjectDisposedException)
+            {
+                return NullLogger.Instance;
+            }
         }
 
         public static void LogException(ILogger log, Exception ex, bool logAsInfo = false)
