@@ -5,6 +5,12 @@ namespace Velnelor.Desktop.Core.LoggingAndIoC;
 public class DebugProvider : IDebugProvider
 {
     private bool _debugEnabled;
+
+    public DebugProvider()
+    {
+        ConditionalCheck();
+    }
+
     public bool IsDebugEnabled => _debugEnabled;
 
     /// <summary>
