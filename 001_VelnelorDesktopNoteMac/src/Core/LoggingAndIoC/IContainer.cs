@@ -1,0 +1,7 @@
+namespace Velnelor.Desktop.Note.Core.LoggingAndIoC
+{
+    public interface IContainer
+    {
+        T ResolveInstance<T>();
+    }
+}
