@@ -11,6 +11,7 @@ using Velnelor.Desktop.Core.UI;
 using Velnelor.Desktop.Core.Logging;
 using Velnelor.Desktop.Win.UI.OSSpecific;
 using Velnelor.Desktop.Win.UI.Theming;
+using Velnelor.Desktop.Win.UI.Views;
 using Microsoft.Extensions.Logging;
 
 namespace Velnelor.Desktop.Win.UI;
@@ -32,23 +33,31 @@ public partial class App : Application
     /// </summary>
     private const string AppGuid = "7E733E26-0E87-429B-B58D-678D7C84DB61";
     private const string ApplicationName = "Velnelor.Desktop.Win.UI";
+    internal const string StartupMutexName = $"Local\\{AppGuid}";
 
     protected override void OnStartup(StartupEventArgs e)
     {
-        using var mutex = new Mutex(false, $"Local\\{AppGuid}");
+        using var mutex = new Mutex(false, StartupMutexName);
         // Waits up to two minutes for another process in the same session that holds this mutex;
-        // on timeout this instance shuts down without starting. The mutex is disposed when
-        // OnStartup returns, so it only keeps startups from running at the same time.
-        if (!mutex.WaitOne(TimeSpan.FromMinutes(2), false))
+        // on timeout this instance shuts down without starting. The mutex is released when
+        // OnStartup ends, so it only keeps startups from running at the same time. A process that
+        // ended while holding it (a failed start, or Terminator.Restart, which holds it until its
+        // process ends) leaves it abandoned, which also lets this start go on.
+        try
         {
-            Shutdown();
+            if (!mutex.WaitOne(TimeSpan.FromMinutes(2), false))
+            {
+                Shutdown();
 
-            return;
+                return;
+            }
+        }
+        catch (AbandonedMutexException)
+        {
         }
 
-        // Setup unhandled exception logging
+        // Setup unhandled exception logging (dispatcher exceptions: the handler set in App.xaml)
         AppDomain.CurrentDomain.UnhandledException += OnUnhandledException;
-        DispatcherUnhandledException += DispatcherUnhandledExceptionEventHandler;
 
         Thread.CurrentThread.SetApartmentState(ApartmentState.STA);
 
@@ -73,7 +82,7 @@ public partial class App : Application
                 using (_logger.BeginPerformanceScope("ConfigurationSetup"))
                 {
                     var configuration = ModernDesktopContainer.ResolveInstance<IConfiguration>();
-                    configuration.SetClientIdOverrideIfPresentInRegistry(ApplicationTypes.DesktopWin,
+                    configuration.SetClientIdOverrideIfPresentInRegistry(ApplicationTypes.Desktop,
                         new RegistryReader());
                     configuration.ProxyProvider = new ProxyProvider(new ProxyInfoProvider(configuration.TopLevelDomain));
 
@@ -96,6 +105,12 @@ public partial class App : Application
                         Shutdown();
                         return;
                     }
+
+                    // The main window is made here, on the UI thread, and handed to the IUIView
+                    // facade before the session starts; the session shows it through UIPresenter.
+                    var mainWindow = ModernDesktopContainer.ResolveInstance<MainWindow>();
+                    ModernDesktopContainer.ResolveInstance<UIViewFacade>().SetMainWindow(mainWindow);
+                    Activated += (_, _) => ModernDesktopContainer.ResolveInstance<IUIFacade>().ApplicationFocused();
 
                     // Initialize and start application session
                     using (_logger.BeginPerformanceScope("ApplicationSessionStart"))
@@ -126,6 +141,10 @@ public partial class App : Application
 
             Environment.Exit(-1);
         }
+        finally
+        {
+            mutex.ReleaseMutex();
+        }
     }
 
     protected override void OnExit(ExitEventArgs e)
@@ -134,7 +153,7 @@ public partial class App : Application
         {
             _logger?.LogApplicationStopping(ApplicationName);
 
-            _container?.Dispose();
+            // Dispose is static: it disposes the one container of the process.
             ModernDesktopContainer.Dispose();
 
             _logger?.LogApplicationStopped(ApplicationName);

@@ -1,3 +1,4 @@
+using System.IO;
 using Velnelor.Desktop.Core.Browser;
 using Velnelor.Desktop.Core.UI;
 using Microsoft.Extensions.Logging;

@@ -1,13 +1,12 @@
 using System;
 using Velnelor.Desktop.Common.Configuration;
-using Velnelor.Desktop.Core.AppContext;
 using Velnelor.Desktop.Core.Browser;
 
 namespace Velnelor.Desktop.Win.UI.Configuration;
 
 public class WindowsConfiguration : IWindowsConfiguration, ICommonConfiguration
 {
-    public WebViewEngineType? PreferredWebViewEngine { get; set; } = WebViewEngineType.Default;
+    public WebViewEngineType? PreferredWebViewEngine { get; set; } = WebViewEngineType.Auto;
     public bool EnableWebView2 { get; set; } = true;
     public string WebViewUserDataFolder { get; set; }
 
@@ -25,6 +24,8 @@ public class WindowsConfiguration : IWindowsConfiguration, ICommonConfiguration
     public int PreOpenDelayMs { get; set; } = 500;
     public int ClientTimeoutForUploadDownloadOfFile { get; set; } = 30000;
     public int PingTimeoutMs { get; set; } = 5000;
+    public string PingUri { get; set; } = "https://ping.example/ping";
+    public string AnalyticsHost { get; set; }
 
     public string? SsoIdpString { get; set; }
 

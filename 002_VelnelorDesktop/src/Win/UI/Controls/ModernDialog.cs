@@ -84,7 +84,7 @@ namespace Velnelor.Desktop.Win.UI.Controls
         }
 
         /// <summary>
-        /// Set only by the button handlers, before DialogResult is raised.
+        /// Set only by the button handlers, before ResultChosen is raised.
         /// </summary>
         public ModernDialogResult Result { get; private set; }
 
@@ -95,7 +95,7 @@ namespace Velnelor.Desktop.Win.UI.Controls
         /// <summary>
         /// Raised once per choice with the chosen result, before the dialog fades and closes.
         /// </summary>
-        public event EventHandler<ModernDialogResultEventArgs>? DialogResult;
+        public event EventHandler<ModernDialogResultEventArgs>? ResultChosen;
         public event EventHandler? PrimaryButtonClicked;
         public event EventHandler? SecondaryButtonClicked;
 
@@ -321,7 +321,7 @@ namespace Velnelor.Desktop.Win.UI.Controls
             
             Result = ModernDialogResult.Primary;
             PrimaryButtonClicked?.Invoke(this, EventArgs.Empty);
-            DialogResult?.Invoke(this, new ModernDialogResultEventArgs(Result));
+            ResultChosen?.Invoke(this, new ModernDialogResultEventArgs(Result));
             
             await AnimateOut();
             Close();
@@ -336,7 +336,7 @@ namespace Velnelor.Desktop.Win.UI.Controls
             
             Result = ModernDialogResult.Secondary;
             SecondaryButtonClicked?.Invoke(this, EventArgs.Empty);
-            DialogResult?.Invoke(this, new ModernDialogResultEventArgs(Result));
+            ResultChosen?.Invoke(this, new ModernDialogResultEventArgs(Result));
             
             await AnimateOut();
             Close();
@@ -457,7 +457,7 @@ namespace Velnelor.Desktop.Win.UI.Controls
             var tcs = new TaskCompletionSource<ModernDialogResult>();
             
             // TrySetResult is used because the Closed handler may already have completed the task.
-            dialog.DialogResult += (s, e) => tcs.TrySetResult(e.Result);
+            dialog.ResultChosen += (s, e) => tcs.TrySetResult(e.Result);
             // Covers closing without a button, for example by the owner or by code calling Close.
             // Result then still holds the default ModernDialogResult value.
             dialog.Closed += (s, e) => 

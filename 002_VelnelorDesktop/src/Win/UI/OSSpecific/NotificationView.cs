@@ -1,4 +1,5 @@
 using Velnelor.Desktop.Core.UI;
+using Velnelor.Desktop.Core.UI.ClickActions;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -71,7 +72,7 @@ namespace Velnelor.Desktop.Win.UI.OSSpecific
                     case IconState.Disconnected:
                         SetIcon(_iconDisconnected);
                         break;
-                    case IconState.DownloadUploading:
+                    case IconState.DownloadUploadTraffic:
                         SetIcon(_iconDownloadingUploading);
                         break;
                     case IconState.Connected:
@@ -94,7 +95,7 @@ namespace Velnelor.Desktop.Win.UI.OSSpecific
             InitializeIcon();
         }
 
-        public void DisplayNotification(string title, string message, ClickActions.ClickAction actionOnClick, NotificationType notificationType)
+        public void DisplayNotification(string title, string message, ClickAction actionOnClick, NotificationType notificationType)
         {
             DisplayMessageWithIcon(title, message, Mappers.Map(notificationType), actionOnClick);
             _log.LogInformation(title+":" + message);
@@ -152,7 +153,7 @@ namespace Velnelor.Desktop.Win.UI.OSSpecific
             // Stop puts this value back, so a state set while the animation runs does not survive
             // Stop.
             _lastIconState = IconState;
-            IconState = IconState.DownloadUploading;
+            IconState = IconState.DownloadUploadTraffic;
 
             _log.Trace("start animation ");
             LockTimerAnd(t =>
@@ -265,12 +266,12 @@ namespace Velnelor.Desktop.Win.UI.OSSpecific
         {
             // The action of the newest balloon replaces any earlier one. Clearing Tag afterwards
             // makes it run at most once.
-            var clickAction = ((NotifyIcon)sender).Tag as ClickActions.ClickAction;
+            var clickAction = ((NotifyIcon)sender).Tag as ClickAction;
             clickAction?.Execute();
             ((NotifyIcon)sender).Tag = null;
         }
 
-        private void DisplayMessageWithIcon(string title, string message, ToolTipIcon icon, ClickActions.ClickAction actionOnClick )
+        private void DisplayMessageWithIcon(string title, string message, ToolTipIcon icon, ClickAction actionOnClick )
         {
             _icon.Tag = actionOnClick;
             _icon.ShowBalloonTip(10000, title, message, icon);

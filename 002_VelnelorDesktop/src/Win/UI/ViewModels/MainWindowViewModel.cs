@@ -436,12 +436,9 @@ public class MainWindowViewModel : ViewModelBase
     {
         base.Initialize();
 
-        // Initialize WebView engine on startup
-        _ = Task.Run(async () =>
-        {
-            await Task.Delay(100);
-            await InitializeWebViewEngineAsync();
-        });
+        // Initialize WebView engine on startup. The engine's control belongs to the calling thread,
+        // so this must be called on the UI thread (MainWindow's constructor does).
+        _ = InitializeWebViewEngineAsync();
     }
 
     /// <inheritdoc />

@@ -5,7 +5,6 @@ using System;
 
 using Microsoft.Extensions.Logging;
 
-using Velnelor.Desktop.Core.Infrastructure.Security;
 using Velnelor.Desktop.Win.UI.MVVM;
 using Velnelor.Desktop.Win.UI.ViewModels;
 

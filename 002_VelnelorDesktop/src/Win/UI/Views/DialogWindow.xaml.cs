@@ -35,10 +35,17 @@ public partial class DialogWindow : Window, IDialogForm
     {
         Title = _dialogFormHelper.Title;
         DialogMessage.Text = _dialogFormHelper.Message;
-        // Capture "owner" window
-        Owner = Application.Current.MainWindow;
-        // The owner must be shown so CenterOwner places the dialog on the owner's monitor.
-        Owner.Show(); // fixing monitor position issue
+        // The main window owns the dialog only while it is shown (an owner must have been shown);
+        // when it is hidden in the tray, the dialog is centred on the screen instead.
+        var mainWindow = Application.Current.MainWindow;
+        if (mainWindow != null && mainWindow.IsVisible)
+        {
+            Owner = mainWindow;
+        }
+        else
+        {
+            WindowStartupLocation = WindowStartupLocation.CenterScreen;
+        }
 
         if (_dialogFormHelper.IsButtonNegativeVisible)
         {
@@ -47,24 +54,28 @@ public partial class DialogWindow : Window, IDialogForm
             ButtonLeft.IsDefault = true;
             ButtonRight.IsCancel = true;
         }
-        ButtonLeft.Visibility = Visibility.Visible;
-        ButtonLeft.Content = _dialogFormHelper.ButtonPositiveText;
-
-        ButtonRight.Visibility = _dialogFormHelper.IsButtonNegativeVisible
+        // Core's two-button form puts OK on the left and Cancel on the right; its one-button form
+        // has only the right button, returning OK with the positive text.
+        ButtonLeft.Visibility = _dialogFormHelper.IsButtonNegativeVisible
             ? Visibility.Visible
             : Visibility.Collapsed;
-        ButtonRight.Content = _dialogFormHelper.ButtonNegativeText;
+        ButtonLeft.Content = _dialogFormHelper.ButtonPositiveText;
+
+        ButtonRight.Visibility = Visibility.Visible;
+        ButtonRight.Content = _dialogFormHelper.IsButtonNegativeVisible
+            ? _dialogFormHelper.ButtonNegativeText
+            : _dialogFormHelper.ButtonPositiveText;
 
         var result = ShowDialog();
-        // A null result means a button maps to something other than ButtonPositive, so it is
-        // reported as negative.
+        // A button whose result is not OK leaves DialogResult unset, so its click reads as null or
+        // as false below; both count as negative on a form that has a negative button.
         if (result == true) { return DialogFormResult.ButtonPositive; }
         if (result == null) { return DialogFormResult.ButtonNegative; }
         // False comes from closing the window without a button; it counts as negative only when a
         // negative button exists.
         return _dialogFormHelper.IsButtonNegativeVisible
             ? DialogFormResult.ButtonNegative
-            : DialogFormResult.ButtonCancel;
+            : DialogFormResult.Cancel;
     }
 
     /// <summary>
@@ -72,7 +83,7 @@ public partial class DialogWindow : Window, IDialogForm
     /// </summary>
     private void OnLeftButtonClick(object sender, RoutedEventArgs e)
     {
-        DialogResult = _dialogFormHelper.DialogResultLeft == Velnelor.Desktop.Core.UI.Dialogs.DialogResult.ButtonPositive ? true : null;
+        DialogResult = _dialogFormHelper.DialogResultLeft == Velnelor.Desktop.Core.UI.Dialogs.DialogResult.OK ? true : null;
         Close();
     }
 
@@ -81,7 +92,7 @@ public partial class DialogWindow : Window, IDialogForm
     /// </summary>
     private void OnRightButtonClick(object sender, RoutedEventArgs e)
     {
-        DialogResult = _dialogFormHelper.DialogResultRight == Velnelor.Desktop.Core.UI.Dialogs.DialogResult.ButtonPositive ? true : null;
+        DialogResult = _dialogFormHelper.DialogResultRight == Velnelor.Desktop.Core.UI.Dialogs.DialogResult.OK ? true : null;
         Close();
     }
 
