@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Text.Json;
 using System.Threading.Tasks;
@@ -50,17 +51,26 @@ public class WebView2Engine : IWebViewEngine
 
     /// <summary>
     /// Custom schemes must be registered when the environment is created: the pages' local: and
-    /// service: and the local-file scheme (App sets UIFacade.LocalFileProtocol before this runs).
+    /// service: (local://app/index.html) and the local-file scheme (App sets
+    /// UIFacade.LocalFileProtocol before this runs), whose addresses are the scheme and an escaped
+    /// path (getfile://C%3A%5C…), so without a host. With no user data folder configured, the
+    /// browser data goes under the user's local application data, not beside the program.
     /// </summary>
     public async Task<bool> InitializeAsync(WebViewConfiguration configuration)
     {
-        var schemes = new[] { UIFacade.LocalSchemeProtocol, UIFacade.ServiceProtocol, UIFacade.LocalFileProtocol };
-        var registrations = schemes
-            .Select(scheme => new CoreWebView2CustomSchemeRegistration(scheme) { TreatAsSecure = true, HasAuthorityComponent = true })
+        var registrations = new[] { UIFacade.LocalSchemeProtocol, UIFacade.ServiceProtocol, UIFacade.LocalFileProtocol }
+            .Select(scheme => new CoreWebView2CustomSchemeRegistration(scheme)
+            {
+                TreatAsSecure = true,
+                HasAuthorityComponent = scheme != UIFacade.LocalFileProtocol
+            })
             .ToList();
         var options = new CoreWebView2EnvironmentOptions(null, null, null, false, registrations);
+        var userDataFolder = string.IsNullOrEmpty(configuration.UserDataFolder)
+            ? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Velnelor", "WebView2")
+            : configuration.UserDataFolder;
 
-        _environment = await CoreWebView2Environment.CreateAsync(null, configuration.UserDataFolder, options);
+        _environment = await CoreWebView2Environment.CreateAsync(null, userDataFolder, options);
         _browserReady = SetUpBrowserAsync(configuration);
         _logger.LogInformation("WebView2 environment created, browser {Version}", EngineVersion);
         return true;
@@ -85,22 +95,24 @@ public class WebView2Engine : IWebViewEngine
     }
 
     /// <summary>
-    /// The script's result arrives as JSON ("null" for undefined) and is read as T. A failing call
-    /// is reported through ScriptException and rethrown.
+    /// The script's result arrives as JSON ("null" for undefined) and is read as T. A script that
+    /// fails to run is reported through ScriptException and rethrown.
     /// </summary>
     public async Task<T> ExecuteScriptAsync<T>(string script)
     {
         await _browserReady;
+        string json;
         try
         {
-            var json = await _webView.CoreWebView2.ExecuteScriptAsync(script);
-            return JsonSerializer.Deserialize<T>(json)!;
+            json = await _webView.CoreWebView2.ExecuteScriptAsync(script);
         }
         catch (Exception ex)
         {
             ScriptException?.Invoke(this, new ScriptExceptionEventArgs { Script = script, Exception = ex, ErrorMessage = ex.Message });
             throw;
         }
+
+        return JsonSerializer.Deserialize<T>(json)!;
     }
 
     /// <summary>
