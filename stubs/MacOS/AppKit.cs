@@ -386,6 +386,7 @@ namespace AppKit
         public NSMenu(string aTitle) { Title = aTitle; }
 
         public string Title { get; set; }
+        public bool AutoEnablesItems { get; set; } = true;
         public NSMenuItem[] Items => _items.ToArray();
 
         public void AddItem(NSMenuItem newItem) => _items.Add(newItem);
@@ -407,6 +408,53 @@ namespace AppKit
         public Selector Action { get; set; }
         public string KeyEquivalent { get; set; } = "";
         public NSMenu Submenu { get; set; }
+        public bool Enabled { get; set; } = true;
+
+        public static NSMenuItem SeparatorItem => new NSMenuItem("-");
+
+        public event EventHandler Activated;
+    }
+
+    public enum NSStatusItemLength
+    {
+        Variable = -1,
+        Square = -2,
+    }
+
+    // The menu bar is not drawn here; the status items are kept with their button title and menu.
+    public class NSStatusBar : NSObject
+    {
+        private readonly List<NSStatusItem> _items = new();
+
+        private NSStatusBar() { }
+
+        public static NSStatusBar SystemStatusBar { get; } = new NSStatusBar();
+
+        public NSStatusItem CreateStatusItem(NSStatusItemLength length)
+        {
+            var item = new NSStatusItem();
+            lock (_items)
+                _items.Add(item);
+            return item;
+        }
+
+        public void RemoveStatusItem(NSStatusItem item)
+        {
+            lock (_items)
+                _items.Remove(item);
+        }
+    }
+
+    public class NSStatusItem : NSObject
+    {
+        internal NSStatusItem() { }
+
+        public NSStatusBarButton Button { get; } = new NSStatusBarButton();
+        public NSMenu Menu { get; set; }
+    }
+
+    public class NSStatusBarButton : NSButton
+    {
     }
 
     public class NSMenuDelegate : NSObject
@@ -415,10 +463,11 @@ namespace AppKit
         public virtual void MenuWillOpen(NSMenu menu) { }
     }
 
-    // URLs are not opened here; each is recorded in OpenedUrls.
+    // URLs and files are not opened here; each is recorded in OpenedUrls or OpenedFiles (with the application named for it).
     public class NSWorkspace : NSObject
     {
         private static readonly List<NSUrl> _opened = new();
+        private static readonly List<(string Path, string AppName)> _openedFiles = new();
 
         public static NSWorkspace SharedWorkspace { get; } = new NSWorkspace();
 
@@ -439,6 +488,24 @@ namespace AppKit
                 _opened.Add(url);
             return true;
         }
+
+        public static IReadOnlyList<(string Path, string AppName)> OpenedFiles
+        {
+            get
+            {
+                lock (_openedFiles)
+                    return _openedFiles.ToArray();
+            }
+        }
+
+        public bool OpenFile(string fullPath, string appName)
+        {
+            if (!File.Exists(fullPath) && !Directory.Exists(fullPath))
+                return false;
+            lock (_openedFiles)
+                _openedFiles.Add((fullPath, appName));
+            return true;
+        }
     }
 
     public enum NSAlertStyle : ulong
@@ -451,14 +518,42 @@ namespace AppKit
     // The alert is written to the console and RunModal returns at once, as if its first button was pressed.
     public class NSAlert : NSObject
     {
+        private readonly List<NSButton> _buttons = new();
+
         public string MessageText { get; set; } = "";
         public string InformativeText { get; set; } = "";
         public NSAlertStyle AlertStyle { get; set; }
+
+        public NSButton AddButton(string title)
+        {
+            var button = new NSButton { Title = title };
+            _buttons.Add(button);
+            return button;
+        }
 
         public nint RunModal()
         {
             Console.WriteLine($"[NSAlert {AlertStyle}] {MessageText}: {InformativeText}");
             return 1000; // NSAlertFirstButtonReturn
+        }
+    }
+
+    // Nobody can choose a file here: RunModal returns at once as if the panel was cancelled (0), with no URL.
+    public class NSOpenPanel : NSObject
+    {
+        private NSOpenPanel() { }
+
+        public static NSOpenPanel OpenPanel => new NSOpenPanel();
+
+        public bool CanChooseFiles { get; set; } = true;
+        public bool CanChooseDirectories { get; set; }
+        public bool AllowsMultipleSelection { get; set; }
+        public NSUrl Url { get; private set; }
+
+        public nint RunModal()
+        {
+            Url = null;
+            return 0; // NSModalResponseCancel
         }
     }
 

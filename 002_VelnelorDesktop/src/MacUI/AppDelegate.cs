@@ -238,7 +238,7 @@ namespace Velnelor.Desktop.MacUI
                 WebLinks links = ModernDesktopContainer.ResolveInstance<ILinkStore>().Links;
                 var notificationView = ModernDesktopContainer.ResolveInstance<INotificationView>();
                 notificationView.DisplayNotification("Unable to upload", "Please choose a single file. Upload multiple files or folders via our website", 
-                    new OpenUriAction(links.DashboardLink), NotificationType.Info);
+                    new OpenUriAction(links.DashboardLink), NotificationType.Information);
             }
 
             userData.ClearContents(); // makes subsequent uploads work correctly

@@ -4,7 +4,6 @@ using Foundation;
 using Velnelor.Desktop.Common;
 using Velnelor.Desktop.Common.Configuration;
 using Velnelor.Desktop.Core.LoggingAndIoC;
-using Velnelor.Desktop.Mac.UI.Navigation;
 using ObjCRuntime;
 using WebKit;
 

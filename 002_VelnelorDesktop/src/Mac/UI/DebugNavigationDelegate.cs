@@ -1,5 +1,4 @@
 using System;
-using Velnelor.Desktop.Common.utils;
 using WebKit;
 
 namespace Velnelor.Desktop.Mac.UI;

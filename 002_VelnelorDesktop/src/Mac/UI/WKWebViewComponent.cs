@@ -3,7 +3,6 @@ using CoreGraphics;
 using Foundation;
 using Velnelor.Desktop.Common.Extensions;
 using Velnelor.Desktop.Common.Logging;
-using Velnelor.Desktop.Common.utils;
 using Velnelor.Desktop.Core.LoggingAndIoC;
 using Velnelor.Desktop.Core.UI;
 using Velnelor.Desktop.Core.UI.Presenters;
@@ -249,8 +248,8 @@ public class WKWebViewComponent : WKWebView
                     notifView.DisplayNotification(
                         "Upload Failed",
                         $"Cannot upload '{fileName}'. Please sign in first.",
-                        clickAction: null,
-                        type: NotificationType.Warning);
+                        actionOnClick: null,
+                        notificationType: NotificationType.Warning);
                     _log.LogDebug($"[DragDrop] PerformDragOperation: Notification sent");
                 }
                 else

@@ -2,7 +2,6 @@ using AppKit;
 using CoreGraphics;
 using Foundation;
 using Velnelor.Desktop.Common.Communication.JsBridge;
-using Velnelor.Desktop.Common.utils;
 using Velnelor.Desktop.Core.Adapters;
 using Velnelor.Desktop.Core.LoggingAndIoC;
 using Velnelor.Desktop.Core.UI;

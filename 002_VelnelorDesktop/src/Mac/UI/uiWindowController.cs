@@ -5,8 +5,6 @@ using Velnelor.Desktop.Common.Logging;
 using Velnelor.Desktop.Core.Adapters;
 using Velnelor.Desktop.Core.LoggingAndIoC;
 using Velnelor.Desktop.Core.UI;
-using Velnelor.Desktop.Mac.UI.CustomProtocols;
-using Velnelor.Desktop.Mac.UI.Javascript;
 using Velnelor.Desktop.Mac.UI.Views;
 using Microsoft.Extensions.Logging;
 using WebKit;

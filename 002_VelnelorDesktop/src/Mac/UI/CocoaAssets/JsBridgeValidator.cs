@@ -121,4 +121,14 @@ public static class JsBridgeValidator
         // Rejecting CR and LF keeps one entry from being split into several forged log lines.
         return true;
     }
+
+    /// <summary>
+    /// Returns the search term without control characters and surrounding blanks; null or blank
+    /// input gives an empty string, which callers reject.
+    /// </summary>
+    public static string SanitizeSearchTerm(string? searchTerm)
+    {
+        if (string.IsNullOrWhiteSpace(searchTerm)) return string.Empty;
+        return new string(searchTerm.Where(c => !char.IsControl(c)).ToArray()).Trim();
+    }
 }
