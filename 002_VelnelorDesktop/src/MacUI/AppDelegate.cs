@@ -28,7 +28,8 @@ namespace Velnelor.Desktop.MacUI
     public class AppDelegate : NSApplicationDelegate
     {
         private MacContainer _container = null;
-        private readonly ILogger _logger;
+        // Read on each use: the logger factory is only set once the container is initialised.
+        private ILogger _logger => VelnelorDesktopLogger.GetALog<AppDelegate>();
         private IApplicationSession _session;
         private IUIPresenter _uiPresenter;
 
@@ -37,7 +38,6 @@ namespace Velnelor.Desktop.MacUI
         
         public AppDelegate()
         {
-            _logger = VelnelorDesktopLogger.GetALog<AppDelegate>();
             NSApplication.SharedApplication.ActivationPolicy = NSApplicationActivationPolicy.Regular;
         }
 
@@ -79,6 +79,9 @@ namespace Velnelor.Desktop.MacUI
                 // Set startup properties
                 _container = new MacContainer(this);
                 _container.Initialise();
+                // The scheme the web view serves local files on; off a Mac the platform guess
+                // would give "file", which WebKit keeps for itself.
+                UIFacade.LocalFileProtocol = "localfile";
                 var wc = new Velnelor.Desktop.Mac.UI.uiWindowController();
                 _container.SetWindowsController(wc);
                 _container.RegisterWindowController(wc);
@@ -103,7 +106,9 @@ namespace Velnelor.Desktop.MacUI
                 // Makes this object the receiver of the uploadFile:: service message, ahead of the
                 // Services refresh.
                 NSApplication.SharedApplication.ServicesProvider = this;
-                NSUpdateDynamicServices();
+                // AppKit exists only on a Mac (not under the stand-in).
+                if (OperatingSystem.IsMacOS())
+                    NSUpdateDynamicServices();
             // Request notification permissions (macOS 10.14+)
             RequestNotificationPermissions();
             _uiPresenter?.Show();

@@ -25,6 +25,13 @@ public class AutoStartUpUpdater : IAutoStartUpUpdater
             var existingItemChecker = new NSAppleScript(checkExistingLoginItem);
             var returnDictionary = new NSDictionary();
             var returnResult = existingItemChecker.ExecuteAndReturnError(out returnDictionary);
+            // Null when the script could not run (e.g. automation permission refused); the login
+            // item is then left as it is.
+            if (returnResult == null)
+            {
+                _log.LogError("Error while handling the script '{0}'", returnDictionary);
+                return;
+            }
 
             var isLoginItemExisting = returnResult.BooleanValue;
 

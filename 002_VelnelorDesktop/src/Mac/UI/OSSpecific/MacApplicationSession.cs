@@ -64,8 +64,16 @@ public class MacApplicationSession : ApplicationSession, IApplicationSession
         // for System Events.
         _autoStartUpUpdater.UpdateLoginItem(showUiOnStartup);
         // Starts osascript with no script or arguments and blocks until it exits.
-        process.Start();
-        process.WaitForExit();
+        // Harmless where osascript is missing (off a Mac): the start-up goes on.
+        try
+        {
+            process.Start();
+            process.WaitForExit();
+        }
+        catch (System.ComponentModel.Win32Exception e)
+        {
+            _log.LogWarning("osascript could not be started: {0}", e.Message);
+        }
 
     }
 
