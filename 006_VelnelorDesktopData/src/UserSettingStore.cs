@@ -57,13 +57,23 @@ public class UserSettingStore : IUserSettingStore
 
         _log.LogDebug("Get called - cache empty");
 
-        if (!File.Exists(_settingsPath))
+        // Read and cached under the save lock, so a save made meanwhile is not replaced in the
+        // cache by the file as it was before.
+        lock (_lock)
         {
-            return null;
-        }
+            if (_currentUserSetting is { SelfLink: not null })
+            {
+                return _currentUserSetting;
+            }
 
-        CurrentUserSetting = GetUserSettings();
-        return CurrentUserSetting;
+            if (!File.Exists(_settingsPath))
+            {
+                return null;
+            }
+
+            _currentUserSetting = GetUserSettings();
+            return _currentUserSetting;
+        }
     }
 
     public void Clear()
