@@ -44,6 +44,7 @@ public class MacContainer : ModernDesktopContainer
         services.AddSingleton<INotificationView, NotificationView>();
         services.AddSingleton<IOpenFile, FileOpener>();
         services.AddSingleton<IOpenLink, LinkOpener>();
+        services.AddSingleton<IUrlActionRunner, MacUrlActionRunner>();
         services.AddSingleton<ICredentialsStore, FileCredentialsStore>();
         services.AddSingleton<IDialogFormFactory, DialogFormFactory>();
         services.AddSingleton<IAutoUpdater, MacAutoUpdater>();

@@ -496,12 +496,10 @@ window.refreshTraffic = function (traffic) {
       }).join(', ')
     : '';
 };
+// Called for every avatar stored, document actors' too, so the signed-in user's own avatar is
+// read back rather than taken from the arguments.
 window.refreshUser = function (userSelfLink, avatarLink, avatarPath) {
-  loadUser().then(function () {
-    if (avatarPath && !$('avatar').hidden) {
-      $('avatar').src = avatarPath;
-    }
-  });
+  loadUser();
 };
 window.refreshOnSignIn = function () {
   $('notice').hidden = true;

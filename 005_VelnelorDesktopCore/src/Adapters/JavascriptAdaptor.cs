@@ -102,9 +102,10 @@ namespace Velnelor.Desktop.Core.Adapters
 
                 // Both queries are deferred and run only when the result arrays are filled just
                 // below. Workspaces match on title alone, while documents also match on the fields
-                // checked in DocumentSearch.
+                // checked in DocumentSearch. With no documents stored (AllDocumentsModel is then
+                // null) only workspaces can match.
                 var workspaces = _workspacesStore.ReadAll().Where(w => w.Title.Contains(searchWord, StringComparison.CurrentCultureIgnoreCase));
-                var documentResults = _metaDataStoreReader.AllDocumentsModel.Documents.Where(x => DocumentSearch(x, searchWord));
+                var documentResults = (_metaDataStoreReader.AllDocumentsModel?.Documents ?? []).Where(x => DocumentSearch(x, searchWord));
 
                 var searchResult = new SearchResultViewModel();
                 searchResult.Workspaces = [.. workspaces];

@@ -196,7 +196,7 @@ public class ModernToLegacyConfigurationAdapter : IConfiguration
         SsoIdpString = Config.Authentication.SsoIdp ?? string.Empty;
         WindowsSetupType = Config.Application.SetupType;
 
-        WebHomeUri = GetWebHomeUri(Config.Api.TopLevelDomain);
+        WebHomeUri = string.IsNullOrWhiteSpace(Config.Api.WebHomeUri) ? GetWebHomeUri(Config.Api.TopLevelDomain) : new Uri(Config.Api.WebHomeUri);
         // Depends on APIHost being assigned above.
         MarketingUri = new Uri($"{APIHost}/marketing/huddledesktop/firstuse");
 

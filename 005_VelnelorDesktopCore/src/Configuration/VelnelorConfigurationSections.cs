@@ -180,6 +180,12 @@ public class ApiSettings
     /// Gets or sets the base address of the connectivity check; a suffix 01 to 10 is appended.
     /// </summary>
     public string PingUri { get; set; } = "https://ping.example/ping";
+
+    /// <summary>
+    /// Gets or sets the json-home address of the web links; when unset it is derived from the
+    /// top-level domain.
+    /// </summary>
+    public string? WebHomeUri { get; set; }
 }
 
 /// <summary>

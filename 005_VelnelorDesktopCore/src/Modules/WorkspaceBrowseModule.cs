@@ -93,12 +93,11 @@ public class WorkspaceBrowseModule : IWorkspaceBrowseModule
         // Fetching one page ahead is how the last page is found: two requests per call.
         if (nextLink != null)
         {
-            // Make a ahead call to see if we have a 'next'
+            // Make a ahead call to see if the next page has anything in it
             var nextResponse = _apiFacade.Get<DocumentLibraryResponse>(nextLink.Href);
-            var next = nextResponse.Entity.Collection.Links.WithRel("next");
-            if (next == null)
+            if ((nextResponse.Entity.Collection.Items?.Length ?? 0) == 0)
             {
-                // If we do not have a next, we hit the last page, so remove the next link
+                // If the next page is empty, we hit the last page, so remove the next link
                 // to ensure the UI does not show the 'load more' button
                 _logger.Trace("Last page");
                 // Dropping "next" from the page being returned hides "load more" in the UI.
@@ -107,11 +106,11 @@ public class WorkspaceBrowseModule : IWorkspaceBrowseModule
             }
             else
             {
-                // if we do have a next, add it to the cache response object to use it next call
+                // if the next page has items, add it to the cache response object to use it next call
                 // The current flow is to ask for this the next time this Paged query is called, see above
                 _logger.Trace("More pages to get");
                 // The page fetched ahead becomes the response for the next call on this folder.
-                // When the last page is reached the cache is left as it was.
+                // When the page ahead is empty the cache is left as it was.
                 _nextResponse = nextResponse;
             }
         }

@@ -154,18 +154,19 @@ namespace Velnelor.Desktop.Core.UI
 
         /// <summary>
         /// Returns null when the file is missing and throws FormatException when the URL is empty,
-        /// has the wrong scheme or is not absolute.
+        /// has the wrong scheme or does not name an absolute path.
         /// </summary>
         public byte[] GetBytesForLocalFileUri(string url)
         {
-            if (string.IsNullOrEmpty(url) || !url.StartsWith(LocalFileProtocol) ||
-                !Uri.IsWellFormedUriString(url, UriKind.Absolute))
+            // The path after the scheme is escaped as one data string, the form the view models
+            // and the presenter write, so "localfile://%2Fa%2Fb%20c.png" names the file "/a/b c.png".
+            var localFilePath = !string.IsNullOrEmpty(url) && url.StartsWith(LocalFileProtocol + "://")
+                ? Uri.UnescapeDataString(url.Substring(LocalFileProtocol.Length + 3))
+                : null;
+            if (string.IsNullOrEmpty(localFilePath) || !Path.IsPathRooted(localFilePath))
             {
                 throw new FormatException("Local File Path '" + url + "' invalid format");
             }
-
-            // LocalPath decodes escapes, so "%20" in the URL becomes a space in the path.
-            var localFilePath = new Uri(url).LocalPath;
 
             if (!_fileSystemWrapper.FileExists(localFilePath))
             {

@@ -413,12 +413,12 @@ public class UIPresenter : IUIPresenter
     }
 
     /// <summary>
-    /// The avatar file path is escaped and then prefixed with the local file scheme, so the page
-    /// can load it as a URL. The user and avatar links may be null.
+    /// The avatar file path, which the event holds already escaped, is prefixed with the local file
+    /// scheme, so the page can load it as a URL. The user and avatar links may be null.
     /// </summary>
     private void OnUserUpdatedEvent(UIUserUpdatedEvent addedEvent)
     {
-        var escapedPath = UIFacade.LocalFileProtocol + "://" + addedEvent.UnescapedFilePath.ToNullableEscapeDataString();
+        var escapedPath = UIFacade.LocalFileProtocol + "://" + addedEvent.UnescapedFilePath;
 
         CallJsFunctionWhenReady("refreshUser", addedEvent.UserSelfLink.ToNullableString(), addedEvent.AvatarLink.ToNullableString(), escapedPath);
     }

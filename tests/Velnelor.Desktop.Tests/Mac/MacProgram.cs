@@ -1,3 +1,4 @@
+using System.Reflection;
 using AppKit;
 using Foundation;
 using Microsoft.AspNetCore.Builder;
@@ -5,8 +6,10 @@ using Velnelor.Desktop.Common.Abstractions;
 using Velnelor.Desktop.Core.Abstractions;
 using Velnelor.Desktop.Core.LoggingAndIoC;
 using Velnelor.Desktop.Core.UI;
+using Velnelor.Desktop.Mac.UI;
 using Velnelor.Desktop.MacUI;
 using Velnelor.StubServer;
+using WebKit;
 
 namespace Velnelor.Desktop.Tests.Mac;
 
@@ -47,6 +50,7 @@ public sealed class MacProgram : IAsyncDisposable
             ["VELNELOR_Velnelor__Api__LoginHost"] = baseUrl + "/login",
             ["VELNELOR_Velnelor__Api__TopLevelDomain"] = "test",
             ["VELNELOR_Velnelor__Api__PingUri"] = baseUrl + "/ping",
+            ["VELNELOR_Velnelor__Api__WebHomeUri"] = baseUrl + "/home",
             ["VELNELOR_Velnelor__AutoUpdate__Location"] = baseUrl + "/updates/",
             ["VELNELOR_Velnelor__Analytics__Host"] = baseUrl + "/analytics/v1",
         };
@@ -75,6 +79,14 @@ public sealed class MacProgram : IAsyncDisposable
     }
 
     public static T Resolve<T>() where T : class => ModernDesktopContainer.ResolveInstance<T>();
+
+    /// <summary>
+    /// The main window's web view, whose stand-in records the scripts the app runs in the page
+    /// (the window controller is held only by the view facade).
+    /// </summary>
+    public static WKWebView Page =>
+        (WKWebView)((uiWindowController)typeof(UIViewFacade).GetField("_uiWindowController", BindingFlags.NonPublic | BindingFlags.Instance)!
+            .GetValue(Resolve<IUIView>())).Window.ContentView;
 
     public static void WaitUntil(Func<bool> condition, string what, int seconds = 30)
     {
