@@ -1,12 +1,15 @@
 using AppKit;
 using Foundation;
+using System.Reflection;
 using Microsoft.AspNetCore.Builder;
 using Velnelor.Desktop.Common.Abstractions;
 using Velnelor.Desktop.Core.Abstractions;
 using Velnelor.Desktop.Core.LoggingAndIoC;
 using Velnelor.Desktop.Core.UI;
+using Velnelor.Desktop.Mac.UI;
 using Velnelor.Desktop.MacUI;
 using Velnelor.StubServer;
+using WebKit;
 
 namespace Velnelor.Desktop.Tests.Mac;
 
@@ -33,11 +36,13 @@ public sealed class MacProgram : IAsyncDisposable
 
     /// <summary>
     /// Starts the program; with a user id, credentials of that user are stored first, as an
-    /// earlier run leaves them, so the session signs in at start.
+    /// earlier run leaves them, so the session signs in at start. The seed, if any, changes the
+    /// server's state before the program starts.
     /// </summary>
-    public static async Task<MacProgram> StartAsync(int? signedInUserId = 12345)
+    public static async Task<MacProgram> StartAsync(int? signedInUserId = 12345, Action<StubState>? seed = null)
     {
         var server = await StubServerHost.StartAsync();
+        seed?.Invoke(server.State());
         var baseUrl = server.BaseUrl();
         var dataHome = Directory.CreateTempSubdirectory().FullName;
         var variables = new Dictionary<string, string>
@@ -75,6 +80,17 @@ public sealed class MacProgram : IAsyncDisposable
     }
 
     public static T Resolve<T>() where T : class => ModernDesktopContainer.ResolveInstance<T>();
+
+    /// <summary>The scripts the program has run in its page (the stand-in web view records them).</summary>
+    public static IReadOnlyList<string> PageScripts
+    {
+        get
+        {
+            var controllerField = typeof(UIViewFacade).GetField("_uiWindowController", BindingFlags.NonPublic | BindingFlags.Instance)!;
+            var windowController = (uiWindowController)controllerField.GetValue(Resolve<IUIView>())!;
+            return ((WKWebView)windowController.Window!.ContentView).EvaluatedScripts;
+        }
+    }
 
     public static void WaitUntil(Func<bool> condition, string what, int seconds = 30)
     {

@@ -1,0 +1,146 @@
+using AppKit;
+using Foundation;
+using Velnelor.Desktop.Core.Adapters;
+using Velnelor.Desktop.Data;
+using Velnelor.Desktop.Tests.Mac;
+using Velnelor.StubServer;
+using UserNotifications;
+
+namespace Velnelor.Desktop.Tests.Jobs;
+
+/// <summary>
+/// Issue 11: the document jobs run from the page's runCommand (or a velnelor:// link) to their
+/// result, in the Mac program against the stub server.
+/// </summary>
+public class Issue11DocumentTests
+{
+    private static async Task<(MacProgram Program, IJavascriptAdaptor Page)> StartAsync(int userId = 12345, params string[] recents)
+    {
+        var program = await MacProgram.StartAsync(userId, state =>
+        {
+            foreach (var title in recents)
+                state.Users[userId].Recents.Add(new RecentItem(state.NextId(), state.Docs.Values.First(d => d.Title == title).Id, StubState.Now()));
+        });
+        var userStore = MacProgram.Resolve<IUserSettingStore>();
+        MacProgram.WaitUntil(() => userStore.Get()?.RecentItemsLink != null, "the user is signed in");
+        var page = MacProgram.Resolve<IJavascriptAdaptor>();
+        page.PageReady();
+        return (program, page);
+    }
+
+    private static bool InRecents(MacProgram program, Doc doc) =>
+        MacProgram.Resolve<IRecentFileStore>().Get(new Uri(SelfLink(program, doc))) != null;
+
+    private static Doc Doc(MacProgram program, string title) => program.State.Docs.Values.First(d => d.Title == title);
+
+    private static string SelfLink(MacProgram program, Doc doc) => program.BaseUrl + "/api/documents/" + doc.Id;
+
+    private static string? OpenedFile(Doc doc) =>
+        NSWorkspace.OpenedUrls.Select(u => u.Path).LastOrDefault(p => p != null && Path.GetFileName(p) == doc.FileName);
+
+    private static bool PageCalled(string function, string argument) =>
+        MacProgram.PageScripts.Any(s => s.Contains(function + "(") && s.Contains(argument));
+
+    [Fact]
+    public async Task OpenEdit_locks_downloads_opens_and_records_the_view_and_the_recent_item()
+    {
+        var (program, page) = await StartAsync();
+        await using var _ = program;
+        var doc = Doc(program, "Project Plan");
+        var selfLink = SelfLink(program, doc);
+
+        page.RunCommand("openEdit", selfLink, "recents");
+
+        MacProgram.WaitUntil(() => doc.Views == 1, "the view is registered");
+        var path = OpenedFile(doc);
+        Assert.StartsWith(program.DataHome, path);
+        Assert.Equal(doc.Current!.Bytes, File.ReadAllBytes(path!));
+        Assert.False(new FileInfo(path!).IsReadOnly);
+        Assert.Equal(12345, doc.Lock?.UserId);
+        MacProgram.WaitUntil(() => MacProgram.Resolve<IRecentFileStore>().Get(new Uri(selfLink)) != null, "the recent item is stored");
+        MacProgram.WaitUntil(() => PageCalled("refreshOpen", selfLink), "the page hears of the open");
+    }
+
+    [Fact]
+    public async Task OpenEdit_of_a_document_locked_by_another_user_opens_it_read_only_and_says_who_holds_the_lock()
+    {
+        var (program, page) = await StartAsync();
+        await using var _ = program;
+        var doc = Doc(program, "Design Notes");
+        var selfLink = SelfLink(program, doc);
+
+        page.RunCommand("openEdit", selfLink, "recents");
+
+        MacProgram.WaitUntil(() => OpenedFile(doc) != null, "the document is opened");
+        Assert.True(new FileInfo(OpenedFile(doc)!).IsReadOnly);
+        Assert.Equal(67890, doc.Lock?.UserId);
+        MacProgram.WaitUntil(() => PageCalled("refreshOpen", selfLink), "the page hears of the open");
+        Assert.Contains("Bob Sample", page.GetDocument(selfLink));
+        Assert.Contains(UNUserNotificationCenter.Current.Requests, r => r.Content.Title == "'Bob Sample' has locked this file");
+    }
+
+    [Fact]
+    public async Task A_velnelor_document_link_opens_the_document_read_only()
+    {
+        var (program, _) = await StartAsync();
+        await using var __ = program;
+        var doc = Doc(program, "Budget");
+        var link = NSAppleEventDescriptor.ListDescriptor;
+        link.InsertDescriptor(NSAppleEventDescriptor.DescriptorWithString($"velnelor://documents/{doc.Id}?readOnly=true"), 0);
+
+        program.AppDelegate.HandleGetUrl(link, null!);
+
+        MacProgram.WaitUntil(() => OpenedFile(doc) != null, "the document is opened");
+        Assert.True(new FileInfo(OpenedFile(doc)!).IsReadOnly);
+        Assert.Null(doc.Lock);
+        MacProgram.WaitUntil(() => doc.Views == 1, "the view is registered");
+    }
+
+    [Fact]
+    public async Task SendLock_and_sendUnLock_lock_and_unlock_the_document()
+    {
+        var (program, page) = await StartAsync(12345, "Requirements");
+        await using var _ = program;
+        var doc = Doc(program, "Requirements");
+        var selfLink = SelfLink(program, doc);
+        MacProgram.WaitUntil(() => InRecents(program, doc), "the document is listed");
+
+        page.RunCommand("sendLock", selfLink, "recents");
+        MacProgram.WaitUntil(() => PageCalled("documentLocked", selfLink), "the page hears of the lock");
+        Assert.Equal(12345, doc.Lock?.UserId);
+
+        page.RunCommand("sendUnLock", selfLink, "recents");
+        MacProgram.WaitUntil(() => PageCalled("documentUnlocked", selfLink), "the page hears of the unlock");
+        Assert.Null(doc.Lock);
+    }
+
+    [Fact]
+    public async Task Recents_refresh_at_sign_in_on_refreshRecentList_and_on_a_push_and_sendRecentRemove_removes_one()
+    {
+        var (program, page) = await StartAsync(12345, "Budget");
+        await using var _ = program;
+        var alice = program.State.Users[12345];
+        MacProgram.WaitUntil(() => InRecents(program, Doc(program, "Budget")), "the sign-in lists the recent item");
+
+        lock (program.State.Sync)
+        {
+            alice.Recents.Add(new RecentItem(program.State.NextId(), Doc(program, "Requirements").Id, StubState.Now()));
+            alice.RecentsModified = StubState.Bump(alice.RecentsModified);
+        }
+        page.RunCommand("refreshRecentList", "", "recents");
+        MacProgram.WaitUntil(() => InRecents(program, Doc(program, "Requirements")), "refreshRecentList lists the new item");
+
+        // Another device of the same user views a document: the server pushes recentItemsChanged.
+        var token = StubState.NewToken();
+        lock (program.State.Sync)
+            program.State.Access[token] = new AccessToken(new Session { UserId = 12345 }, DateTime.UtcNow.AddHours(1));
+        using var http = new HttpClient();
+        http.DefaultRequestHeaders.Authorization = new("Bearer", token);
+        (await http.PostAsync(SelfLink(program, Doc(program, "API Outline")) + "/viewed", null)).EnsureSuccessStatusCode();
+        MacProgram.WaitUntil(() => InRecents(program, Doc(program, "API Outline")), "the push lists the viewed item");
+
+        page.RunCommand("sendRecentRemove", SelfLink(program, Doc(program, "Budget")), "recents");
+        MacProgram.WaitUntil(() => !InRecents(program, Doc(program, "Budget")), "the item is removed locally");
+        MacProgram.WaitUntil(() => { lock (program.State.Sync) return alice.Recents.All(r => r.DocId != Doc(program, "Budget").Id); }, "the item is removed on the server");
+    }
+}
