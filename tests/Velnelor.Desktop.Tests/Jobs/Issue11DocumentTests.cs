@@ -38,6 +38,15 @@ public class Issue11DocumentTests
     private static string? OpenedFile(Doc doc) =>
         NSWorkspace.OpenedUrls.Select(u => u.Path).LastOrDefault(p => p != null && Path.GetFileName(p) == doc.FileName);
 
+    private static string OpenForEdit(MacProgram program, IJavascriptAdaptor page, Doc doc)
+    {
+        page.RunCommand("openEdit", SelfLink(program, doc), "recents");
+        MacProgram.WaitUntil(() => OpenedFile(doc) != null && doc.Views == 1, "the document is opened");
+        return OpenedFile(doc)!;
+    }
+
+    private static bool Notified(string body) => UNUserNotificationCenter.Current.Requests.Any(r => r.Content.Body == body);
+
     private static bool PageCalled(string function, string argument) =>
         MacProgram.PageScripts.Any(s => s.Contains(function + "(") && s.Contains(argument));
 
@@ -142,5 +151,54 @@ public class Issue11DocumentTests
         page.RunCommand("sendRecentRemove", SelfLink(program, Doc(program, "Budget")), "recents");
         MacProgram.WaitUntil(() => !InRecents(program, Doc(program, "Budget")), "the item is removed locally");
         MacProgram.WaitUntil(() => { lock (program.State.Sync) return alice.Recents.All(r => r.DocId != Doc(program, "Budget").Id); }, "the item is removed on the server");
+    }
+
+    [Fact]
+    public async Task Saving_an_opened_document_uploads_a_new_version()
+    {
+        var (program, page) = await StartAsync();
+        await using var _ = program;
+        var doc = Doc(program, "Project Plan");
+        var path = OpenForEdit(program, page, doc);
+
+        File.WriteAllText(path, "Project Plan\n\nRevised.\n");
+
+        MacProgram.WaitUntil(() => PageCalled("uploadVersionSucceeded", SelfLink(program, doc)), "the page hears of the upload");
+        Assert.Equal(2, doc.Current!.N);
+        Assert.Equal("Project Plan\n\nRevised.\n", System.Text.Encoding.UTF8.GetString(doc.Current.Bytes));
+    }
+
+    [Fact]
+    public async Task Saving_a_document_another_user_has_locked_meanwhile_reports_the_conflict_and_uploads_nothing()
+    {
+        var (program, page) = await StartAsync();
+        await using var _ = program;
+        var doc = Doc(program, "Budget");
+        var path = OpenForEdit(program, page, doc);
+        lock (program.State.Sync)
+            doc.Lock = new DocLock { UserId = 67890, Date = StubState.Now() };
+
+        File.AppendAllText(path, "Extra,1\n");
+
+        MacProgram.WaitUntil(() => Notified("Someone else is editing Budget.csv"), "the conflict is reported");
+        MacProgram.WaitUntil(() => !MacProgram.Resolve<ILocalEventStore>().HasUnprocessedLocalEvents(), "the save is no longer pending");
+        Assert.Equal(1, doc.Current!.N);
+    }
+
+    [Fact]
+    public async Task Saving_a_document_whose_edit_permission_is_lost_during_the_upload_reports_it_and_abandons_the_upload()
+    {
+        var (program, page) = await StartAsync();
+        await using var _ = program;
+        var doc = Doc(program, "Requirements");
+        var path = OpenForEdit(program, page, doc);
+        lock (program.State.Sync)
+            program.State.Faults.Add(new Fault { Route = "/api/uploads/*", Method = "POST", Status = 403 });
+
+        File.AppendAllText(path, "- one more\n");
+
+        MacProgram.WaitUntil(() => Notified("You no longer have permission to edit Requirements.md"), "the lost permission is reported");
+        MacProgram.WaitUntil(() => { lock (program.State.Sync) return program.State.Uploads.Count == 0; }, "the started upload is deleted");
+        Assert.Equal(1, doc.Current!.N);
     }
 }
