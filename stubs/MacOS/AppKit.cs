@@ -538,12 +538,15 @@ namespace AppKit
         }
     }
 
-    // Nobody can choose a file here: RunModal returns at once as if the panel was cancelled (0), with no URL.
+    // Nobody can choose a file here: RunModal returns at once as if the panel was cancelled (0), with no URL,
+    // unless NextChoice names the file to be chosen by the next panel (then OK (1), with that file's URL).
     public class NSOpenPanel : NSObject
     {
         private NSOpenPanel() { }
 
         public static NSOpenPanel OpenPanel => new NSOpenPanel();
+
+        public static string NextChoice { get; set; }
 
         public bool CanChooseFiles { get; set; } = true;
         public bool CanChooseDirectories { get; set; }
@@ -552,8 +555,10 @@ namespace AppKit
 
         public nint RunModal()
         {
-            Url = null;
-            return 0; // NSModalResponseCancel
+            var choice = NextChoice;
+            NextChoice = null;
+            Url = choice == null ? null : NSUrl.FromFilename(choice);
+            return choice == null ? 0 : 1; // NSModalResponseCancel or NSModalResponseOK
         }
     }
 

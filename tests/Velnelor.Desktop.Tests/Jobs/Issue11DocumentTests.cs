@@ -1,3 +1,5 @@
+using System.Text;
+using System.Text.Json;
 using AppKit;
 using Foundation;
 using Velnelor.Desktop.Core.Adapters;
@@ -43,6 +45,17 @@ public class Issue11DocumentTests
         page.RunCommand("openEdit", SelfLink(program, doc), "recents");
         MacProgram.WaitUntil(() => OpenedFile(doc) != null && doc.Views == 1, "the document is opened");
         return OpenedFile(doc)!;
+    }
+
+    /// <summary>What the page does once it has been shown a file to upload and the user picks the folder.</summary>
+    private static void UploadToRootFolder(MacProgram program, IJavascriptAdaptor page, string path)
+    {
+        var name = Path.GetFileNameWithoutExtension(path);
+        MacProgram.WaitUntil(() => PageCalled("showVelnelorBrowse", JsonSerializer.Serialize(name)), "the page is asked where to upload the file");
+        var apollo = program.State.Workspaces.Values.First(w => w.Title == "Project Apollo");
+        var folder = JsonDocument.Parse(page.GetFolderContents($"{program.BaseUrl}/api/workspaces/{apollo.Id}/folders/root"));
+        var upload = new { createDocumentLink = folder.RootElement.GetProperty("createDocumentUri").GetString(), filePath = path, title = name, extension = Path.GetExtension(path) };
+        page.RunCommand("uploadDocument", JsonSerializer.Serialize(upload), "workspace");
     }
 
     private static bool Notified(string body) => UNUserNotificationCenter.Current.Requests.Any(r => r.Content.Body == body);
@@ -200,5 +213,45 @@ public class Issue11DocumentTests
         MacProgram.WaitUntil(() => Notified("You no longer have permission to edit Requirements.md"), "the lost permission is reported");
         MacProgram.WaitUntil(() => { lock (program.State.Sync) return program.State.Uploads.Count == 0; }, "the started upload is deleted");
         Assert.Equal(1, doc.Current!.N);
+    }
+
+    [Fact]
+    public async Task A_dropped_file_uploaded_to_a_folder_becomes_a_new_document_there()
+    {
+        var (program, page) = await StartAsync();
+        await using var _ = program;
+        var path = Path.Combine(program.DataHome, "Minutes.txt");
+        File.WriteAllText(path, "Minutes of the kick-off\n");
+        var pasteboard = NSPasteboard.CreateWithUniqueName();
+        var item = new NSPasteboardItem();
+        item.SetStringForType(NSUrl.FromFilename(path).AbsoluteString, "public.file-url");
+        pasteboard.WriteObjects([item]);
+
+        Assert.True(MacProgram.WebView.PerformDragOperation(new NSDraggingInfo(pasteboard)));
+        UploadToRootFolder(program, page, path);
+
+        MacProgram.WaitUntil(() => program.State.Docs.Values.Any(d => d.Title == "Minutes" && !d.Pending), "the document is created");
+        var doc = Doc(program, "Minutes");
+        Assert.Equal(program.State.Workspaces[doc.WsId].RootFolderId, doc.FolderId);
+        Assert.Equal("Minutes of the kick-off\n", Encoding.UTF8.GetString(doc.Current!.Bytes));
+        MacProgram.WaitUntil(() => InRecents(program, doc), "the new document is listed");
+    }
+
+    [Fact]
+    public async Task A_chosen_file_whose_name_exists_in_the_folder_becomes_a_new_version_of_that_document()
+    {
+        var (program, page) = await StartAsync();
+        await using var _ = program;
+        var path = Path.Combine(Directory.CreateDirectory(Path.Combine(program.DataHome, "upload")).FullName, "Project Plan.txt");
+        File.WriteAllText(path, "Project Plan\n\nFrom the desk.\n");
+        NSOpenPanel.NextChoice = path;
+
+        page.RunCommand("showUploadFileSelection", "", "workspace");
+        UploadToRootFolder(program, page, path);
+
+        var doc = Doc(program, "Project Plan");
+        MacProgram.WaitUntil(() => doc.Current!.N == 2, "the new version is uploaded");
+        Assert.Equal("Project Plan\n\nFrom the desk.\n", Encoding.UTF8.GetString(doc.Current!.Bytes));
+        Assert.Single(program.State.Docs.Values, d => d.Title == "Project Plan");
     }
 }

@@ -81,16 +81,19 @@ public sealed class MacProgram : IAsyncDisposable
 
     public static T Resolve<T>() where T : class => ModernDesktopContainer.ResolveInstance<T>();
 
-    /// <summary>The scripts the program has run in its page (the stand-in web view records them).</summary>
-    public static IReadOnlyList<string> PageScripts
+    /// <summary>The web view of the program's window.</summary>
+    public static WKWebView WebView
     {
         get
         {
             var controllerField = typeof(UIViewFacade).GetField("_uiWindowController", BindingFlags.NonPublic | BindingFlags.Instance)!;
             var windowController = (uiWindowController)controllerField.GetValue(Resolve<IUIView>())!;
-            return ((WKWebView)windowController.Window!.ContentView).EvaluatedScripts;
+            return (WKWebView)windowController.Window!.ContentView;
         }
     }
+
+    /// <summary>The scripts the program has run in its page (the stand-in web view records them).</summary>
+    public static IReadOnlyList<string> PageScripts => WebView.EvaluatedScripts;
 
     public static void WaitUntil(Func<bool> condition, string what, int seconds = 30)
     {
