@@ -1,6 +1,7 @@
 using System.Text;
 using System.Text.Json;
 using AppKit;
+using Microsoft.Extensions.DependencyInjection;
 using Foundation;
 using Velnelor.Desktop.Core.Adapters;
 using Velnelor.Desktop.Data;
@@ -16,12 +17,14 @@ namespace Velnelor.Desktop.Tests.Jobs;
 /// </summary>
 public class Issue11DocumentTests
 {
-    private static async Task<(MacProgram Program, IJavascriptAdaptor Page)> StartAsync(int userId = 12345, params string[] recents)
+    private static async Task<(MacProgram Program, IJavascriptAdaptor Page)> StartAsync(int userId = 12345, string[]? recents = null, string[]? offline = null)
     {
         var program = await MacProgram.StartAsync(userId, state =>
         {
-            foreach (var title in recents)
+            foreach (var title in recents ?? [])
                 state.Users[userId].Recents.Add(new RecentItem(state.NextId(), state.Docs.Values.First(d => d.Title == title).Id, StubState.Now()));
+            foreach (var title in offline ?? [])
+                state.Users[userId].Offline.Add(new OfflineItem(state.NextId(), state.Docs.Values.First(d => d.Title == title).Id));
         });
         var userStore = MacProgram.Resolve<IUserSettingStore>();
         MacProgram.WaitUntil(() => userStore.Get()?.RecentItemsLink != null, "the user is signed in");
@@ -32,6 +35,16 @@ public class Issue11DocumentTests
 
     private static bool InRecents(MacProgram program, Doc doc) =>
         MacProgram.Resolve<IRecentFileStore>().Get(new Uri(SelfLink(program, doc))) != null;
+
+    /// <summary>The content of the document's local copy, or null when there is none.</summary>
+    private static string? LocalCopy(MacProgram program, Doc doc)
+    {
+        var path = MacProgram.Resolve<IMetaDataStore>().GetLatestDesktopFileFor(new Uri(SelfLink(program, doc)))?.FilePath;
+        return path != null && File.Exists(path) ? File.ReadAllText(path) : null;
+    }
+
+    private static bool Offline(MacProgram program, Doc doc) =>
+        MacProgram.Resolve<IOfflineFileStore>().Get(new Uri(SelfLink(program, doc))) != null;
 
     private static Doc Doc(MacProgram program, string title) => program.State.Docs.Values.First(d => d.Title == title);
 
@@ -121,7 +134,7 @@ public class Issue11DocumentTests
     [Fact]
     public async Task SendLock_and_sendUnLock_lock_and_unlock_the_document()
     {
-        var (program, page) = await StartAsync(12345, "Requirements");
+        var (program, page) = await StartAsync(recents: ["Requirements"]);
         await using var _ = program;
         var doc = Doc(program, "Requirements");
         var selfLink = SelfLink(program, doc);
@@ -139,7 +152,7 @@ public class Issue11DocumentTests
     [Fact]
     public async Task Recents_refresh_at_sign_in_on_refreshRecentList_and_on_a_push_and_sendRecentRemove_removes_one()
     {
-        var (program, page) = await StartAsync(12345, "Budget");
+        var (program, page) = await StartAsync(recents: ["Budget"]);
         await using var _ = program;
         var alice = program.State.Users[12345];
         MacProgram.WaitUntil(() => InRecents(program, Doc(program, "Budget")), "the sign-in lists the recent item");
@@ -253,5 +266,76 @@ public class Issue11DocumentTests
         MacProgram.WaitUntil(() => doc.Current!.N == 2, "the new version is uploaded");
         Assert.Equal("Project Plan\n\nFrom the desk.\n", Encoding.UTF8.GetString(doc.Current!.Bytes));
         Assert.Single(program.State.Docs.Values, d => d.Title == "Project Plan");
+    }
+
+    [Fact]
+    public async Task SendOfflineAdd_keeps_a_current_copy_and_sendOfflineRemove_drops_it()
+    {
+        var (program, page) = await StartAsync(recents: ["Budget"]);
+        await using var _ = program;
+        var doc = Doc(program, "Budget");
+        var selfLink = SelfLink(program, doc);
+        MacProgram.WaitUntil(() => InRecents(program, doc), "the document is listed");
+
+        page.RunCommand("sendOfflineAdd", selfLink, "recents");
+        MacProgram.WaitUntil(() => Offline(program, doc) && LocalCopy(program, doc) == Encoding.UTF8.GetString(doc.Current!.Bytes), "the document is kept offline");
+        MacProgram.WaitUntil(() => PageCalled("bookmarkAdded", selfLink), "the page hears of the bookmark");
+
+        // Another user uploads a new version; the server pushes documentContentUploaded.
+        lock (program.State.Sync)
+        {
+            doc.Versions.Add(new DocVersion { N = 2, Bytes = Encoding.UTF8.GetBytes("item,amount\nBudget,999\n"), Created = StubState.Now(), UpdatedBy = 67890 });
+            doc.Updated = doc.Modified = StubState.Bump(doc.Modified);
+        }
+        program.Server.Services.GetRequiredService<Push>().Send("document", selfLink, "documentContentUploaded", selfLink);
+        MacProgram.WaitUntil(() => LocalCopy(program, doc) == "item,amount\nBudget,999\n", "the offline copy is brought up to date");
+
+        page.RunCommand("sendOfflineRemove", selfLink, "recents");
+        MacProgram.WaitUntil(() => PageCalled("bookmarkRemoved", selfLink), "the page hears of the removal");
+        Assert.False(Offline(program, doc));
+        Assert.Empty(program.State.Users[12345].Offline);
+    }
+
+    [Fact]
+    public async Task SendOfflineAdd_beyond_the_users_offline_limit_is_reported()
+    {
+        var output = Console.Out;
+        var console = new StringWriter();
+        Console.SetOut(console);
+        try
+        {
+            var (program, page) = await StartAsync(67890, recents: ["Budget"], offline: ["Project Plan", "Requirements", "API Outline"]);
+            await using var _ = program;
+            var doc = Doc(program, "Budget");
+            MacProgram.WaitUntil(() => InRecents(program, doc), "the document is listed");
+
+            page.RunCommand("sendOfflineAdd", SelfLink(program, doc), "recents");
+
+            MacProgram.WaitUntil(() => console.ToString().Contains("you can only bookmark up to"), "the limit is reported");
+            Assert.False(Offline(program, doc));
+            Assert.Equal(3, program.State.Users[67890].Offline.Count);
+        }
+        finally
+        {
+            Console.SetOut(output);
+        }
+    }
+
+    [Fact]
+    public async Task An_offline_document_deleted_on_the_server_is_removed_locally()
+    {
+        var (program, page) = await StartAsync(offline: ["Budget"]);
+        await using var _ = program;
+        var doc = Doc(program, "Budget");
+        MacProgram.WaitUntil(() => LocalCopy(program, doc) != null, "the offline document is downloaded at sign-in");
+
+        lock (program.State.Sync)
+        {
+            doc.Deleted = true;
+            program.State.Users[12345].OfflineModified = StubState.Bump(program.State.Users[12345].OfflineModified);
+        }
+        page.RunCommand("refreshBookmarks", "", "bookmarks");
+
+        MacProgram.WaitUntil(() => !Offline(program, doc) && LocalCopy(program, doc) == null, "the local copy is removed");
     }
 }
