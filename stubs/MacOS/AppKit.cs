@@ -515,7 +515,8 @@ namespace AppKit
         Critical = 2,
     }
 
-    // The alert is written to the console and RunModal returns at once, as if its first button was pressed.
+    // The alert is written to the console and recorded in Shown, and RunModal returns at once, as if its first
+    // button was pressed.
     public class NSAlert : NSObject
     {
         private readonly List<NSButton> _buttons = new();
@@ -531,9 +532,23 @@ namespace AppKit
             return button;
         }
 
+        private static readonly List<string> _shown = new();
+
+        // Each alert run, as "message: informative text".
+        public static IReadOnlyList<string> Shown
+        {
+            get
+            {
+                lock (_shown)
+                    return _shown.ToArray();
+            }
+        }
+
         public nint RunModal()
         {
             Console.WriteLine($"[NSAlert {AlertStyle}] {MessageText}: {InformativeText}");
+            lock (_shown)
+                _shown.Add($"{MessageText}: {InformativeText}");
             return 1000; // NSAlertFirstButtonReturn
         }
     }

@@ -50,14 +50,14 @@ public class Issue11DocumentTests
 
     private static string SelfLink(MacProgram program, Doc doc) => program.BaseUrl + "/api/documents/" + doc.Id;
 
-    private static string? OpenedFile(Doc doc) =>
-        NSWorkspace.OpenedUrls.Select(u => u.Path).LastOrDefault(p => p != null && Path.GetFileName(p) == doc.FileName);
+    private static string? OpenedFile(MacProgram program, Doc doc) =>
+        NSWorkspace.OpenedUrls.Select(u => u.Path).LastOrDefault(p => p != null && p.StartsWith(program.DataHome) && Path.GetFileName(p) == doc.FileName);
 
     private static string OpenForEdit(MacProgram program, IJavascriptAdaptor page, Doc doc)
     {
         page.RunCommand("openEdit", SelfLink(program, doc), "recents");
-        MacProgram.WaitUntil(() => OpenedFile(doc) != null && doc.Views == 1, "the document is opened");
-        return OpenedFile(doc)!;
+        MacProgram.WaitUntil(() => OpenedFile(program, doc) != null && doc.Views == 1, "the document is opened");
+        return OpenedFile(program, doc)!;
     }
 
     /// <summary>What the page does once it has been shown a file to upload and the user picks the folder.</summary>
@@ -87,7 +87,7 @@ public class Issue11DocumentTests
         page.RunCommand("openEdit", selfLink, "recents");
 
         MacProgram.WaitUntil(() => doc.Views == 1, "the view is registered");
-        var path = OpenedFile(doc);
+        var path = OpenedFile(program, doc);
         Assert.StartsWith(program.DataHome, path);
         Assert.Equal(doc.Current!.Bytes, File.ReadAllBytes(path!));
         Assert.False(new FileInfo(path!).IsReadOnly);
@@ -106,12 +106,12 @@ public class Issue11DocumentTests
 
         page.RunCommand("openEdit", selfLink, "recents");
 
-        MacProgram.WaitUntil(() => OpenedFile(doc) != null, "the document is opened");
-        Assert.True(new FileInfo(OpenedFile(doc)!).IsReadOnly);
+        MacProgram.WaitUntil(() => OpenedFile(program, doc) != null, "the document is opened");
+        Assert.True(new FileInfo(OpenedFile(program, doc)!).IsReadOnly);
         Assert.Equal(67890, doc.Lock?.UserId);
         MacProgram.WaitUntil(() => PageCalled("refreshOpen", selfLink), "the page hears of the open");
         Assert.Contains("Bob Sample", page.GetDocument(selfLink));
-        Assert.Contains(UNUserNotificationCenter.Current.Requests, r => r.Content.Title == "'Bob Sample' has locked this file");
+        MacProgram.WaitUntil(() => UNUserNotificationCenter.Current.Requests.Any(r => r.Content.Title == "'Bob Sample' has locked this file"), "the lock is reported");
     }
 
     [Fact]
@@ -125,8 +125,8 @@ public class Issue11DocumentTests
 
         program.AppDelegate.HandleGetUrl(link, null!);
 
-        MacProgram.WaitUntil(() => OpenedFile(doc) != null, "the document is opened");
-        Assert.True(new FileInfo(OpenedFile(doc)!).IsReadOnly);
+        MacProgram.WaitUntil(() => OpenedFile(program, doc) != null, "the document is opened");
+        Assert.True(new FileInfo(OpenedFile(program, doc)!).IsReadOnly);
         Assert.Null(doc.Lock);
         MacProgram.WaitUntil(() => doc.Views == 1, "the view is registered");
     }
@@ -299,26 +299,16 @@ public class Issue11DocumentTests
     [Fact]
     public async Task SendOfflineAdd_beyond_the_users_offline_limit_is_reported()
     {
-        var output = Console.Out;
-        var console = new StringWriter();
-        Console.SetOut(console);
-        try
-        {
-            var (program, page) = await StartAsync(67890, recents: ["Budget"], offline: ["Project Plan", "Requirements", "API Outline"]);
-            await using var _ = program;
-            var doc = Doc(program, "Budget");
-            MacProgram.WaitUntil(() => InRecents(program, doc), "the document is listed");
+        var (program, page) = await StartAsync(67890, recents: ["Budget"], offline: ["Project Plan", "Requirements", "API Outline"]);
+        await using var _ = program;
+        var doc = Doc(program, "Budget");
+        MacProgram.WaitUntil(() => InRecents(program, doc), "the document is listed");
 
-            page.RunCommand("sendOfflineAdd", SelfLink(program, doc), "recents");
+        page.RunCommand("sendOfflineAdd", SelfLink(program, doc), "recents");
 
-            MacProgram.WaitUntil(() => console.ToString().Contains("you can only bookmark up to"), "the limit is reported");
-            Assert.False(Offline(program, doc));
-            Assert.Equal(3, program.State.Users[67890].Offline.Count);
-        }
-        finally
-        {
-            Console.SetOut(output);
-        }
+        MacProgram.WaitUntil(() => NSAlert.Shown.Any(a => a.Contains("you can only bookmark up to")), "the limit is reported");
+        Assert.False(Offline(program, doc));
+        Assert.Equal(3, program.State.Users[67890].Offline.Count);
     }
 
     [Fact]
@@ -337,5 +327,48 @@ public class Issue11DocumentTests
         page.RunCommand("refreshBookmarks", "", "bookmarks");
 
         MacProgram.WaitUntil(() => !Offline(program, doc) && LocalCopy(program, doc) == null, "the local copy is removed");
+    }
+
+    [Fact]
+    public async Task OpenEditOffline_opens_the_offline_copy_for_editing()
+    {
+        var (program, page) = await StartAsync(offline: ["Budget"]);
+        await using var _ = program;
+        var doc = Doc(program, "Budget");
+        MacProgram.WaitUntil(() => LocalCopy(program, doc) != null, "the offline document is downloaded at sign-in");
+
+        page.RunCommand("openEditOffline", SelfLink(program, doc), "bookmarks");
+
+        MacProgram.WaitUntil(() => OpenedFile(program, doc) != null && doc.Views == 1, "the offline copy is opened");
+        MacProgram.WaitUntil(() => { lock (program.State.Sync) return program.State.Users[12345].Recents.Any(r => r.DocId == doc.Id); }, "the recent item is added");
+        Assert.Equal(MacProgram.Resolve<IMetaDataStore>().GetLatestDesktopFileFor(new Uri(SelfLink(program, doc))).FilePath, OpenedFile(program, doc));
+        Assert.False(new FileInfo(OpenedFile(program, doc)!).IsReadOnly);
+    }
+
+    [Fact]
+    public async Task OpenLocal_opens_the_local_file()
+    {
+        var (program, page) = await StartAsync();
+        await using var _ = program;
+        var path = Path.Combine(program.DataHome, "Notes on it.txt");
+        File.WriteAllText(path, "notes");
+
+        page.RunCommand("openLocal", Uri.EscapeDataString(path), "recents");
+
+        Assert.Contains(NSWorkspace.OpenedUrls, u => u.Path == path);
+    }
+
+    [Fact]
+    public async Task Opening_a_document_deleted_on_the_server_reports_it_and_opens_nothing()
+    {
+        var (program, page) = await StartAsync();
+        await using var _ = program;
+        var doc = Doc(program, "Old Plan");
+
+        page.RunCommand("openRead", SelfLink(program, doc), "recents");
+
+        MacProgram.WaitUntil(() => PageCalled("deleteDocument", SelfLink(program, doc)), "the page drops the document");
+        Assert.True(Notified("File could not be downloaded, someone has deleted it"));
+        Assert.Null(OpenedFile(program, doc));
     }
 }

@@ -109,6 +109,18 @@ public sealed class MacProgram : IAsyncDisposable
         foreach (var (name, value) in _previousVariables)
             Environment.SetEnvironmentVariable(name, value);
         await Server.StopAsync();
-        Directory.Delete(DataHome, true);
+        // A command still running when the container is disposed may write one last file.
+        for (var attempt = 1; ; attempt++)
+        {
+            try
+            {
+                Directory.Delete(DataHome, true);
+                break;
+            }
+            catch (IOException) when (attempt < 20)
+            {
+                await Task.Delay(100);
+            }
+        }
     }
 }
