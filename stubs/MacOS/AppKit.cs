@@ -515,7 +515,8 @@ namespace AppKit
         Critical = 2,
     }
 
-    // The alert is written to the console and RunModal returns at once, as if its first button was pressed.
+    // The alert is written to the console and recorded in Shown, and RunModal returns at once, as if its first
+    // button was pressed.
     public class NSAlert : NSObject
     {
         private readonly List<NSButton> _buttons = new();
@@ -531,19 +532,36 @@ namespace AppKit
             return button;
         }
 
+        private static readonly List<string> _shown = new();
+
+        // Each alert run, as "message: informative text".
+        public static IReadOnlyList<string> Shown
+        {
+            get
+            {
+                lock (_shown)
+                    return _shown.ToArray();
+            }
+        }
+
         public nint RunModal()
         {
             Console.WriteLine($"[NSAlert {AlertStyle}] {MessageText}: {InformativeText}");
+            lock (_shown)
+                _shown.Add($"{MessageText}: {InformativeText}");
             return 1000; // NSAlertFirstButtonReturn
         }
     }
 
-    // Nobody can choose a file here: RunModal returns at once as if the panel was cancelled (0), with no URL.
+    // Nobody can choose a file here: RunModal returns at once as if the panel was cancelled (0), with no URL,
+    // unless NextChoice names the file to be chosen by the next panel (then OK (1), with that file's URL).
     public class NSOpenPanel : NSObject
     {
         private NSOpenPanel() { }
 
         public static NSOpenPanel OpenPanel => new NSOpenPanel();
+
+        public static string NextChoice { get; set; }
 
         public bool CanChooseFiles { get; set; } = true;
         public bool CanChooseDirectories { get; set; }
@@ -552,8 +570,10 @@ namespace AppKit
 
         public nint RunModal()
         {
-            Url = null;
-            return 0; // NSModalResponseCancel
+            var choice = NextChoice;
+            NextChoice = null;
+            Url = choice == null ? null : NSUrl.FromFilename(choice);
+            return choice == null ? 0 : 1; // NSModalResponseCancel or NSModalResponseOK
         }
     }
 

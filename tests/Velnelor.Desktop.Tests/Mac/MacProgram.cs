@@ -36,11 +36,13 @@ public sealed class MacProgram : IAsyncDisposable
 
     /// <summary>
     /// Starts the program; with a user id, credentials of that user are stored first, as an
-    /// earlier run leaves them, so the session signs in at start.
+    /// earlier run leaves them, so the session signs in at start. The seed, if any, changes the
+    /// server's state before the program starts.
     /// </summary>
-    public static async Task<MacProgram> StartAsync(int? signedInUserId = 12345)
+    public static async Task<MacProgram> StartAsync(int? signedInUserId = 12345, Action<StubState>? seed = null)
     {
         var server = await StubServerHost.StartAsync();
+        seed?.Invoke(server.State());
         var baseUrl = server.BaseUrl();
         var dataHome = Directory.CreateTempSubdirectory().FullName;
         var variables = new Dictionary<string, string>
@@ -88,6 +90,9 @@ public sealed class MacProgram : IAsyncDisposable
         (WKWebView)((uiWindowController)typeof(UIViewFacade).GetField("_uiWindowController", BindingFlags.NonPublic | BindingFlags.Instance)!
             .GetValue(Resolve<IUIView>())).Window.ContentView;
 
+    /// <summary>The scripts the program has run in its page.</summary>
+    public static IReadOnlyList<string> PageScripts => Page.EvaluatedScripts;
+
     public static void WaitUntil(Func<bool> condition, string what, int seconds = 30)
     {
         Assert.True(SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(seconds)), "Timed out waiting until " + what);
@@ -102,6 +107,18 @@ public sealed class MacProgram : IAsyncDisposable
         foreach (var (name, value) in _previousVariables)
             Environment.SetEnvironmentVariable(name, value);
         await Server.StopAsync();
-        Directory.Delete(DataHome, true);
+        // A command still running when the container is disposed may write one last file.
+        for (var attempt = 1; ; attempt++)
+        {
+            try
+            {
+                Directory.Delete(DataHome, true);
+                break;
+            }
+            catch (IOException) when (attempt < 20)
+            {
+                await Task.Delay(100);
+            }
+        }
     }
 }
