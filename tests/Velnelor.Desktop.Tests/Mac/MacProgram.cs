@@ -55,6 +55,8 @@ public sealed class MacProgram : IAsyncDisposable
             ["VELNELOR_Velnelor__Api__WebHomeUri"] = baseUrl + "/home",
             ["VELNELOR_Velnelor__AutoUpdate__Location"] = baseUrl + "/updates/",
             ["VELNELOR_Velnelor__Analytics__Host"] = baseUrl + "/analytics/v1",
+            // The opener waits this long before opening a file; the tests need no wait.
+            ["VELNELOR_Velnelor__Application__PreOpenDelayMs"] = "1",
         };
         var previous = variables.Keys.ToDictionary(k => k, Environment.GetEnvironmentVariable);
         foreach (var (name, value) in variables)
