@@ -51,11 +51,11 @@ namespace Velnelor.Desktop.Data
             // status and request time.
             if(Contains(velnelorUri.ToString()))
             {
-                _log.LogInformation(string.Format("File already downloading: " + velnelorUri.AbsoluteUri(), null));
+                _log.LogInformation("File already downloading: " + velnelorUri.AbsoluteUri());
                 return;
             }
 
-            _log.LogInformation(string.Format("Adding file to FileQueue: " + velnelorUri.AbsoluteUri(), null));
+            _log.LogInformation("Adding file to FileQueue: " + velnelorUri.AbsoluteUri());
 
             // InsertIfNotExists repeats the SelfLink check, so a duplicate added between the check
             // and the insert still does not give a second row.
@@ -70,7 +70,7 @@ namespace Velnelor.Desktop.Data
         public void Enqueue(string velnelorSchemeUri, long unixTimestamp)
         {
             var velnelorUri = new VelnelorUri(_apiHost, velnelorSchemeUri);
-            _log.LogInformation(string.Format("Adding file to FileQueue: " + velnelorUri.AbsoluteUri(), null));
+            _log.LogInformation("Adding file to FileQueue: " + velnelorUri.AbsoluteUri());
 
             var documentToQueue = new VelnelorDocumentToDownload(velnelorUri.ToString(), velnelorUri.IsReadOnly, unixTimestamp, velnelorUri.IsNotDownloadAndOpen);
 

@@ -132,9 +132,10 @@ public class StubState
             ["VersionWindows"] = "0.0.0.1", ["VersionMac"] = "0.0.0.1",
             ["InstallerWin32Msi"] = "VelnelorDesktop-0.0.0.1-x86.msi", ["InstallerWin64Msi"] = "VelnelorDesktop-0.0.0.1-x64.msi",
             ["InstallerWinExe"] = "VelnelorDesktop-0.0.0.1.exe", ["InstallerOSX"] = "VelnelorDesktop-0.0.0.1.pkg", ["CmdArgs"] = "",
-            ["JitterForPushReconnect"] = new JsonArray(0, 5000, 15000, 30000),
-            ["JitterForApiSaturation"] = new JsonArray(1000, 3000, 5000),
-            ["JitterForMetaDataUpdate"] = new JsonArray(0, 500, 1500)
+            // Six ascending bounds each (ms), as the client's delay generator takes them; short, for tests.
+            ["JitterForPushReconnect"] = new JsonArray(100, 200, 300, 500, 1000, 2000),
+            ["JitterForApiSaturation"] = new JsonArray(100, 200, 300, 500, 1000, 2000),
+            ["JitterForMetaDataUpdate"] = new JsonArray(10, 20, 50, 100, 200, 300)
         };
         return s;
     }

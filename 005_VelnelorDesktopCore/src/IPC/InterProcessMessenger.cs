@@ -185,6 +185,11 @@ namespace Velnelor.Desktop.Core.IPC
             {
                 _log.LogException(ex);
             }
+            // Off Windows the pipe is a socket: a wait ended by Dispose throws this.
+            catch (System.Net.Sockets.SocketException ex)
+            {
+                _log.LogException(ex);
+            }
         }
 
         private bool IsListening()

@@ -30,7 +30,8 @@ namespace Velnelor.Desktop.Core.LoggingAndIoC
             var section = configuration.GetSection(sectionName);
             var filePath = section["Path"] ?? path;
             var minimumLevel = Enum.TryParse<LogLevel>(section["LogLevel"], out var level) ? level : LogLevel.Trace;
-            builder.Services.AddSingleton<ILoggerProvider>(new VelnelorFileLoggerProvider(filePath, minimumLevel));
+            // Made by the container, so disposing the container disposes it.
+            builder.Services.AddSingleton<ILoggerProvider>(_ => new VelnelorFileLoggerProvider(filePath, minimumLevel));
             return builder;
         }
     }
@@ -40,6 +41,7 @@ namespace Velnelor.Desktop.Core.LoggingAndIoC
         private readonly object _lock = new object();
         private readonly string _filePath;
         private readonly LogLevel _minimumLevel;
+        private bool _disposed;
 
         public VelnelorFileLoggerProvider(string filePath, LogLevel minimumLevel)
         {
@@ -49,14 +51,25 @@ namespace Velnelor.Desktop.Core.LoggingAndIoC
 
         public ILogger CreateLogger(string categoryName) => new FileLogger(this, categoryName);
 
+        /// <summary>
+        /// Loggers still held by work under way when the program quits then write nothing.
+        /// </summary>
         public void Dispose()
         {
+            lock (_lock)
+            {
+                _disposed = true;
+            }
         }
 
         private void Write(string line)
         {
             lock (_lock)
             {
+                if (_disposed)
+                {
+                    return;
+                }
                 try
                 {
                     Directory.CreateDirectory(Path.GetDirectoryName(_filePath)!);

@@ -61,7 +61,7 @@ namespace Velnelor.Desktop.Data.Entities
         public string FileName { get; set; }
 
         [MaxLength(255)]
-        public string FolderPath { get; internal set; }
+        public string FolderPath { get; set; }
 
         /// <summary>
         /// A unique index, so two rows can never point at the same local path.

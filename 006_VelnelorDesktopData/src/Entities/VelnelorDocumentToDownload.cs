@@ -29,9 +29,10 @@ namespace Velnelor.Desktop.Data.Entities
         public string SelfLink { get; set; }
 
         /// <summary>
-        /// Set only through the constructor, so changing the mode means a new entry.
+        /// Set through the constructor; the setter is public so that the store keeps it as a
+        /// column.
         /// </summary>
-        public bool ReadOnly { get; private set; }
+        public bool ReadOnly { get; set; }
 
         public VelnelorDocumentToDownloadStatus DownloadStatus { get; set; }
 

@@ -1,12 +1,15 @@
 using AppKit;
 using Foundation;
+using System.Reflection;
 using Microsoft.AspNetCore.Builder;
 using Velnelor.Desktop.Common.Abstractions;
 using Velnelor.Desktop.Core.Abstractions;
 using Velnelor.Desktop.Core.LoggingAndIoC;
 using Velnelor.Desktop.Core.UI;
+using Velnelor.Desktop.Mac.UI;
 using Velnelor.Desktop.MacUI;
 using Velnelor.StubServer;
+using WebKit;
 
 namespace Velnelor.Desktop.Tests.Mac;
 
@@ -33,11 +36,13 @@ public sealed class MacProgram : IAsyncDisposable
 
     /// <summary>
     /// Starts the program; with a user id, credentials of that user are stored first, as an
-    /// earlier run leaves them, so the session signs in at start.
+    /// earlier run leaves them, so the session signs in at start. Settings are further VELNELOR_
+    /// variables (e.g. Velnelor__Timers__IntervalSlow), set for the program's run; a server state is
+    /// the stub server's state to start from.
     /// </summary>
-    public static async Task<MacProgram> StartAsync(int? signedInUserId = 12345)
+    public static async Task<MacProgram> StartAsync(int? signedInUserId = 12345, IDictionary<string, string>? settings = null, StubState? serverState = null)
     {
-        var server = await StubServerHost.StartAsync();
+        var server = await StubServerHost.StartAsync(state: serverState);
         var baseUrl = server.BaseUrl();
         var dataHome = Directory.CreateTempSubdirectory().FullName;
         var variables = new Dictionary<string, string>
@@ -50,6 +55,8 @@ public sealed class MacProgram : IAsyncDisposable
             ["VELNELOR_Velnelor__AutoUpdate__Location"] = baseUrl + "/updates/",
             ["VELNELOR_Velnelor__Analytics__Host"] = baseUrl + "/analytics/v1",
         };
+        foreach (var (name, value) in settings ?? new Dictionary<string, string>())
+            variables["VELNELOR_" + name] = value;
         var previous = variables.Keys.ToDictionary(k => k, Environment.GetEnvironmentVariable);
         foreach (var (name, value) in variables)
             Environment.SetEnvironmentVariable(name, value);
@@ -76,6 +83,17 @@ public sealed class MacProgram : IAsyncDisposable
 
     public static T Resolve<T>() where T : class => ModernDesktopContainer.ResolveInstance<T>();
 
+    /// <summary>The scripts the program has run in its page (the stand-in web view records them).</summary>
+    public static IReadOnlyList<string> PageScripts
+    {
+        get
+        {
+            var controllerField = typeof(UIViewFacade).GetField("_uiWindowController", BindingFlags.NonPublic | BindingFlags.Instance)!;
+            var windowController = (uiWindowController)controllerField.GetValue(Resolve<IUIView>())!;
+            return ((WKWebView)windowController.Window!.ContentView).EvaluatedScripts;
+        }
+    }
+
     public static void WaitUntil(Func<bool> condition, string what, int seconds = 30)
     {
         Assert.True(SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(seconds)), "Timed out waiting until " + what);
@@ -90,6 +108,18 @@ public sealed class MacProgram : IAsyncDisposable
         foreach (var (name, value) in _previousVariables)
             Environment.SetEnvironmentVariable(name, value);
         await Server.StopAsync();
-        Directory.Delete(DataHome, true);
+        // A timer tick under way when the program quits may still write to its files for a moment.
+        WaitUntil(() =>
+        {
+            try
+            {
+                Directory.Delete(DataHome, true);
+                return true;
+            }
+            catch (IOException)
+            {
+                return false;
+            }
+        }, "the program's files are removed");
     }
 }

@@ -31,6 +31,7 @@ public class MacApplicationSession : ApplicationSession, IApplicationSession
     private readonly Velnelor.Desktop.MacUI.AppDelegate _appDelegate;
     private readonly IAutoUpdater _autoUpdater;
     private readonly IStoreOptions _optionsStore;
+    private readonly IVersionProvider _versionProvider;
     private readonly ILogger _log = VelnelorDesktopLogger.GetALog<MacApplicationSession>();
     private readonly IAutoStartUpUpdater _autoStartUpUpdater = ModernDesktopContainer.ResolveInstance<IAutoStartUpUpdater>();
 
@@ -39,7 +40,7 @@ public class MacApplicationSession : ApplicationSession, IApplicationSession
         _autoUpdater = autoUpdater;
         _appDelegate = appDelegate;
         _optionsStore = optionsStore;
-  
+        _versionProvider = versionProvider;
     }
 
     public override void Start()
@@ -84,7 +85,7 @@ public class MacApplicationSession : ApplicationSession, IApplicationSession
          Task.Run(() =>
         {
             _autoUpdater.PerformUpdateIfNeeded();
-            _autoUpdater.DownloadUpgradeIfAvailable(null, true);
+            _autoUpdater.DownloadUpgradeIfAvailable(new Version(_versionProvider.ApplicationFileVersion), true);
             _autoUpdater.DownloadMissingPackage();
         });
     }
