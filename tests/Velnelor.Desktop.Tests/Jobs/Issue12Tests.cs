@@ -1,20 +1,30 @@
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Reflection;
+using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using AppKit;
+using Microsoft.AspNetCore.SignalR;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using Velnelor.Desktop.Common.Configuration;
 using Velnelor.Desktop.Common.Logging;
 using Velnelor.Desktop.Common.Messaging;
 using Velnelor.Desktop.Core.Abstractions.Common;
 using Velnelor.Desktop.Core.Adapters;
 using Velnelor.Desktop.Core.AutoUpdate;
+using Velnelor.Desktop.Core.Health;
 using Velnelor.Desktop.Core.IPC;
+using Velnelor.Desktop.Core.Memory;
+using Velnelor.Desktop.Core.Performance;
+using Velnelor.Desktop.Core.Push;
+using Velnelor.Desktop.Core.Push.Models;
 using Velnelor.Desktop.Core.Settings;
+using Velnelor.Desktop.Core.Startup;
 using Velnelor.Desktop.Core.TinyMessages.UIEvent;
 using Velnelor.Desktop.Data;
+using Velnelor.Desktop.Data.Entities;
 using Velnelor.Desktop.Tests.Mac;
 using Velnelor.StubServer;
 
@@ -112,10 +122,11 @@ public class Issue12Tests
     [Fact]
     public async Task A_newer_version_in_the_manifest_is_downloaded_announced_and_installed()
     {
-        var serverState = StubState.Seed();
-        serverState.Manifest["VersionMac"] = "9.9.9.9";
-        serverState.Manifest["InstallerOSX"] = "VelnelorDesktop-9.9.9.9.pkg";
-        await using var program = await MacProgram.StartAsync(12345, new Dictionary<string, string> { ["Velnelor__Features__AutoUpdateEnabled"] = "true" }, serverState);
+        await using var program = await MacProgram.StartAsync(12345, state =>
+        {
+            state.Manifest["VersionMac"] = "9.9.9.9";
+            state.Manifest["InstallerOSX"] = "VelnelorDesktop-9.9.9.9.pkg";
+        }, new Dictionary<string, string> { ["Velnelor__Features__AutoUpdateEnabled"] = "true" });
         MacProgram.Resolve<IJavascriptAdaptor>().PageReady();
 
         WaitForPageCall(0, "updateAvailable");
@@ -191,7 +202,7 @@ public class Issue12Tests
     [Fact]
     public async Task Recorded_events_are_sent_decorated_in_batches_when_analytics_are_on()
     {
-        await using var program = await MacProgram.StartAsync(12345, new Dictionary<string, string>
+        await using var program = await MacProgram.StartAsync(12345, null, new Dictionary<string, string>
         {
             ["Velnelor__Features__AnalyticsEnabled"] = "true",
             ["Velnelor__Timers__IntervalSlow"] = "500",
@@ -217,7 +228,7 @@ public class Issue12Tests
     [Fact]
     public async Task The_timers_ping_reconnect_push_and_clean_up_on_their_schedules()
     {
-        await using var program = await MacProgram.StartAsync(12345, new Dictionary<string, string>
+        await using var program = await MacProgram.StartAsync(12345, null, new Dictionary<string, string>
         {
             ["Velnelor__Timers__IntervalFast"] = "200",
             ["Velnelor__Timers__IntervalSlow"] = "500",
@@ -244,5 +255,65 @@ public class Issue12Tests
         var stray = Directory.CreateDirectory(Path.Combine(program.DataHome, "Velnelor", "Velnelor", "Files", "stray")).FullName;
         File.WriteAllText(Path.Combine(stray, "Old.txt"), "old");
         MacProgram.WaitUntil(() => !Directory.Exists(stray), "the stray content is removed");
+    }
+
+    [Fact]
+    public async Task A_copy_changed_while_the_program_was_closed_is_uploaded_at_the_next_start()
+    {
+        await using var program = await MacProgram.StartAsync(12345, null, new Dictionary<string, string> { ["Velnelor__Application__PreOpenDelayMs"] = "0" });
+        var plan = DocumentUrl(program, "Project Plan");
+        MacProgram.Resolve<IJavascriptAdaptor>().RunCommand("openEdit", plan, "recent");
+        MacProgram.WaitUntil(() => !string.IsNullOrEmpty(MacProgram.Resolve<IMetaDataStoreReader>().GetLatestDesktopFileFor(new Uri(plan))?.ContentHash), "the opened copy is recorded");
+        var copy = MacProgram.Resolve<IMetaDataStoreReader>().GetLatestDesktopFileFor(new Uri(plan)).FilePath;
+
+        program.Restart(() => File.WriteAllText(copy, "Edited while closed"));
+
+        string Current()
+        {
+            lock (program.State.Sync)
+                return Encoding.UTF8.GetString(program.State.Docs.Values.Single(d => d.Title == "Project Plan").Current!.Bytes);
+        }
+        MacProgram.WaitUntil(() => Current() == "Edited while closed", "the change is uploaded");
+    }
+
+    /// <summary>
+    /// Nothing in the program starts the health checks: their starter, Phase3StartupService, is a
+    /// hosted service and the program has no host. Started as a host would, they run at once.
+    /// </summary>
+    [Fact]
+    public async Task The_health_checks_run_when_their_service_starts()
+    {
+        await using var program = await MacProgram.StartAsync();
+        var monitor = MacProgram.Resolve<IHealthMonitor>();
+        var service = new Phase3StartupService(MacProgram.Resolve<ILogger<Phase3StartupService>>(), monitor,
+            MacProgram.Resolve<IPerformanceMonitor>(), MacProgram.Resolve<IMemoryManager>());
+        await service.StartAsync(CancellationToken.None);
+        try
+        {
+            MacProgram.WaitUntil(() => monitor.GetHealthHistory(TimeSpan.FromMinutes(1)).Select(e => e.HealthCheckName).Distinct().Count() == 2, "the memory and disk checks have run");
+            Assert.DoesNotContain(monitor.GetHealthHistory(TimeSpan.FromMinutes(1)).ToList(), e => e.Status == HealthStatus.Unhealthy);
+        }
+        finally
+        {
+            await service.StopAsync(CancellationToken.None);
+        }
+    }
+
+    [Fact]
+    public async Task A_pushed_message_of_an_unknown_type_is_ignored_and_the_next_one_handled()
+    {
+        await using var program = await MacProgram.StartAsync();
+        MacProgram.Resolve<IJavascriptAdaptor>().PageReady();
+        var push = program.Server.Services.GetRequiredService<Push>();
+        MacProgram.WaitUntil(() => !push.Connections.IsEmpty, "push is connected");
+        var userUrl = program.BaseUrl + "/api/users/12345";
+        await program.Server.Services.GetRequiredService<IHubContext<PushHub>>().Clients.All.SendAsync("Receive",
+            new JsonObject { ["subscriptionType"] = "user", ["subscriptionId"] = userUrl, ["messageType"] = "RecentItemsChanged", ["objectId"] = userUrl }.ToJsonString());
+
+        using var alice = ClientAs(program, 12345);
+        var budget = DocumentUrl(program, "Budget");
+        (await alice.PostAsync(budget + "/viewed", null)).EnsureSuccessStatusCode();
+        WaitForPageCall(0, "recentAdded", budget);
+        Assert.True(push.Connections.Count == 1 && MacProgram.Resolve<IVelnelorApiPushFacade>().Status == VelnelorPushConnectionStatus.Connected);
     }
 }

@@ -36,13 +36,14 @@ public sealed class MacProgram : IAsyncDisposable
 
     /// <summary>
     /// Starts the program; with a user id, credentials of that user are stored first, as an
-    /// earlier run leaves them, so the session signs in at start. Settings are further VELNELOR_
-    /// variables (e.g. Velnelor__Timers__IntervalSlow), set for the program's run; a server state is
-    /// the stub server's state to start from.
+    /// earlier run leaves them, so the session signs in at start. The seed, if any, changes the
+    /// server's state before the program starts. Settings are further VELNELOR_ variables (e.g.
+    /// Velnelor__Timers__IntervalSlow), set for the program's run.
     /// </summary>
-    public static async Task<MacProgram> StartAsync(int? signedInUserId = 12345, IDictionary<string, string>? settings = null, StubState? serverState = null)
+    public static async Task<MacProgram> StartAsync(int? signedInUserId = 12345, Action<StubState>? seed = null, IDictionary<string, string>? settings = null)
     {
-        var server = await StubServerHost.StartAsync(state: serverState);
+        var server = await StubServerHost.StartAsync();
+        seed?.Invoke(server.State());
         var baseUrl = server.BaseUrl();
         var dataHome = Directory.CreateTempSubdirectory().FullName;
         var variables = new Dictionary<string, string>
@@ -83,43 +84,70 @@ public sealed class MacProgram : IAsyncDisposable
 
     public static T Resolve<T>() where T : class => ModernDesktopContainer.ResolveInstance<T>();
 
-    /// <summary>The scripts the program has run in its page (the stand-in web view records them).</summary>
-    public static IReadOnlyList<string> PageScripts
+    /// <summary>The web view of the program's window.</summary>
+    public static WKWebView WebView
     {
         get
         {
             var controllerField = typeof(UIViewFacade).GetField("_uiWindowController", BindingFlags.NonPublic | BindingFlags.Instance)!;
             var windowController = (uiWindowController)controllerField.GetValue(Resolve<IUIView>())!;
-            return ((WKWebView)windowController.Window!.ContentView).EvaluatedScripts;
+            return (WKWebView)windowController.Window!.ContentView;
         }
     }
+
+    /// <summary>The scripts the program has run in its page (the stand-in web view records them).</summary>
+    public static IReadOnlyList<string> PageScripts => WebView.EvaluatedScripts;
 
     public static void WaitUntil(Func<bool> condition, string what, int seconds = 30)
     {
         Assert.True(SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(seconds)), "Timed out waiting until " + what);
     }
 
-    public async ValueTask DisposeAsync()
+    /// <summary>
+    /// Quits the program and starts it again on the same server and files, as the user does; the
+    /// action runs while it is closed.
+    /// </summary>
+    public void Restart(Action whileClosed)
+    {
+        Quit();
+        try
+        {
+            whileClosed();
+        }
+        finally
+        {
+            var app = NSApplication.SharedApplication;
+            AppDelegate.WillFinishLaunching(NSNotification.FromName("NSApplicationWillFinishLaunchingNotification", app));
+            AppDelegate.DidFinishLaunching(NSNotification.FromName("NSApplicationDidFinishLaunchingNotification", app));
+        }
+    }
+
+    private static void Quit()
     {
         // What quitting does; the page-script thread is ended with the window.
         Resolve<IApplicationSession>().Stop();
         Resolve<IUIView>().Shutdown();
         ModernDesktopContainer.Dispose();
+    }
+
+    public async ValueTask DisposeAsync()
+    {
+        Quit();
         foreach (var (name, value) in _previousVariables)
             Environment.SetEnvironmentVariable(name, value);
         await Server.StopAsync();
-        // A timer tick under way when the program quits may still write to its files for a moment.
-        WaitUntil(() =>
+        // A command still running when the container is disposed may write one last file.
+        for (var attempt = 1; ; attempt++)
         {
             try
             {
                 Directory.Delete(DataHome, true);
-                return true;
+                break;
             }
-            catch (IOException)
+            catch (IOException) when (attempt < 20)
             {
-                return false;
+                await Task.Delay(100);
             }
-        }, "the program's files are removed");
+        }
     }
 }
