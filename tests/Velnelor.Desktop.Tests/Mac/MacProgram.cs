@@ -37,9 +37,10 @@ public sealed class MacProgram : IAsyncDisposable
     /// <summary>
     /// Starts the program; with a user id, credentials of that user are stored first, as an
     /// earlier run leaves them, so the session signs in at start. The seed, if any, changes the
-    /// server's state before the program starts.
+    /// server's state before the program starts. Settings are further VELNELOR_ variables (e.g.
+    /// Velnelor__Timers__IntervalSlow), set for the program's run.
     /// </summary>
-    public static async Task<MacProgram> StartAsync(int? signedInUserId = 12345, Action<StubState>? seed = null)
+    public static async Task<MacProgram> StartAsync(int? signedInUserId = 12345, Action<StubState>? seed = null, IDictionary<string, string>? settings = null)
     {
         var server = await StubServerHost.StartAsync();
         seed?.Invoke(server.State());
@@ -58,6 +59,8 @@ public sealed class MacProgram : IAsyncDisposable
             // The opener waits this long before opening a file; the tests need no wait.
             ["VELNELOR_Velnelor__Application__PreOpenDelayMs"] = "1",
         };
+        foreach (var (name, value) in settings ?? new Dictionary<string, string>())
+            variables["VELNELOR_" + name] = value;
         var previous = variables.Keys.ToDictionary(k => k, Environment.GetEnvironmentVariable);
         foreach (var (name, value) in variables)
             Environment.SetEnvironmentVariable(name, value);
@@ -100,12 +103,36 @@ public sealed class MacProgram : IAsyncDisposable
         Assert.True(SpinWait.SpinUntil(condition, TimeSpan.FromSeconds(seconds)), "Timed out waiting until " + what);
     }
 
-    public async ValueTask DisposeAsync()
+    /// <summary>
+    /// Quits the program and starts it again on the same server and files, as the user does; the
+    /// action runs while it is closed.
+    /// </summary>
+    public void Restart(Action whileClosed)
+    {
+        Quit();
+        try
+        {
+            whileClosed();
+        }
+        finally
+        {
+            var app = NSApplication.SharedApplication;
+            AppDelegate.WillFinishLaunching(NSNotification.FromName("NSApplicationWillFinishLaunchingNotification", app));
+            AppDelegate.DidFinishLaunching(NSNotification.FromName("NSApplicationDidFinishLaunchingNotification", app));
+        }
+    }
+
+    private static void Quit()
     {
         // What quitting does; the page-script thread is ended with the window.
         Resolve<IApplicationSession>().Stop();
         Resolve<IUIView>().Shutdown();
         ModernDesktopContainer.Dispose();
+    }
+
+    public async ValueTask DisposeAsync()
+    {
+        Quit();
         foreach (var (name, value) in _previousVariables)
             Environment.SetEnvironmentVariable(name, value);
         await Server.StopAsync();
