@@ -298,6 +298,8 @@ namespace Velnelor.Desktop.Core.LoggingAndIoC
             services.AddSingleton<Core.Performance.IPerformanceMonitor, Core.Performance.PerformanceMonitor>();
             services.AddSingleton<Core.Memory.IMemoryManager, Core.Memory.MemoryManager>();
             services.AddSingleton<Core.Health.IHealthMonitor, Core.Health.HealthMonitor>();
+            // Starts the performance, memory and health monitors; ApplicationSession runs it.
+            services.AddHostedService<Phase3StartupService>();
             services.AddSingleton<Core.Benchmarking.IBenchmarkSuite, Core.Benchmarking.VelnelorBenchmarkSuite>();
             
             RegisterCommandHandlers(services);

@@ -1,4 +1,6 @@
+using Microsoft.Extensions.Hosting;
 using Velnelor.Desktop.Common;
+using Velnelor.Desktop.Core.LoggingAndIoC;
 using Velnelor.Desktop.Common.Abstractions;
 using Velnelor.Desktop.Common.Messaging;
 using Velnelor.Desktop.Common.Logging;
@@ -120,6 +122,9 @@ namespace Velnelor.Desktop.Core.UI
 #endif
 
             Task.Run(() => _cleanupOnStart.PerformStartupCleanup());
+            // The program has no host, so the session starts and stops the hosted services.
+            foreach (var service in ModernDesktopContainer.ResolveInstance<IEnumerable<IHostedService>>())
+                Task.Run(() => service.StartAsync(CancellationToken.None));
 
             ShowMainView();
             _commandProcessor.StartCommandQueues();
@@ -167,6 +172,8 @@ namespace Velnelor.Desktop.Core.UI
                 _timedComponents.Dispose();
                 _commandProcessor.Dispose();
                 _interProcessMessenger.Dispose();
+                foreach (var service in ModernDesktopContainer.ResolveInstance<IEnumerable<IHostedService>>())
+                    service.StopAsync(CancellationToken.None).GetAwaiter().GetResult();
             }
             catch (Exception ex)
             {

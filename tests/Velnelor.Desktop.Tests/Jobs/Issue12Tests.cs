@@ -276,27 +276,14 @@ public class Issue12Tests
         MacProgram.WaitUntil(() => Current() == "Edited while closed", "the change is uploaded");
     }
 
-    /// <summary>
-    /// Nothing in the program starts the health checks: their starter, Phase3StartupService, is a
-    /// hosted service and the program has no host. Started as a host would, they run at once.
-    /// </summary>
     [Fact]
-    public async Task The_health_checks_run_when_their_service_starts()
+    public async Task The_health_checks_run_when_the_session_starts()
     {
         await using var program = await MacProgram.StartAsync();
         var monitor = MacProgram.Resolve<IHealthMonitor>();
-        var service = new Phase3StartupService(MacProgram.Resolve<ILogger<Phase3StartupService>>(), monitor,
-            MacProgram.Resolve<IPerformanceMonitor>(), MacProgram.Resolve<IMemoryManager>());
-        await service.StartAsync(CancellationToken.None);
-        try
-        {
-            MacProgram.WaitUntil(() => monitor.GetHealthHistory(TimeSpan.FromMinutes(1)).Select(e => e.HealthCheckName).Distinct().Count() == 2, "the memory and disk checks have run");
-            Assert.DoesNotContain(monitor.GetHealthHistory(TimeSpan.FromMinutes(1)).ToList(), e => e.Status == HealthStatus.Unhealthy);
-        }
-        finally
-        {
-            await service.StopAsync(CancellationToken.None);
-        }
+
+        MacProgram.WaitUntil(() => monitor.GetHealthHistory(TimeSpan.FromMinutes(1)).Select(e => e.HealthCheckName).Distinct().Count() == 2, "the memory and disk checks have run");
+        Assert.DoesNotContain(monitor.GetHealthHistory(TimeSpan.FromMinutes(1)).ToList(), e => e.Status == HealthStatus.Unhealthy);
     }
 
     [Fact]
