@@ -177,8 +177,9 @@ public class Issue12Tests
         int budget;
         lock (program.State.Sync)
             budget = program.State.Docs.Values.Single(d => d.Title == "Budget").Id;
+        var openedBefore = NSWorkspace.OpenedUrls.Count;
         secondInstance.Process(["velnelor://documents/" + budget]);
-        MacProgram.WaitUntil(() => NSWorkspace.OpenedUrls.Any(url => url.Path?.EndsWith("/Budget.csv") == true), "the document is opened");
+        MacProgram.WaitUntil(() => NSWorkspace.OpenedUrls.Skip(openedBefore).Any(url => url.Path?.EndsWith("/Budget.csv") == true), "the document is opened");
 
         // A file to upload: the page shows where to put it and the window comes back.
         var file = Path.Combine(program.DataHome, "Minutes.txt");
