@@ -95,6 +95,32 @@ namespace Velnelor.Desktop.Core.AutoUpdate
 			}
 		}
 
+		/// <summary>
+		/// The package downloaded for the stored manifest, when that manifest is newer than the
+		/// running version; null when there is none or its file is missing.
+		/// </summary>
+		protected string GetStagedPackageNewerThan(Version currentVersion)
+		{
+			var systemType = Configuration.GetOsType();
+			var manifest = _localManifestStore.Get();
+			if (manifest == null || new Version(manifest.GetVersionStringFor(systemType)) <= currentVersion)
+			{
+				return null;
+			}
+
+			// UpdatePackageDownloader stages the package as AutoUpdatePackageFileName plus the
+			// package's own extension.
+			var packagePath = Path.Combine(Configuration.AutoUpdateTempFolder,
+				Configuration.AutoUpdatePackageFileName + Path.GetExtension(manifest.GetPackageStringFor(systemType)));
+			if (!File.Exists(packagePath))
+			{
+				Log.LogWarning("An update is known but its package {Path} is missing", packagePath);
+				return null;
+			}
+
+			return packagePath;
+		}
+
 		public virtual void PerformUpdateIfNeeded()
 		{
 			throw new NotImplementedException("Please implement platform specific implementation");

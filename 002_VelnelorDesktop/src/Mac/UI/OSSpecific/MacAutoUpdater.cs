@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using AppKit;
 using Foundation;
 using Microsoft.Extensions.Logging;
@@ -18,30 +17,23 @@ namespace Velnelor.Desktop.Mac.UI.OSSpecific;
 /// </summary>
 public class MacAutoUpdater : AutoUpdaterBase
 {
-    private readonly IStoreLocalManifest _localManifestStore;
     private readonly IVersionProvider _versionProvider;
 
     public MacAutoUpdater(IUpdateManifestRetriever updateManifestRetriever, IUpdatePackageDownloader updatePackageDownloader, IMessageHub messageHub, IVelnelorDesktopLogger logger, IConfiguration configuration, IStoreLocalManifest localManifestStore, IVersionProvider versionProvider)
         : base(updateManifestRetriever, updatePackageDownloader, messageHub, logger, configuration, localManifestStore)
     {
-        _localManifestStore = localManifestStore;
         _versionProvider = versionProvider;
     }
 
     public override void PerformUpdateIfNeeded()
     {
-        var manifest = _localManifestStore.Get();
-        if (!Configuration.AutoUpdateEnabled || manifest == null)
+        if (!Configuration.AutoUpdateEnabled)
         {
             return;
         }
 
-        var systemType = Configuration.GetOsType();
-        // The downloader stages the package under the configured name with the package's extension.
-        var packagePath = Path.Combine(Configuration.AutoUpdateTempFolder,
-            Configuration.AutoUpdatePackageFileName + Path.GetExtension(manifest.GetPackageStringFor(systemType)));
-        if (!File.Exists(packagePath) ||
-            new Version(manifest.GetVersionStringFor(systemType)) <= new Version(_versionProvider.ApplicationFileVersion))
+        var packagePath = GetStagedPackageNewerThan(new Version(_versionProvider.ApplicationFileVersion));
+        if (packagePath == null)
         {
             return;
         }

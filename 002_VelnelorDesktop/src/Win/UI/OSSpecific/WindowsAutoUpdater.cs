@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.IO;
 using Microsoft.Extensions.Logging;
 using Velnelor.Desktop.Common;
 using Velnelor.Desktop.Common.Abstractions;
@@ -19,7 +18,6 @@ namespace Velnelor.Desktop.Win.UI.OSSpecific;
 /// </summary>
 public class WindowsAutoUpdater : AutoUpdaterBase
 {
-    private readonly IStoreLocalManifest _localManifestStore;
     private readonly IVersionProvider _versionProvider;
     private readonly ITerminator _terminator;
 
@@ -28,33 +26,21 @@ public class WindowsAutoUpdater : AutoUpdaterBase
         IVersionProvider versionProvider, ITerminator terminator)
         : base(updateManifestRetriever, updatePackageDownloader, messageHub, logger, configuration, localManifestStore)
     {
-        _localManifestStore = localManifestStore;
         _versionProvider = versionProvider;
         _terminator = terminator;
     }
 
     public override void PerformUpdateIfNeeded()
     {
-        var systemType = Configuration.GetOsType();
-        var storedVersion = _localManifestStore.StoredManifestVersionFor(systemType);
-        if (storedVersion == null || storedVersion <= new System.Version(_versionProvider.ApplicationFileVersion))
+        var packagePath = GetStagedPackageNewerThan(new System.Version(_versionProvider.ApplicationFileVersion));
+        if (packagePath == null)
         {
             return;
         }
 
-        // UpdatePackageDownloader stages the package as AutoUpdatePackageFileName plus the
-        // package's own extension.
-        var extension = Path.GetExtension(_localManifestStore.Get().GetPackageStringFor(systemType));
-        var packagePath = Path.Combine(Configuration.AutoUpdateTempFolder, Configuration.AutoUpdatePackageFileName + extension);
-        if (!File.Exists(packagePath))
-        {
-            Log.LogWarning("Update {Version} is known but its package {Path} is missing", storedVersion, packagePath);
-            return;
-        }
-
-        Log.LogInformation("Installing update {Version} from {Path}", storedVersion, packagePath);
+        Log.LogInformation("Installing update from {Path}", packagePath);
         var arguments = Configuration.ArgumentsStringForAutoUpdate();
-        Process.Start(systemType == OperatingSystemTypes.WinExe
+        Process.Start(Configuration.GetOsType() == OperatingSystemTypes.WinExe
             ? new ProcessStartInfo(packagePath, arguments)
             : new ProcessStartInfo("msiexec", $"/i \"{packagePath}\" {arguments}"));
         _terminator.Terminate();
