@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.Json;
-using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
@@ -12,7 +11,7 @@ namespace Velnelor.Desktop.Core.Configuration;
 /// <summary>
 /// Configuration provider over a JSON settings file. Nested objects load as colon-joined keys
 /// ("Velnelor:Api:Host") and array items by index ("Hosts:0"), as Microsoft.Extensions.Configuration
-/// reads the same file; saving turns the keys back into nested JSON.
+/// reads the same file. It only reads: a save is refused, as by the other read-only providers.
 /// </summary>
 public class JsonFileConfigurationProvider : IConfigurationProvider, IDisposable
 {
@@ -22,17 +21,13 @@ public class JsonFileConfigurationProvider : IConfigurationProvider, IDisposable
         AllowTrailingCommas = true
     };
 
-    private static readonly JsonSerializerOptions WriteOptions = new() { WriteIndented = true };
-
-    private static readonly JsonNodeOptions NodeOptions = new() { PropertyNameCaseInsensitive = true };
-
     private readonly ILogger<JsonFileConfigurationProvider> _logger;
     private readonly string _path;
     private readonly bool _watchForChanges;
     private readonly object _sync = new();
     private readonly SemaphoreSlim _fileLock = new(1, 1);
     /// <summary>
-    /// The data as last read or written; reloads compare against it to decide whether DataChanged
+    /// The data as last read; reloads compare against it to decide whether DataChanged
     /// fires, so repeated watcher events for one write raise it once.
     /// </summary>
     private Dictionary<string, string> _data = new(StringComparer.OrdinalIgnoreCase);
@@ -92,7 +87,7 @@ public class JsonFileConfigurationProvider : IConfigurationProvider, IDisposable
             if (_watchForChanges && _watcher == null)
             {
                 var directory = Path.GetDirectoryName(Path.GetFullPath(_path));
-                // A missing folder cannot be watched; the provider still loads and saves.
+                // A missing folder cannot be watched; the provider still loads.
                 if (directory != null && Directory.Exists(directory))
                 {
                     _watcher = new FileSystemWatcher(directory, Path.GetFileName(_path))
@@ -138,60 +133,10 @@ public class JsonFileConfigurationProvider : IConfigurationProvider, IDisposable
         }
     }
 
-    /// <summary>
-    /// Writes the given keys into the file, keeping keys not named in <paramref name="data"/>;
-    /// a null value removes its key. Values that were numbers or booleans in the file stay so
-    /// while they still parse as one; everything else is written as a string.
-    /// </summary>
-    public async Task SaveAsync(IDictionary<string, string> data, CancellationToken cancellationToken = default)
+    /// <inheritdoc />
+    public Task SaveAsync(IDictionary<string, string> data, CancellationToken cancellationToken = default)
     {
-        if (IsReadOnly)
-        {
-            throw new InvalidOperationException($"Configuration provider '{Name}' is read-only");
-        }
-
-        if (data == null)
-            throw new ArgumentNullException(nameof(data));
-
-        Dictionary<string, string> merged;
-        await _fileLock.WaitAsync(cancellationToken).ConfigureAwait(false);
-        try
-        {
-            var (current, literalKeys) = await ReadFileAsync(cancellationToken).ConfigureAwait(false);
-            merged = current;
-            foreach (var item in data)
-            {
-                if (string.IsNullOrEmpty(item.Key))
-                    continue;
-
-                if (item.Value == null)
-                    merged.Remove(item.Key);
-                else
-                    merged[item.Key] = item.Value;
-            }
-
-            var directory = Path.GetDirectoryName(Path.GetFullPath(_path));
-            if (!string.IsNullOrEmpty(directory))
-            {
-                Directory.CreateDirectory(directory);
-            }
-
-            var json = Unflatten(merged, literalKeys).ToJsonString(WriteOptions);
-            await File.WriteAllTextAsync(_path, json, cancellationToken).ConfigureAwait(false);
-        }
-        catch (Exception ex)
-        {
-            _logger.LogError(ex, "Error saving configuration file: {Path}", _path);
-            throw;
-        }
-        finally
-        {
-            _fileLock.Release();
-        }
-
-        _logger.LogDebug("Saved {KeyCount} keys to: {Path}", merged.Count, _path);
-        // The watcher also sees this write, but its reload finds the snapshot already equal.
-        UpdateSnapshot(merged);
+        throw new InvalidOperationException($"Configuration provider '{Name}' is read-only");
     }
 
     /// <inheritdoc />
@@ -224,7 +169,7 @@ public class JsonFileConfigurationProvider : IConfigurationProvider, IDisposable
         await _fileLock.WaitAsync(cancellationToken).ConfigureAwait(false);
         try
         {
-            (data, _) = await ReadFileAsync(cancellationToken).ConfigureAwait(false);
+            data = await ReadFileAsync(cancellationToken).ConfigureAwait(false);
         }
         finally
         {
@@ -256,20 +201,19 @@ public class JsonFileConfigurationProvider : IConfigurationProvider, IDisposable
     /// Reads and flattens the file. A missing or blank file is empty data; malformed JSON or a
     /// root that is not an object throws.
     /// </summary>
-    private async Task<(Dictionary<string, string> Data, HashSet<string> LiteralKeys)> ReadFileAsync(CancellationToken cancellationToken)
+    private async Task<Dictionary<string, string>> ReadFileAsync(CancellationToken cancellationToken)
     {
         var data = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
-        var literalKeys = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         if (!File.Exists(_path))
         {
-            return (data, literalKeys);
+            return data;
         }
 
         var json = await File.ReadAllTextAsync(_path, cancellationToken).ConfigureAwait(false);
         if (string.IsNullOrWhiteSpace(json))
         {
-            return (data, literalKeys);
+            return data;
         }
 
         using var document = JsonDocument.Parse(json, ReadOptions);
@@ -278,25 +222,25 @@ public class JsonFileConfigurationProvider : IConfigurationProvider, IDisposable
             throw new FormatException($"Configuration file '{_path}' must contain a JSON object");
         }
 
-        Flatten(document.RootElement, string.Empty, data, literalKeys);
-        return (data, literalKeys);
+        Flatten(document.RootElement, string.Empty, data);
+        return data;
     }
 
-    private static void Flatten(JsonElement element, string key, Dictionary<string, string> data, HashSet<string> literalKeys)
+    private static void Flatten(JsonElement element, string key, Dictionary<string, string> data)
     {
         switch (element.ValueKind)
         {
             case JsonValueKind.Object:
                 foreach (var property in element.EnumerateObject())
                 {
-                    Flatten(property.Value, key.Length == 0 ? property.Name : $"{key}:{property.Name}", data, literalKeys);
+                    Flatten(property.Value, key.Length == 0 ? property.Name : $"{key}:{property.Name}", data);
                 }
                 break;
             case JsonValueKind.Array:
                 var index = 0;
                 foreach (var item in element.EnumerateArray())
                 {
-                    Flatten(item, $"{key}:{Index(index)}", data, literalKeys);
+                    Flatten(item, $"{key}:{Index(index)}", data);
                     index++;
                 }
                 break;
@@ -306,7 +250,6 @@ public class JsonFileConfigurationProvider : IConfigurationProvider, IDisposable
                 // Text as Microsoft.Extensions.Configuration gives it: numbers as written,
                 // booleans as "True"/"False".
                 data[key] = element.ToString();
-                literalKeys.Add(key);
                 break;
             case JsonValueKind.Null:
                 data[key] = null;
@@ -314,96 +257,6 @@ public class JsonFileConfigurationProvider : IConfigurationProvider, IDisposable
             default:
                 data[key] = element.GetString();
                 break;
-        }
-    }
-
-    /// <summary>
-    /// Builds nested JSON from colon keys.
-    /// </summary>
-    private static JsonObject Unflatten(Dictionary<string, string> data, HashSet<string> literalKeys)
-    {
-        // Names match without case, as configuration keys do, so "Api:Host" and "api:Port" share
-        // one object.
-        var root = new JsonObject(NodeOptions);
-
-        // Keys keep the order they were read in. Where a key is both a leaf and a parent
-        // ("A" and "A:B"), the children win.
-        foreach (var item in data)
-        {
-            var parts = item.Key.Split(':');
-            var current = root;
-            for (var i = 0; i < parts.Length - 1; i++)
-            {
-                if (current[parts[i]] is not JsonObject child)
-                {
-                    child = new JsonObject(NodeOptions);
-                    current[parts[i]] = child;
-                }
-                current = child;
-            }
-
-            if (current[parts[^1]] is not JsonObject)
-            {
-                current[parts[^1]] = ToJsonValue(item.Key, item.Value, literalKeys);
-            }
-        }
-
-        RestoreArrays(root);
-        return root;
-    }
-
-    private static JsonNode? ToJsonValue(string key, string value, HashSet<string> literalKeys)
-    {
-        if (literalKeys.Contains(key))
-        {
-            if (bool.TryParse(value, out var flag))
-            {
-                return JsonValue.Create(flag);
-            }
-
-            try
-            {
-                var node = JsonNode.Parse(value);
-                if (node is JsonValue number && number.GetValueKind() == JsonValueKind.Number)
-                {
-                    return node;
-                }
-            }
-            catch (JsonException)
-            {
-                // Not a number any more: written as a string below.
-            }
-        }
-
-        return JsonValue.Create(value);
-    }
-
-    /// <summary>
-    /// Turns every nested object whose keys are exactly 0..n-1 back into an array; the root stays
-    /// an object.
-    /// </summary>
-    private static void RestoreArrays(JsonObject obj)
-    {
-        foreach (var name in obj.Select(p => p.Key).ToList())
-        {
-            if (obj[name] is not JsonObject child)
-                continue;
-
-            RestoreArrays(child);
-
-            var count = child.Count;
-            if (count == 0 || !Enumerable.Range(0, count).All(i => child.ContainsKey(Index(i))))
-                continue;
-
-            var array = new JsonArray();
-            for (var i = 0; i < count; i++)
-            {
-                var item = child[Index(i)];
-                // Detached first, since a node can only have one parent.
-                child.Remove(Index(i));
-                array.Add(item);
-            }
-            obj[name] = array;
         }
     }
 

@@ -1,4 +1,3 @@
-using System.Text.Json;
 using Microsoft.Extensions.Logging.Abstractions;
 using Velnelor.Desktop.Core.Configuration;
 
@@ -6,7 +5,7 @@ namespace Velnelor.Desktop.Tests.Core;
 
 /// <summary>
 /// Configuration providers layer and override: the JSON file provider reads nested settings as
-/// colon keys and writes them back, and the environment provider stacks appsettings.json, the
+/// colon keys and picks up a changed file, and the environment provider stacks appsettings.json, the
 /// environment file and the user file so that a later layer's value wins.
 /// </summary>
 public class ConfigurationProviderTests : IDisposable
@@ -24,15 +23,12 @@ public class ConfigurationProviderTests : IDisposable
         return path;
     }
 
-    private static JsonFileConfigurationProvider JsonProvider(string path, bool isReadOnly) =>
-        new(NullLogger<JsonFileConfigurationProvider>.Instance, path, "JsonFile", 100, watchForChanges: false, isReadOnly: isReadOnly);
-
     [Fact]
-    public async Task JsonFileProviderLoadsNestedKeysAndSavesThemBack()
+    public async Task JsonFileProviderLoadsNestedKeysAndReloadsChanges()
     {
         var path = Write("appsettings.json",
             """{ "Velnelor": { "Api": { "Host": "http://127.0.0.1:5080", "PingTimeoutMs": 3000 }, "Hosts": [ "a", "b" ] } }""");
-        var provider = JsonProvider(path, isReadOnly: false);
+        var provider = new JsonFileConfigurationProvider(NullLogger<JsonFileConfigurationProvider>.Instance, path, "JsonFile", 100, watchForChanges: false, isReadOnly: true);
         var changes = 0;
         provider.DataChanged += (_, _) => changes++;
 
@@ -42,34 +38,11 @@ public class ConfigurationProviderTests : IDisposable
         Assert.Equal("3000", loaded["Velnelor:Api:PingTimeoutMs"]);
         Assert.Equal("b", loaded["Velnelor:Hosts:1"]);
 
-        await provider.SaveAsync(new Dictionary<string, string>
-        {
-            ["Velnelor:Api:PingTimeoutMs"] = "5000",
-            ["Velnelor:Features:ShowDevTools"] = "true"
-        });
-        Assert.Equal(1, changes);
-
-        var reread = await JsonProvider(path, isReadOnly: true).LoadAsync();
-        Assert.Equal("5000", reread["Velnelor:Api:PingTimeoutMs"]);
-        Assert.Equal("true", reread["Velnelor:Features:ShowDevTools"]);
-        Assert.Equal("http://127.0.0.1:5080", reread["Velnelor:Api:Host"]);
-        Assert.Equal("a", reread["Velnelor:Hosts:0"]);
-
-        // The file stays nested JSON, with the number still a number and the array an array.
-        using (var file = JsonDocument.Parse(File.ReadAllText(path)))
-        {
-            var velnelor = file.RootElement.GetProperty("Velnelor");
-            Assert.Equal(5000, velnelor.GetProperty("Api").GetProperty("PingTimeoutMs").GetInt32());
-            Assert.Equal(JsonValueKind.Array, velnelor.GetProperty("Hosts").ValueKind);
-        }
-
         // A change made outside the provider is picked up on reload and reported once.
         Write("appsettings.json", """{ "Velnelor": { "Api": { "Host": "http://127.0.0.1:5081" } } }""");
         await provider.ReloadAsync();
-        Assert.Equal(2, changes);
+        Assert.Equal(1, changes);
         Assert.Equal("http://127.0.0.1:5081", (await provider.LoadAsync())["Velnelor:Api:Host"]);
-
-        await Assert.ThrowsAsync<InvalidOperationException>(() => JsonProvider(path, isReadOnly: true).SaveAsync(new Dictionary<string, string> { ["A"] = "1" }));
     }
 
     [Fact]

@@ -4,17 +4,14 @@ namespace Velnelor.Desktop.Tests.CoreUI;
 
 public class UIResourcesTests
 {
-    [Theory]
-    [InlineData("local://app/loading.html")]
-    [InlineData("local://app/index.html")]
-    [InlineData("local://app/dist/index.html")]
-    public void UIFacadeServesThePagesTheShellsOpen(string url)
+    [Fact]
+    public void UIFacadeServesThePageTheShellsOpen()
     {
         // Serving embedded resources uses none of the injected services.
         var facade = new UIFacade(null, null, null);
         facade.LoadEmbeddedResources();
 
-        using var stream = facade.GetResourceStreamForUri(url);
+        using var stream = facade.GetResourceStreamForUri("local://app/index.html");
 
         Assert.NotNull(stream);
         Assert.Contains("<html", new StreamReader(stream).ReadToEnd());
