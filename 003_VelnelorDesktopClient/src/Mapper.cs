@@ -15,7 +15,8 @@ namespace Velnelor.Desktop.Client;
 public static class Mapper
 {
     /// <summary>
-    /// This builds an offline entry from a local file. The extension is derived from the file, and
+    /// This builds an offline entry from a local file. The extension is derived from the file, without
+    /// its dot as the server gives it, and
     /// no offline self or delete link is set.
     /// </summary>
     public static OfflineDocument Map(
@@ -27,7 +28,7 @@ public static class Mapper
                    FileName = offlineFile.FileName,
                    DocumentSelfLink = offlineFile.SelfLink,
                    Size = offlineFile.SizeInBytesInVelnelor,
-                   Extension = DocumentExtension.FileNameExtension(offlineFile)
+                   Extension = DocumentExtension.FileNameExtension(offlineFile).TrimStart('.')
                };
     }
 

@@ -6,12 +6,12 @@ namespace Velnelor.Desktop.Common.Model
     public static class DocumentExtension
     {
         /// <summary>
-        /// The extension of the file name without its dot, e.g. "docx"; empty when there is none.
+        /// The extension of the file name with its dot, e.g. ".docx"; empty when there is none.
         /// </summary>
         public static string FileNameExtension(this DesktopFile file)
         {
             var name = file.FileName ?? file.ContentFileName;
-            return string.IsNullOrEmpty(name) ? string.Empty : Path.GetExtension(name).TrimStart('.');
+            return string.IsNullOrEmpty(name) ? string.Empty : Path.GetExtension(name);
         }
 
         public static string FolderPath(this DesktopFile file)

@@ -192,6 +192,7 @@ public class Issue11DocumentTests
         MacProgram.WaitUntil(() => PageCalled("uploadVersionSucceeded", SelfLink(program, doc)), "the page hears of the upload");
         Assert.Equal(2, doc.Current!.N);
         Assert.Equal("Project Plan\n\nRevised.\n", System.Text.Encoding.UTF8.GetString(doc.Current.Bytes));
+        Assert.Equal("txt", doc.Extension);
     }
 
     [Fact]
