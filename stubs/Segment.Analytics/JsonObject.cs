@@ -13,9 +13,11 @@ public class JsonObject : IEnumerable<KeyValuePair<string, string>>
     /// <summary>Adds a property; a key that is already present throws ArgumentException.</summary>
     public void Add(string key, string value)
     {
-        if (_items.Any(i => i.Key == key)) throw new ArgumentException($"An item with the same key has already been added. Key: {key}", nameof(key));
+        if (ContainsKey(key)) throw new ArgumentException($"An item with the same key has already been added. Key: {key}", nameof(key));
         _items.Add(new(key, value));
     }
+
+    public bool ContainsKey(string key) => _items.Any(i => i.Key == key);
 
     public int Count => _items.Count;
 

@@ -41,7 +41,7 @@ public class AnalyticEventToSend
         AddPropertyIfPresent(analyticsProperties, analyticEvent.readOnly, "readOnly");
 
         // Stored event data is read as a JSON object, and every value is flattened to its string
-        // form. Adding a key that already exists, such as "platform", would make Add fail.
+        // form. A key that is already set, such as "platform" or "fileSize", keeps its value.
         if (!string.IsNullOrEmpty(analyticEvent.EventData))
         {
             var eventData = JsonHelper.Deserialize<System.Collections.Generic.Dictionary<string, System.Text.Json.JsonElement>>(analyticEvent.EventData);
@@ -49,7 +49,7 @@ public class AnalyticEventToSend
             {
                 foreach (var kvp in eventData)
                 {
-                    analyticsProperties.Add(kvp.Key, kvp.Value.ToString());
+                    if (!analyticsProperties.ContainsKey(kvp.Key)) analyticsProperties.Add(kvp.Key, kvp.Value.ToString());
                 }
             }
         }

@@ -11,6 +11,7 @@ using Microsoft.Extensions.Logging;
 using Velnelor.Desktop.Common.Configuration;
 using Velnelor.Desktop.Common.Logging;
 using Velnelor.Desktop.Common.Messaging;
+using Velnelor.Desktop.Common.Model;
 using Velnelor.Desktop.Core.Abstractions.Common;
 using Velnelor.Desktop.Core.Adapters;
 using Velnelor.Desktop.Core.AutoUpdate;
@@ -206,24 +207,35 @@ public class Issue12Tests
         await using var program = await MacProgram.StartAsync(12345, null, new Dictionary<string, string>
         {
             ["Velnelor__Features__AnalyticsEnabled"] = "true",
-            ["Velnelor__Timers__IntervalSlow"] = "500",
         });
-
-        // The sign-in is recorded; the slow timer sends it.
         JsonNode[] Sent()
         {
             lock (program.State.Sync)
                 return program.State.AnalyticsBatches.SelectMany(b => b["body"]!["batch"]!.AsArray()).Select(m => m!.DeepClone()).ToArray();
         }
-        MacProgram.WaitUntil(() => Sent().Any(m => (string?)m["event"] == "DesktopSignInAttempt"), "the sign-in event is sent");
+        JsonNode? Track(string name) => Sent().FirstOrDefault(m => (string?)m["event"] == name);
+        var store = MacProgram.Resolve<IAnalyticStore>();
+
+        // The sign-in is recorded, then the open for edit, whose stored data repeats the
+        // fileSize and fileExtension of its decoration; signing out sends them all.
+        MacProgram.WaitUntil(() => MacProgram.Resolve<IUserSettingStore>().Get()?.RecentItemsLink != null, "the user is read");
+        var page = MacProgram.Resolve<IJavascriptAdaptor>();
+        page.PageReady();
+        var doc = program.State.Docs.Values.First(d => d.Title == "Project Plan");
+        page.RunCommand("openEdit", program.BaseUrl + "/api/documents/" + doc.Id, "recents");
+        MacProgram.WaitUntil(() => store.GetEvents().Any(e => e.EventType == AnalyticEventType.DesktopOpenEdit), "the open for edit is recorded");
+        page.RunCommand("runSignOut", null, "menu");
+
+        MacProgram.WaitUntil(() => Track("DesktopSignOutClicked") != null, "the sign-out event is sent");
         var identify = Sent().First(m => (string?)m["type"] == "identify");
-        var track = Sent().First(m => (string?)m["event"] == "DesktopSignInAttempt");
+        var signIn = Track("DesktopSignInAttempt")!;
         Assert.Equal("12345regression", (string?)identify["userId"]);
         Assert.Equal("1.0.0", (string?)identify["traits"]!["Desktop App Version"]);
-        Assert.Equal("12345regression", (string?)track["userId"]);
-        Assert.Equal("mac", (string?)track["properties"]!["client"]);
-        Assert.Equal("regression", (string?)track["properties"]!["environment"]);
-        MacProgram.WaitUntil(() => !MacProgram.Resolve<IAnalyticStore>().GetEvents().Any(), "the sent events leave the store");
+        Assert.Equal("12345regression", (string?)signIn["userId"]);
+        Assert.Equal("mac", (string?)signIn["properties"]!["client"]);
+        Assert.Equal("regression", (string?)signIn["properties"]!["environment"]);
+        Assert.Equal("txt", (string?)Track("DesktopOpenEdit")!["properties"]!["fileExtension"]);
+        MacProgram.WaitUntil(() => !store.GetEvents().Any(), "the sent events leave the store");
     }
 
     [Fact]
