@@ -211,7 +211,8 @@ public class WebView2Engine : IWebViewEngine
 
     private async void OnWebResourceRequested(object? sender, CoreWebView2WebResourceRequestedEventArgs e)
     {
-        if (!_schemeHandlers.TryGetValue(new Uri(e.Request.Uri).Scheme, out var handler))
+        // Read from the text: a local-file address is no valid System.Uri.
+        if (!_schemeHandlers.TryGetValue(e.Request.Uri.Split(':')[0], out var handler))
         {
             return;
         }

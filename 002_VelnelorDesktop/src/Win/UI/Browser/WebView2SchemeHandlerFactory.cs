@@ -24,15 +24,17 @@ public class WebView2SchemeHandlerFactory : ISchemeHandler
     {
         try
         {
-            var uri = new Uri(request.Url);
-            var scheme = uri.Scheme;
+            // A local-file address (getfile:// and an escaped path) is no valid System.Uri, so the
+            // scheme is read from the text.
+            Uri.TryCreate(request.Url, UriKind.Absolute, out var uri);
+            var scheme = request.Url.Split(':')[0].ToLowerInvariant();
 
             _logger.LogDebug("Processing WebView2 scheme request: {Scheme}://{Host}{Path}",
-                scheme, uri.Host, uri.AbsolutePath);
+                scheme, uri?.Host, uri?.AbsolutePath);
 
             // Handle velnelor.local virtual host - serve files from resource pack
             // https://velnelor.local/path/file.html  resource/path/file.html
-            if ((scheme == "https" || scheme == "http") && uri.Host == "velnelor.local")
+            if ((scheme == "https" || scheme == "http") && uri?.Host == "velnelor.local")
             {
                 // Build velnelor:/ URL and reuse existing velnelor:/ handler
                 string localUrl = $"{UIFacade.LocalSchemeProtocol}:/{uri.AbsolutePath}";
