@@ -204,6 +204,8 @@ namespace Foundation
 
         public static NSData FromArray(byte[] buffer) => new NSData((byte[])buffer.Clone());
 
+        public static NSData FromString(string s) => new NSData(System.Text.Encoding.UTF8.GetBytes(s));
+
         public static NSData FromStream(Stream stream)
         {
             using var copy = new MemoryStream();
@@ -213,6 +215,9 @@ namespace Foundation
 
         public nuint Length => (nuint)_bytes.Length;
         public byte[] ToArray() => (byte[])_bytes.Clone();
+
+        /// <summary>The bytes read as UTF-8 text.</summary>
+        public override string ToString() => System.Text.Encoding.UTF8.GetString(_bytes);
     }
 
     public class NSError : NSObject

@@ -45,7 +45,7 @@ public class MacContainer : ModernDesktopContainer
         services.AddSingleton<IOpenFile, FileOpener>();
         services.AddSingleton<IOpenLink, LinkOpener>();
         services.AddSingleton<IUrlActionRunner, MacUrlActionRunner>();
-        services.AddSingleton<ICredentialsStore, FileCredentialsStore>();
+        services.AddSingleton<ICredentialsStore, KeychainCredentialsStore>();
         services.AddSingleton<IDialogFormFactory, DialogFormFactory>();
         services.AddSingleton<IAutoUpdater, MacAutoUpdater>();
     }

@@ -2,6 +2,7 @@ using System.Text.Json;
 using AppKit;
 using Foundation;
 using Velnelor.Desktop.Common.Abstractions;
+using Velnelor.Desktop.Common.Configuration;
 using Velnelor.Desktop.Core.Adapters;
 using Velnelor.Desktop.Core.UI.Presenters;
 using Velnelor.Desktop.Data;
@@ -90,6 +91,11 @@ public class Issue10SignInAndBrowseTests
         var stored = MacProgram.Resolve<ICredentialsStore>().GetStoredCredentials();
         lock (program.State.Sync)
             Assert.Equal(12345, program.State.Access[stored.AccessToken].Session.UserId);
+
+        // The keychain item keeps the user signed in across a restart; no credentials file is written.
+        program.Restart(() => { });
+        MacProgram.WaitUntil(() => MacProgram.Resolve<IConnectionStatusPresenter>().SignedIn, "the user is signed in again");
+        Assert.False(File.Exists(MacProgram.Resolve<IConfiguration>().CredentialFilePath));
     }
 
     [Fact]

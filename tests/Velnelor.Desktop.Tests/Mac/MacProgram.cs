@@ -49,6 +49,8 @@ public sealed class MacProgram : IAsyncDisposable
         var variables = new Dictionary<string, string>
         {
             ["XDG_DATA_HOME"] = dataHome,
+            // The stand-in keychain is a file in the user's home.
+            ["HOME"] = dataHome,
             ["VELNELOR_Velnelor__Api__ApiHost"] = baseUrl + "/api",
             ["VELNELOR_Velnelor__Api__LoginHost"] = baseUrl + "/login",
             ["VELNELOR_Velnelor__Api__TopLevelDomain"] = "test",
