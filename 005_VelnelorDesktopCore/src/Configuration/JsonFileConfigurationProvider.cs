@@ -25,7 +25,6 @@ public class JsonFileConfigurationProvider : IConfigurationProvider, IDisposable
     private readonly string _path;
     private readonly bool _watchForChanges;
     private readonly object _sync = new();
-    private readonly SemaphoreSlim _fileLock = new(1, 1);
     /// <summary>
     /// The data as last read; reloads compare against it to decide whether DataChanged
     /// fires, so repeated watcher events for one write raise it once.
@@ -165,17 +164,7 @@ public class JsonFileConfigurationProvider : IConfigurationProvider, IDisposable
     /// </summary>
     private async Task<Dictionary<string, string>> ReadIntoSnapshotAsync(CancellationToken cancellationToken)
     {
-        Dictionary<string, string> data;
-        await _fileLock.WaitAsync(cancellationToken).ConfigureAwait(false);
-        try
-        {
-            data = await ReadFileAsync(cancellationToken).ConfigureAwait(false);
-        }
-        finally
-        {
-            _fileLock.Release();
-        }
-
+        var data = await ReadFileAsync(cancellationToken).ConfigureAwait(false);
         UpdateSnapshot(data);
         return data;
     }
