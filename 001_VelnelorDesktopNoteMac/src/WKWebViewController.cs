@@ -98,7 +98,7 @@ namespace Velnelor.Desktop.Note.Mac
 
         /// <summary>
         /// The page calls native code through prompt(). A prompt the bridge cannot handle falls
-        /// back to the normal text panel.
+        /// back to a null answer, as if the prompt were cancelled.
         /// </summary>
         public override void RunJavaScriptTextInputPanel(WKWebView webView, string prompt, string defaultText, WKFrameInfo frame, Action<string> completionHandler)
         {
@@ -108,7 +108,7 @@ namespace Velnelor.Desktop.Note.Mac
                 completionHandler(results);
             }
             else
-	            base.RunJavaScriptTextInputPanel(webView, prompt, defaultText,frame, completionHandler);
+	            completionHandler(null);
          }
 
     }
