@@ -60,6 +60,16 @@ public class AboutViewController : NSWindowController
     }
 
     /// <summary>
+    /// The window is given to the base constructor rather than loaded from a nib, so nothing else
+    /// calls WindowDidLoad; loading builds the contents once.
+    /// </summary>
+    public override void LoadWindow()
+    {
+        if (_wkWebView == null)
+            WindowDidLoad();
+    }
+
+    /// <summary>
     /// Call before the window loads; values set after WindowDidLoad are not pushed to the labels or
     /// web view.
     /// </summary>
