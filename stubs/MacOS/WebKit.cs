@@ -4,6 +4,7 @@
 using AppKit;
 using CoreGraphics;
 using Foundation;
+using ObjCRuntime;
 
 namespace WebKit
 {
@@ -167,6 +168,7 @@ namespace WebKit
 
     public interface IWKUrlSchemeTask
     {
+        NativeHandle Handle { get; }
         NSUrlRequest Request { get; }
         void DidReceiveResponse(NSUrlResponse response);
         void DidReceiveData(NSData data);

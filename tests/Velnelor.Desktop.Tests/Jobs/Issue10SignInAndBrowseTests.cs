@@ -54,6 +54,7 @@ public class Issue10SignInAndBrowseTests
 
     private sealed class LocalFileRequest(string url) : IWKUrlSchemeTask
     {
+        public ObjCRuntime.NativeHandle Handle => default;
         public NSUrlRequest Request { get; } = new(new NSUrl(url));
         public byte[] Bytes { get; private set; }
         public void DidReceiveResponse(NSUrlResponse response) { }

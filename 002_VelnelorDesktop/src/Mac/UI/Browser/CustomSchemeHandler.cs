@@ -2,6 +2,7 @@ using Foundation;
 using Velnelor.Desktop.Core.Browser;
 using Microsoft.Extensions.Logging;
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using WebKit;
 
@@ -12,6 +13,7 @@ internal class CustomSchemeHandler : NSObject, IWKUrlSchemeHandler
     private readonly string _scheme;
     private readonly ISchemeHandler _handler;
     private readonly ILogger _logger;
+    private readonly Dictionary<IntPtr, object> _activeTasks = new Dictionary<IntPtr, object>();
 
     public CustomSchemeHandler(string scheme, ISchemeHandler handler, ILogger logger)
     {
@@ -25,6 +27,12 @@ internal class CustomSchemeHandler : NSObject, IWKUrlSchemeHandler
     {
         // The handler runs on a thread-pool task so that startURLSchemeTask returns without
         // awaiting HandleAsync.
+        IntPtr taskHandle = urlSchemeTask.Handle;
+        var token = new object();
+        lock (_activeTasks)
+        {
+            _activeTasks[taskHandle] = token;
+        }
         Task.Run(async () =>
         {
             try
@@ -62,16 +70,28 @@ internal class CustomSchemeHandler : NSObject, IWKUrlSchemeHandler
 
                 // The order is response, then data, then finish. An empty body is still sent as
                 // zero-length data.
-                urlSchemeTask.DidReceiveResponse(nsResponse);
-                urlSchemeTask.DidReceiveData(NSData.FromArray(contentBytes));
-                urlSchemeTask.DidFinish();
+                lock (_activeTasks)
+                {
+                    if (!IsActive(taskHandle, token))
+                        return;
+                    urlSchemeTask.DidReceiveResponse(nsResponse);
+                    urlSchemeTask.DidReceiveData(NSData.FromArray(contentBytes));
+                    urlSchemeTask.DidFinish();
+                    _activeTasks.Remove(taskHandle);
+                }
             }
             catch (Exception ex)
             {
                 // Any failure in building the request, in the handler or in copying the body ends
                 // the task with code -1. The exception detail reaches only the log.
                 _logger.LogError(ex, "Error handling custom scheme: {Scheme}", _scheme);
-                urlSchemeTask.DidFailWithError(NSError.FromDomain(new NSString("CustomSchemeHandler"), -1, null));
+                lock (_activeTasks)
+                {
+                    if (!IsActive(taskHandle, token))
+                        return;
+                    _activeTasks.Remove(taskHandle);
+                    urlSchemeTask.DidFailWithError(NSError.FromDomain(new NSString("CustomSchemeHandler"), -1, null));
+                }
             }
         });
     }
@@ -79,5 +99,14 @@ internal class CustomSchemeHandler : NSObject, IWKUrlSchemeHandler
     [Export("webView:stopURLSchemeTask:")]
     public void StopUrlSchemeTask(WKWebView webView, IWKUrlSchemeTask urlSchemeTask)
     {
+        lock (_activeTasks)
+        {
+            _activeTasks.Remove(urlSchemeTask.Handle);
+        }
+    }
+
+    private bool IsActive(IntPtr handle, object token)
+    {
+        return _activeTasks.TryGetValue(handle, out var current) && ReferenceEquals(current, token);
     }
 }
