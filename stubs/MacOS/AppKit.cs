@@ -459,6 +459,8 @@ namespace AppKit
 
     public class NSMenuDelegate : NSObject
     {
+        public NSMenuDelegate() { }
+        protected NSMenuDelegate(NativeHandle handle) : base(handle) { }
         public virtual void MenuWillHighlightItem(NSMenu menu, NSMenuItem item) { }
         public virtual void MenuWillOpen(NSMenu menu) { }
     }

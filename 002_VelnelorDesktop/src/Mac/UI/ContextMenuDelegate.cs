@@ -23,7 +23,7 @@ internal class ContextMenuDelegate : NSMenuDelegate
     /// Used when native code wraps an existing instance; no action is set, so the menu must not
     /// open through this instance.
     /// </summary>
-    public ContextMenuDelegate(System.IntPtr ptr)
+    public ContextMenuDelegate(System.IntPtr ptr) : base(ptr)
     {
         var log = VelnelorDesktopLogger.GetALog<ContextMenuDelegate>();
         log.LogDebug("Called default ctor with ptr");
