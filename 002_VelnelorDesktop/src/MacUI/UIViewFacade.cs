@@ -79,9 +79,11 @@ public class UIViewFacade : IUIView, IDisposable
                 _log.LogError("ShowUI error: {0}", ex);
             }
         });
-        // Runs after every ShowUI call, so each call starts another consumer task over the same
-        // queue.
-        BeginExecutionThread();
+        // Runs on the first ShowUI call only, so a single consumer task serves the queue.
+        if (_taskCancelSource == null)
+        {
+            BeginExecutionThread();
+        }
     }
 
     public void Shutdown()
