@@ -485,10 +485,20 @@ public static class ModernAnimations
         if (element is Control control && control.Background is SolidColorBrush ctrlBrush)
         {
             originalBrush = ctrlBrush;
+            if (originalBrush.IsFrozen)
+            {
+                originalBrush = originalBrush.Clone();
+                control.Background = originalBrush;
+            }
         }
         else if (element is Panel panel && panel.Background is SolidColorBrush panelBrush)
         {
             originalBrush = panelBrush;
+            if (originalBrush.IsFrozen)
+            {
+                originalBrush = originalBrush.Clone();
+                panel.Background = originalBrush;
+            }
         }
 
         // Elements whose background is not a SolidColorBrush on a Control or Panel get no
@@ -496,8 +506,8 @@ public static class ModernAnimations
         if (originalBrush != null)
         {
             // The colour is captured before animating so the second half returns to it. The brush
-            // itself is animated, so every element sharing that brush flashes too, and a frozen
-            // brush cannot be animated.
+            // itself is animated, so every element sharing that brush flashes too; a frozen brush
+            // is first replaced on the element by an unfrozen copy.
             var originalColor = originalBrush.Color;
             
             // Each half gets half the duration, so the default 150 ms gives 75 ms towards the
@@ -618,6 +628,8 @@ public static class ModernAnimations
 
     #region Helper Methods
 
+    private static readonly Dictionary<(DependencyObject, DependencyProperty), TaskCompletionSource<bool>> PendingAnimations = new();
+
     private static void EnsureRenderTransform(FrameworkElement element, out ScaleTransform scaleTransform)
     {
         EnsureRenderTransform(element, out scaleTransform, out _, out _);
@@ -676,16 +688,29 @@ public static class ModernAnimations
     /// <summary>
     /// Returns a task that completes when the animation's Completed event fires. BeginAnimation
     /// replaces any running animation on the same property, and a replaced animation may never
-    /// raise Completed, so a caller awaiting it can wait forever.
+    /// raise Completed, so the task of a replaced animation is completed when it is replaced.
     /// </summary>
     private static Task AnimateAsync(DependencyObject target, DependencyProperty property, AnimationTimeline animation)
     {
         var tcs = new TaskCompletionSource<bool>();
 
+        var key = (target, property);
+        if (PendingAnimations.TryGetValue(key, out var previous))
+        {
+            previous.TrySetResult(false);
+        }
+        PendingAnimations[key] = tcs;
+
         // The handler is attached before BeginAnimation so it is in place before the animation can
-        // finish. SetResult throws if the event fires twice for the same timeline, so a timeline
-        // object must not be reused.
-        animation.Completed += (s, e) => tcs.SetResult(true);
+        // finish. A timeline object must not be reused.
+        animation.Completed += (s, e) =>
+        {
+            if (PendingAnimations.TryGetValue(key, out var current) && current == tcs)
+            {
+                PendingAnimations.Remove(key);
+            }
+            tcs.TrySetResult(true);
+        };
 
         // Transforms and brushes are Animatable, while elements animating Opacity are UIElements;
         // both types expose BeginAnimation.
