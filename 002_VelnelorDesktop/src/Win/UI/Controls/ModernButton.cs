@@ -107,6 +107,9 @@ namespace Velnelor.Desktop.Win.UI.Controls
 
         #endregion
 
+        private Brush _defaultHoverColor;
+        private Brush _defaultPressedColor;
+
         static ModernButton()
         {
             DefaultStyleKeyProperty.OverrideMetadata(typeof(ModernButton),
@@ -229,14 +232,14 @@ namespace Velnelor.Desktop.Win.UI.Controls
                     break;
             }
 
-            // Hover and pressed colours are filled in only when unset. After the first style is
-            // applied, changing ButtonStyle keeps the earlier hover and pressed colours.
+            // Hover and pressed colours are filled in when unset or still holding the defaults
+            // set here, so changing ButtonStyle keeps only colours that were assigned explicitly.
             SetDefaultHoverColors();
         }
 
         private void SetDefaultHoverColors()
         {
-            if (HoverColor == null)
+            if (HoverColor == null || HoverColor == _defaultHoverColor)
             {
                 HoverColor = ButtonStyle switch
                 {
@@ -246,15 +249,17 @@ namespace Velnelor.Desktop.Win.UI.Controls
                     ModernButtonStyle.Flat => new SolidColorBrush(Color.FromRgb(238, 238, 238)),
                     _ => new SolidColorBrush(Color.FromArgb(12, 33, 150, 243))
                 };
+                _defaultHoverColor = HoverColor;
             }
 
-            if (PressedColor == null)
+            if (PressedColor == null || PressedColor == _defaultPressedColor)
             {
                 PressedColor = ButtonStyle switch
                 {
                     ModernButtonStyle.Filled => new SolidColorBrush(Color.FromRgb(25, 118, 210)),
                     _ => new SolidColorBrush(Color.FromArgb(24, 33, 150, 243))
                 };
+                _defaultPressedColor = PressedColor;
             }
         }
 
