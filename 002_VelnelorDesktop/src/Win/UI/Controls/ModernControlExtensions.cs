@@ -246,10 +246,13 @@ public static class ModernControlExtensions
             IsHitTestVisible = false
         };
 
-        // The ripple is shown only when the element is itself a Panel, because it is added as a
-        // child of that panel.
-        if (element is Panel panel)
+        // The ripple is added as a child of the element when it is itself a Panel, otherwise of
+        // the first Panel found in its visual tree (for a button, inside its template).
+        var panel = element as Panel ?? FindPanel(element);
+        if (panel != null)
         {
+            var origin = element.TranslatePoint(center, panel);
+            rippleEllipse.Margin = new Thickness(origin.X, origin.Y, 0, 0);
             panel.Children.Add(rippleEllipse);
             // A Z-index of 1000 draws the ripple above siblings that have a lower index.
             Panel.SetZIndex(rippleEllipse, 1000);
@@ -280,6 +283,20 @@ public static class ModernControlExtensions
             rippleEllipse.BeginAnimation(FrameworkElement.HeightProperty, heightAnimation);
             rippleEllipse.BeginAnimation(UIElement.OpacityProperty, opacityAnimation);
         }
+    }
+
+    private static Panel? FindPanel(DependencyObject parent)
+    {
+        for (int i = 0; i < VisualTreeHelper.GetChildrenCount(parent); i++)
+        {
+            var child = VisualTreeHelper.GetChild(parent, i);
+            if (child is Panel found && !found.IsItemsHost)
+                return found;
+            var nested = FindPanel(child);
+            if (nested != null)
+                return nested;
+        }
+        return null;
     }
 
     /// <summary>
