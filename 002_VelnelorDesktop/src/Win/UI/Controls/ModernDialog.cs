@@ -310,6 +310,8 @@ namespace Velnelor.Desktop.Win.UI.Controls
 
         #region Button Handlers
 
+        private bool _isClosing;
+
         /// <summary>
         /// The guard, the events and the close all run in a fixed order. Choices made while
         /// IsLoading is set are ignored. Handlers see Result already set and run before the
@@ -317,7 +319,8 @@ namespace Velnelor.Desktop.Win.UI.Controls
         /// </summary>
         private async void HandlePrimaryButton()
         {
-            if (IsLoading) return;
+            if (IsLoading || _isClosing) return;
+            _isClosing = true;
             
             Result = ModernDialogResult.Primary;
             PrimaryButtonClicked?.Invoke(this, EventArgs.Empty);
@@ -332,7 +335,8 @@ namespace Velnelor.Desktop.Win.UI.Controls
         /// </summary>
         private async void HandleSecondaryButton()
         {
-            if (IsLoading) return;
+            if (IsLoading || _isClosing) return;
+            _isClosing = true;
             
             Result = ModernDialogResult.Secondary;
             SecondaryButtonClicked?.Invoke(this, EventArgs.Empty);
