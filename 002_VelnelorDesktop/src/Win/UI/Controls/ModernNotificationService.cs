@@ -223,6 +223,7 @@ namespace Velnelor.Desktop.Win.UI.Controls
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {
+                    _notificationWindow?.Close();
                     _notificationWindow = new NotificationWindow();
                     _notificationWindow.Show();
                 });
