@@ -13,6 +13,14 @@ namespace Velnelor.Desktop.Win.UI.MVVM
         private static readonly ConditionalWeakTable<object, Dictionary<string, WeakReference>> _subscriptions =
             new ConditionalWeakTable<object, Dictionary<string, WeakReference>>();
 
+        // Proxy handlers attached to each source, so they can be detached again
+        private static readonly ConditionalWeakTable<object, Dictionary<string, Delegate>> _proxies =
+            new ConditionalWeakTable<object, Dictionary<string, Delegate>>();
+
+        // Keeps each handler delegate reachable exactly as long as its target object lives
+        private static readonly ConditionalWeakTable<object, List<Delegate>> _handlerOwners =
+            new ConditionalWeakTable<object, List<Delegate>>();
+
         /// <summary>
         /// Subscribe to an event using weak reference to prevent memory leaks
         /// </summary>
@@ -43,6 +51,7 @@ namespace Velnelor.Desktop.Win.UI.MVVM
             // Store weak reference to handler
             var subscriptions = _subscriptions.GetOrCreateValue(source);
             var weakHandler = new WeakReference(handler);
+            _handlerOwners.GetOrCreateValue(handler.Target ?? source).Add(handler);
             // Subscribing again to the same event name overwrites the stored reference. The proxy
             // added earlier still reads the old weak reference.
             subscriptions[eventName] = weakHandler;
@@ -63,6 +72,7 @@ namespace Velnelor.Desktop.Win.UI.MVVM
 
             // Subscribe the proxy handler
             eventInfo.AddEventHandler(source, proxyHandler);
+            _proxies.GetOrCreateValue(source)[eventName] = proxyHandler;
         }
 
         /// <summary>
@@ -84,6 +94,19 @@ namespace Velnelor.Desktop.Win.UI.MVVM
             {
                 subscriptions.Remove(eventName);
 
+                if (weakHandler.Target is Delegate handler &&
+                    _handlerOwners.TryGetValue(handler.Target ?? source, out var owned))
+                {
+                    owned.Remove(handler);
+                }
+
+                if (_proxies.TryGetValue(source, out var proxies) &&
+                    proxies.TryGetValue(eventName, out var proxy))
+                {
+                    source.GetType().GetEvent(eventName)?.RemoveEventHandler(source, proxy);
+                    proxies.Remove(eventName);
+                }
+
                 if (subscriptions.Count == 0)
                 {
                     _subscriptions.Remove(source);
@@ -103,6 +126,13 @@ namespace Velnelor.Desktop.Win.UI.MVVM
             // Drops every stored weak reference for the source in one step. An unknown source is a
             // no-op.
             _subscriptions.Remove(source);
+
+            if (_proxies.TryGetValue(source, out var proxies))
+            {
+                foreach (var proxy in proxies)
+                    source.GetType().GetEvent(proxy.Key)?.RemoveEventHandler(source, proxy.Value);
+                _proxies.Remove(source);
+            }
         }
 
         /// <summary>
