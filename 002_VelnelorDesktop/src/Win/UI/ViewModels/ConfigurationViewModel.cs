@@ -60,6 +60,7 @@ public class ConfigurationViewModel : ViewModelBase
             {
                 MarkDirty();
                 OnPropertyChanged(nameof(IsEngineAvailable));
+                OnPropertyChanged(nameof(EngineStatusMessage));
             }
         }
     }
@@ -206,8 +207,8 @@ public class ConfigurationViewModel : ViewModelBase
             // Each setter above marks the model dirty as it is assigned. Clearing the flag only
             // after every field is set leaves a freshly loaded configuration with nothing to save.
             IsDirty = false;
-            // The status text depends on SelectedEngine, but the SelectedEngine setter only raises
-            // IsEngineAvailable. The status must be raised here by hand.
+            // The status text depends on SelectedEngine, and the SelectedEngine setter raises it
+            // on change. It is raised once more here after loading.
             OnPropertyChanged(nameof(EngineStatusMessage));
 
             Logger.LogDebug("Configuration loaded successfully");
