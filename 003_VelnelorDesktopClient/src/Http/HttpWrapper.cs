@@ -163,11 +163,11 @@ public class HttpWrapper : IHttpWrapper
             // application/octet-stream; the override string itself is not passed as a header.
             if (!string.IsNullOrEmpty(contentTypeOverride))
             {
-                httpResponse = await GetAsync(contentUri, RestService.Text, _clientTimeoutForGetFile, lastModified, contentTypeOverride, customHeaders);
+                httpResponse = await GetAsync(contentUri, RestService.Text, _clientTimeoutForGetFile, lastModified, contentTypeOverride, customHeaders).ConfigureAwait(false);
             }
             else
             {
-                httpResponse = await GetAsync(contentUri, RestService.Binary, _clientTimeoutForGetFile, lastModified, "", customHeaders);
+                httpResponse = await GetAsync(contentUri, RestService.Binary, _clientTimeoutForGetFile, lastModified, "", customHeaders).ConfigureAwait(false);
             }
 
             // Only a 200 writes the file; a 304 from If-Modified-Since or an error status leaves
