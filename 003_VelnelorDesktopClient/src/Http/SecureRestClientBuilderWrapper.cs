@@ -203,7 +203,7 @@ public class SecureRestClientBuilderWrapper : ISecureRestClientBuilderWrapper
                 }
                 else
                 {
-                    request.Headers.TryAddWithoutValidation(kvp.Key.ToString(), kvp.Value);
+                    request.Headers.TryAddWithoutValidation(GetHeaderName(kvp.Key), kvp.Value);
                 }
             }
         }
@@ -226,6 +226,23 @@ public class SecureRestClientBuilderWrapper : ISecureRestClientBuilderWrapper
                 request.Headers.TryAddWithoutValidation("Authorization", $"OAuth2 {credentials.AccessToken}");
             }
         }
+    }
+
+    private static string GetHeaderName(HttpRequestHeader header)
+    {
+        var name = header.ToString();
+        var sb = new StringBuilder();
+        for (var i = 0; i < name.Length; i++)
+        {
+            if (i > 0 && char.IsUpper(name[i]))
+            {
+                sb.Append('-');
+            }
+
+            sb.Append(name[i]);
+        }
+
+        return sb.ToString();
     }
 
     private string GetAcceptHeaderForServiceType()
