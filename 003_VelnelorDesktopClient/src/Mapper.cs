@@ -331,7 +331,7 @@ public static class Mapper
                     .AddLink(velnelorDoc.DeleteLink,
                              "delete")
                     .AddLink(velnelorDoc.OfflineLink,
-                             "offline-items");
+                             "make-offline");
 
         // Content and parent are looked up after the list is built, so their Title and Type are
         // set only if AddLink actually added them.
@@ -454,10 +454,10 @@ public static class Mapper
                                        {
                                            new LinkResponse
                                            {
-                                               // The link is written under rel "self", but
-                                               // Map(DocumentResponse) reads thumbnails from rel
-                                               // "content".
-                                               Rel = "self",
+                                               // The link is written under rel "content", which
+                                               // is the rel Map(DocumentResponse) reads
+                                               // thumbnails from.
+                                               Rel = "content",
                                                Href = velnelorDoc.SmallThumbnail?.SelfLink
                                            }
                                        }
@@ -473,7 +473,7 @@ public static class Mapper
                                        {
                                            new LinkResponse
                                            {
-                                               Rel = "self",
+                                               Rel = "content",
                                                Href = velnelorDoc.MediumThumbnail?.SelfLink
                                            }
                                        }
@@ -489,7 +489,7 @@ public static class Mapper
                                        {
                                            new LinkResponse
                                            {
-                                               Rel = "self",
+                                               Rel = "content",
                                                Href = velnelorDoc.LargeThumbnail?.SelfLink
                                            }
                                        }
