@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -117,9 +118,16 @@ namespace Velnelor.Desktop.Client.ResponseModel
 
             if(!string.IsNullOrWhiteSpace(rateLimitResetHeader))
             {
-                // Only the delay-seconds form parses, for example "120" gives 120. An HTTP-date
-                // value or a value out of Int32 range throws, and so does the constructor.
-                this.BackOffLimitHeader = Int32.Parse(rateLimitResetHeader);
+                // The delay-seconds form parses, for example "120" gives 120, and an HTTP-date
+                // gives the seconds left until that time. Any other value throws, and so does the constructor.
+                if (DateTimeOffset.TryParse(rateLimitResetHeader, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal, out var retryAt) && !rateLimitResetHeader.Trim().All(Char.IsDigit))
+                {
+                    this.BackOffLimitHeader = (int)Math.Max(0, Math.Ceiling((retryAt - DateTimeOffset.UtcNow).TotalSeconds));
+                }
+                else
+                {
+                    this.BackOffLimitHeader = Int32.Parse(rateLimitResetHeader);
+                }
             }
 
             this.Location = location;
