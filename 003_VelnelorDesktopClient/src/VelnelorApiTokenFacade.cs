@@ -50,7 +50,7 @@ namespace Velnelor.Desktop.Client
         public Credentials GetCredentials(string authenticationCode)
         {
             _log.LogDebug("GET credentials");
-            var tokenBody = string.Format("grant_type=authorization_code&client_id={0}&redirect_uri={1}&code={2}", ClientId, RedirectUri, authenticationCode);
+            var tokenBody = string.Format("grant_type=authorization_code&client_id={0}&redirect_uri={1}&code={2}", ClientId, RedirectUri, Uri.EscapeDataString(authenticationCode));
             var response = PostForToken(tokenBody);
             // Expiry is computed from local UTC time on receipt, e.g. expires_in 3600 gives now
             // plus one hour.
@@ -60,8 +60,8 @@ namespace Velnelor.Desktop.Client
         public Credentials Refresh(string refreshToken)
         {
             _log.LogDebug("GET Refresh of credentials");
-            // The refresh token is appended without URL encoding.
-            var body = "grant_type=refresh_token" + "&client_id=" + ClientId + "&refresh_token=" + refreshToken;
+            // The refresh token is URL encoded before it is appended.
+            var body = "grant_type=refresh_token" + "&client_id=" + ClientId + "&refresh_token=" + Uri.EscapeDataString(refreshToken);
             var response = PostForToken(body);
             return new Credentials(response.access_token, DateTime.UtcNow.AddSeconds(response.expires_in), response.refresh_token);
         }
