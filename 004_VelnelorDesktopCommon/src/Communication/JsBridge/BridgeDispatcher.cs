@@ -97,13 +97,21 @@ public sealed class BridgeDispatcher
                 return result switch
                 {
                     Task<object?> typedTask => await typedTask,
-                    Task          plainTask => await plainTask.ContinueWith(_ => (object?)null, TaskScheduler.Default),
+                    Task          plainTask => await AwaitResultAsync(plainTask, captured.ReturnType),
                     _                       => result,
                 };
             };
         }
 
         return table;
+    }
+
+    private static async Task<object?> AwaitResultAsync(Task task, Type returnType)
+    {
+        await task;
+        return returnType.IsGenericType && returnType.GetGenericTypeDefinition() == typeof(Task<>)
+            ? returnType.GetProperty("Result")!.GetValue(task)
+            : null;
     }
 
     private static object?[] ConvertArguments(object?[] rawArgs, ParameterInfo[] paramInfos)
