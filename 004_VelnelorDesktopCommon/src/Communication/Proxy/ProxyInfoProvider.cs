@@ -30,7 +30,10 @@ namespace Velnelor.Desktop.Common.Communication.Proxy
       var defaultSystemCurrentWebProxy = WebRequest.DefaultWebProxy;
       // The logged-in user's credentials are attached so that authenticating proxies accept
       // requests.
-      defaultSystemCurrentWebProxy.Credentials = CredentialCache.DefaultCredentials;
+      if (defaultSystemCurrentWebProxy != null)
+      {
+        defaultSystemCurrentWebProxy.Credentials = CredentialCache.DefaultCredentials;
+      }
 
       var currentWebProxyAddress = GetProxyUri(defaultSystemCurrentWebProxy);
 
