@@ -333,7 +333,7 @@ namespace Velnelor.Desktop.Common.Configuration
       // A null or empty value falls back to the built-in default.
       if (string.IsNullOrEmpty(autoUpdateUri))
       {
-        return new Uri(AutoUpdateUriDefault);
+        autoUpdateUri = AutoUpdateUriDefault;
       }
 
       // If uri does not end in a trailing slash, add one!
