@@ -294,9 +294,9 @@ namespace Velnelor.Desktop.Common.Configuration
       var environment = Environments.SingleOrDefault(e => e.Application == application && e.Platform == platform && (e.TopLevelDomain == topLevelDomain || TopLevelDomain.Contains(topLevelDomain) && e.TopLevelDomain == "dev"));
       if (environment != null)
       {
-        // The stored entry is shared and static, and its domain is overwritten with the requested
-        // one. A dev entry therefore reports the caller's domain, for example "q1".
-        environment.TopLevelDomain = topLevelDomain;
+        // The stored entry is shared and static, so a copy of it carries the requested
+        // domain. A dev entry therefore reports the caller's domain, for example "q1".
+        environment = new ConfigurationEnvironment { TopLevelDomain = topLevelDomain, Application = environment.Application, Platform = environment.Platform, PropertyBag = environment.PropertyBag };
       }
 
       // A null domain, or an unknown one, ends up here.
