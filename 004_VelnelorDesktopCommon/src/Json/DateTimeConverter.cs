@@ -36,13 +36,14 @@ namespace Velnelor.Desktop.Common.Json
         }
 
         /// <summary>
-        /// Adds a literal Z without converting, so a Local value is written with its local clock
-        /// time marked as UTC.
+        /// Adds a literal Z; a Local value is converted to UTC first, and other kinds are
+        /// written as they are.
         /// </summary>
         public override void Write(Utf8JsonWriter writer, DateTime value, JsonSerializerOptions options)
         {
             // Write in ISO 8601 format
-            writer.WriteStringValue(value.ToString("yyyy-MM-ddTHH:mm:ss.fffZ"));
+            var utc = value.Kind == DateTimeKind.Local ? value.ToUniversalTime() : value;
+            writer.WriteStringValue(utc.ToString("yyyy-MM-ddTHH:mm:ss.fffZ"));
         }
     }
 
@@ -89,7 +90,8 @@ namespace Velnelor.Desktop.Common.Json
         {
             if (value.HasValue)
             {
-                writer.WriteStringValue(value.Value.ToString("yyyy-MM-ddTHH:mm:ss.fffZ"));
+                var utc = value.Value.Kind == DateTimeKind.Local ? value.Value.ToUniversalTime() : value.Value;
+                writer.WriteStringValue(utc.ToString("yyyy-MM-ddTHH:mm:ss.fffZ"));
             }
             else
             {
