@@ -188,15 +188,15 @@ public class MemoryManagementBenchmark : IBenchmark
                 {
                     largeObjects.Add(new byte[10 * 1024 * 1024]); // 10MB each
 
-                    // Periodically measure how much a collection frees
+                    // Periodically collect and check the memory load
                     if (i % 10 == 0)
                     {
-                        var beforeGC = GC.GetTotalMemory(false);
                         GC.Collect();
-                        var afterGC = GC.GetTotalMemory(true);
+                        GC.GetTotalMemory(true);
 
-                        // Stop once a collection frees less than 50MB
-                        if (beforeGC - afterGC < 50 * 1024 * 1024)
+                        // Stop once the system reports a high memory load
+                        var memoryInfo = GC.GetGCMemoryInfo();
+                        if (memoryInfo.MemoryLoadBytes >= memoryInfo.HighMemoryLoadThresholdBytes)
                         {
                             break;
                         }
