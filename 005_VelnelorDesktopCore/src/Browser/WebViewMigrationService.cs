@@ -56,7 +56,7 @@ public class WebViewMigrationService : IWebViewMigrationService
             result.Steps.Add(await TestWebView2FunctionalityAsync());
 
             // Step 6: Update migration status
-            result.Steps.Add(await UpdateMigrationStatusAsync(true));
+            result.Steps.Add(await UpdateMigrationStatusAsync(result.Steps.TrueForAll(s => s.IsSuccessful)));
 
             // A step that failed does not stop later steps; each step catches its own exceptions,
             // so success here requires every step to report success.
