@@ -104,9 +104,9 @@ public class CreateDocumentCommandHandler : RetryableHandler<CreateDocumentComma
         {
             _metaDataStore.SaveOrUpdate(document);
             _analyticStore.SaveEvent(AnalyticEventType.DocumentCreated, user, document.SelfLink, document.Size.JsonForFileSizeExtension(document.Extension));
-            // The null-conditional fallbacks below do not guard this line, so a null Workspace or
-            // Extension throws here.
-            _commandProcessor.Send(new AddRecentItemCommand(document.SelfLink, document.Title, MimeTypes.GetMimeType(command.Extension), document.Workspace.Title, command.Extension.TrimEnd('.')));
+            // The null-conditional fallbacks below do not guard the extension on this line, so a
+            // null Extension throws here.
+            _commandProcessor.Send(new AddRecentItemCommand(document.SelfLink, document.Title, MimeTypes.GetMimeType(command.Extension), document.Workspace?.Title ?? "", command.Extension.TrimEnd('.')));
             // Update local recent file store
             try
             {
