@@ -112,6 +112,27 @@ public class Issue10SignInAndBrowseTests
     }
 
     [Fact]
+    public async Task After_a_refused_sign_in_code_the_next_sign_in_goes_through()
+    {
+        await using var program = await MacProgram.StartAsync(null);
+        Page.PageReady();
+        using var browser = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+        async Task<string> SignInCallback()
+        {
+            var opened = NSWorkspace.OpenedUrls.Count;
+            Page.RunCommand("refreshWorkspaces", null, "browse");
+            MacProgram.WaitUntil(() => NSWorkspace.OpenedUrls.Count > opened, "the sign-in page is opened");
+            return (await browser.GetAsync(NSWorkspace.OpenedUrls.Last().AbsoluteString + "&user=12345")).Headers.Location!.ToString();
+        }
+
+        var callback = await SignInCallback();
+        OpenLink(program, callback.Substring(0, callback.IndexOf("code=") + 5) + "refused");
+        OpenLink(program, await SignInCallback());
+
+        UserRead();
+    }
+
+    [Fact]
     public async Task An_expired_access_token_is_refreshed_and_the_call_made_again()
     {
         await using var program = await MacProgram.StartAsync();

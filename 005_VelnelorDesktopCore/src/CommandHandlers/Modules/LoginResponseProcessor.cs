@@ -103,6 +103,10 @@ public class LoginResponseProcessor : ILoginResponseProcessor
             _log.LogError(e, "Unexpected error processing login response");
             throw;
         }
+        finally
+        {
+            _userLoggedInAction = null;
+        }
     }
 
     /// <summary>
