@@ -55,7 +55,7 @@ namespace Velnelor.Desktop.Core.CommandProcessor.Channels
                 {
                     // Overwrites any buffered command, so earlier ones in the same window are
                     // dropped without compensation.
-                    _commandBuffer = command;
+                    _commandBuffer = new Action(() => base.SendInternal(command));
                 }
             }
         }
@@ -66,7 +66,7 @@ namespace Velnelor.Desktop.Core.CommandProcessor.Channels
             {
                 if (_commandBuffer != null)
                 {                    
-                    base.SendInternal((T)_commandBuffer);
+                    ((Action)_commandBuffer)();
                     _commandBuffer = null;
                 }
 
