@@ -99,9 +99,9 @@ namespace Velnelor.Desktop.Core.CommandProcessor
                 catch (VelnelorApiSaturatedException ex)
                 {
                     VelnelorDesktopLogger.LogException(RetryableLog, ex, true);
-                    // Compensated with the Deleted reason and then rethrown, so the caller sees
-                    // the saturation.
-                    OnCompensation(command, CommandFailureReason.Deleted);
+                    // Compensated with the UnexpectedException reason and then rethrown, so the
+                    // caller sees the saturation.
+                    OnCompensation(command, CommandFailureReason.UnexpectedException);
                     throw;
                 }
                 catch (RetryThresholdReachedException)
