@@ -232,9 +232,9 @@ public class ConfigurationEncryptionService : IConfigurationEncryptionService, I
         catch (Exception ex)
         {
             _logger.LogError(ex, "Error encrypting configuration value");
-            // Any failure returns the input unchanged, so callers cannot tell an encrypted result
-            // from a failed one except by checking IsValueEncryptedAsync.
-            return plaintext;
+            // Any failure is rethrown, so a failed encryption never hands back the plaintext as a
+            // result.
+            throw;
         }
     }
 
