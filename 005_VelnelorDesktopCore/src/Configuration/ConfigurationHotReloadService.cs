@@ -211,7 +211,16 @@ public class ConfigurationHotReloadService : IConfigurationHotReloadService, IDi
 
         try
         {
-            await PerformReloadCheck().ConfigureAwait(false);
+            if (!await _reloadSemaphore.WaitAsync(0).ConfigureAwait(false))
+                return;
+            try
+            {
+                await PerformReloadCheck().ConfigureAwait(false);
+            }
+            finally
+            {
+                _reloadSemaphore.Release();
+            }
         }
         catch (Exception ex)
         {
