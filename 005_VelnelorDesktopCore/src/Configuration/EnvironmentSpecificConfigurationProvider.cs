@@ -203,9 +203,9 @@ public class EnvironmentSpecificConfigurationProvider : IEnvironmentConfiguratio
         catch (Exception ex)
         {
             _logger.LogError(ex, "Error loading configuration for environment: {Environment}", environment);
-            // On failure whatever keys were merged before the error are returned, not an empty
-            // set.
-            return configuration;
+            // On failure the error is passed on, so keys merged before the error are not
+            // returned as a complete set.
+            throw;
         }
     }
 
