@@ -26,7 +26,7 @@ public class VelnelorDesktopConfiguration
     /// Gets or sets the OAuth redirect URI.
     /// </summary>
     [Required]
-    [Url]
+    [RegularExpression(@"^[A-Za-z][A-Za-z0-9+.\-]*:\S+$")]
     public string RedirectUri { get; set; } = string.Empty;
 
     /// <summary>
