@@ -151,10 +151,9 @@ public class MemoryHealthCheck : IHealthCheck
     private long GetAvailablePhysicalMemory()
     {
         var gcInfo = GC.GetGCMemoryInfo();
-        // The result is never below 1 GiB, so available-memory thresholds at or below 1024 MB can
-        // never trigger. TotalAvailableMemoryBytes is the memory limit the runtime sees, not the
-        // memory currently free.
-        return Math.Max(gcInfo.TotalAvailableMemoryBytes, 1024 * 1024 * 1024); // At least 1GB
+        // TotalAvailableMemoryBytes is the memory limit the runtime sees; subtracting the memory load
+        // recorded at the last collection gives the memory currently free.
+        return Math.Max(gcInfo.TotalAvailableMemoryBytes - gcInfo.MemoryLoadBytes, 0);
     }
 
     private enum MemoryPressureLevel
