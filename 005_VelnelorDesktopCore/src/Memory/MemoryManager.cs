@@ -29,6 +29,12 @@ public class MemoryManager : IMemoryManager, IDisposable
     /// </summary>
     private volatile bool _isMonitoring = false;
     
+    /// <summary>
+    /// True within an automatic optimization run started by CheckMemoryPressure, which raises
+    /// OptimizationCompleted itself.
+    /// </summary>
+    private readonly System.Threading.AsyncLocal<bool> _isAutomaticOptimization = new();
+    
     // Memory thresholds (in bytes)
     private readonly long _mediumPressureThreshold = 300L * 1024 * 1024;    // 300MB
     /// <summary>
@@ -184,14 +190,17 @@ public class MemoryManager : IMemoryManager, IDisposable
                 totalMemoryFreed / 1024 / 1024, stopwatch.ElapsedMilliseconds, componentsOptimized);
             
             // Fire optimization completed event
-            OptimizationCompleted?.Invoke(this, new MemoryOptimizationEventArgs
+            if (!_isAutomaticOptimization.Value)
             {
-                Result = result,
-                WasAutomatic = false
-            });
+                OptimizationCompleted?.Invoke(this, new MemoryOptimizationEventArgs
+                {
+                    Result = result,
+                    WasAutomatic = false
+                });
+            }
             
             // WasAutomatic is always false on this path; the automatic path in CheckMemoryPressure
-            // raises the event a second time with WasAutomatic true.
+            // raises the event itself with WasAutomatic true.
             return result;
         }
         catch (Exception ex)
@@ -356,8 +365,9 @@ public class MemoryManager : IMemoryManager, IDisposable
                     {
                         try
                         {
-                            // OptimizeAsync already raises OptimizationCompleted, so subscribers
-                            // receive two events for each automatic run.
+                            // OptimizeAsync skips its own OptimizationCompleted for this run, so
+                            // subscribers receive one event for each automatic run.
+                            _isAutomaticOptimization.Value = true;
                             var result = await OptimizeAsync();
                             OptimizationCompleted?.Invoke(this, new MemoryOptimizationEventArgs
                             {
