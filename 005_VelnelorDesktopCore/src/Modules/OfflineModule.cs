@@ -50,11 +50,8 @@ public class OfflineModule(
             // Send command to refresh data and download content
             commandProcessor.Send(new OfflineDocumentCommand(matchingOfflineItem.DocumentSelfLink!, offlineLink));
 
-            // Update timestamp
-            DateTime? lastModified = result.Response.LastModifiedDate;
-            // The timestamp is advanced only after a match is queued, so a missed item is picked
-            // up by the next full refresh.
-            userSettingStore.UpdateOfflineModifiedSince(lastModified);
+            // The stored timestamp is not advanced here, so other additions and removals are
+            // picked up by the next full refresh.
         }
         else
         {
