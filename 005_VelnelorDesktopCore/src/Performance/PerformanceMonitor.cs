@@ -57,6 +57,11 @@ namespace Velnelor.Desktop.Core.Performance
 
         public void RecordMetric(string metricName, double value, string unit = "ms", string category = "General")
         {
+            RecordMetric(metricName, value, unit, category, null);
+        }
+
+        internal void RecordMetric(string metricName, double value, string unit, string category, IDictionary<string, object> metadata)
+        {
             var metric = new PerformanceMetric
             {
                 Name = metricName,
@@ -65,6 +70,9 @@ namespace Velnelor.Desktop.Core.Performance
                 Unit = unit,
                 Timestamp = DateTime.UtcNow
             };
+
+            if (metadata != null)
+                metric.Metadata = new Dictionary<string, object>(metadata);
 
             _metrics.Add(metric);
 
@@ -311,8 +319,6 @@ namespace Velnelor.Desktop.Core.Performance
 
             // The duration is recorded before _disposed is set, so if RecordMetric throws, a later
             // Dispose records it again.
-            _monitor.RecordMetric(OperationName, duration, "ms", Category);
-
             if (_checkpoints.Any() || _metadata.Any())
             {
                 var metric = new PerformanceMetric
@@ -329,6 +335,12 @@ namespace Velnelor.Desktop.Core.Performance
                 {
                     metric.Metadata["Checkpoints"] = string.Join(", ", _checkpoints);
                 }
+
+                _monitor.RecordMetric(OperationName, duration, "ms", Category, metric.Metadata);
+            }
+            else
+            {
+                _monitor.RecordMetric(OperationName, duration, "ms", Category);
             }
 
             _disposed = true;
