@@ -20,8 +20,8 @@ namespace Velnelor.Desktop.Core.UI.Traffic
         readonly Dictionary<string, DesktopDocumentForTraffic> _uploadingDocuments = new();
 
         /// <summary>
-        /// Returns the live values collection and not a copy, so reading it after the lock is
-        /// released can race with adds and removes.
+        /// Returns a copy of the values taken under the lock, so reading it later does not
+        /// race with adds and removes.
         /// </summary>
         public IEnumerable<DesktopDocumentForTraffic> DownloadingDocuments
         {
@@ -29,7 +29,7 @@ namespace Velnelor.Desktop.Core.UI.Traffic
             {
                 lock (_lockDownloadingUris)
                 {
-                    return _downloadingDocuments.Values;
+                    return new List<DesktopDocumentForTraffic>(_downloadingDocuments.Values);
                 }
             }
         }
@@ -39,7 +39,7 @@ namespace Velnelor.Desktop.Core.UI.Traffic
             {
                 lock (_lockUploadingUris)
                 {
-                    return _uploadingDocuments.Values;
+                    return new List<DesktopDocumentForTraffic>(_uploadingDocuments.Values);
                 }
             }
         }
