@@ -269,8 +269,8 @@ namespace Velnelor.Desktop.Core.UI
             // Convert /app/assets/velnelor-loader.js  --> Velnelor.Desktop.Core.UI.app.assets.velnelor-loader.js
 
             var convertedName = url.Replace(LocalFileProtocol + ":", string.Empty);
-            // Removes every "local" in the text, including inside file names, not only the scheme.
-            convertedName = convertedName.Replace("local", string.Empty);
+            // Removes the local scheme name only when it is the scheme at the start of the text.
+            convertedName = convertedName.StartsWith(LocalSchemeProtocol + ":") ? convertedName.Substring(LocalSchemeProtocol.Length) : convertedName;
             convertedName = convertedName.Replace("://", string.Empty);
 
             var rtn = "Velnelor.Desktop.Core.UI.app." + convertedName.Replace("//", ".").Replace("/", ".").Replace("\\\\", ".").Replace("\\", ".").Replace("..", ".");
