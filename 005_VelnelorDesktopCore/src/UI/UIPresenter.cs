@@ -120,8 +120,8 @@ public class UIPresenter : IUIPresenter
     /// Queued scripts replay in the order they were queued, so a later event such as recentRemoved
     /// still follows the recentAdded that came before it. The flag is set before the loop, so any
     /// call made while replaying runs at once instead of being added to the list being enumerated,
-    /// which would throw. The list is never cleared here, so a second ready event would run every
-    /// queued script again.
+    /// which would throw. The list is cleared after the replay, so a second ready event does not
+    /// run the queued scripts again.
     /// </summary>
     private void OnUIReady(UIReadyEvent evt)
     {
@@ -133,6 +133,8 @@ public class UIPresenter : IUIPresenter
 
             _view.ExecuteJavaScript(jsCommand);
         }
+
+        _queuedCommands.Clear();
     }
 
     /// <summary>
