@@ -57,13 +57,15 @@ public class AvatarMigrationStore : SqlLiteBase<AvatarDataToStore>
 
     public void ClearAvatarFor(Uri selfLink)
     {
+        var originalLink = selfLink.OriginalString;
+        var canonicalLink = selfLink.ToNullableString();
         var dataAtPath = RunWithinReadOnlyConnection(db => db.Table<AvatarDataToStore>()
-                                                             .SingleOrDefault(a => a.UserSelfLink == selfLink.ToNullableString()));
+                                                             .FirstOrDefault(a => a.UserSelfLink == originalLink || a.UserSelfLink == canonicalLink));
 
         if (dataAtPath != null)
         {
-            string deleteCommand = $"DELETE FROM AvatarDataToStore WHERE UserSelfLink=?;";
-            ActionRunWithinWritableConnection(db => { db.Execute(deleteCommand, selfLink.AbsoluteUri); });
+            string deleteCommand = $"DELETE FROM AvatarDataToStore WHERE UserSelfLink=? OR UserSelfLink=? OR UserSelfLink=?;";
+            ActionRunWithinWritableConnection(db => { db.Execute(deleteCommand, originalLink, canonicalLink, selfLink.AbsoluteUri); });
         }
     }
 
