@@ -102,10 +102,10 @@ public class AvatarStore : SqlLiteBase<AvatarDataToStore>, IStoreAvatar
 
         if (dataAtPath != null)
         {
-            // The delete matches on the AbsoluteUri string, while the lookup above compares
-            // against ToNullableString of the same URI.
+            // The delete matches on the same ToNullableString form of the URI that the lookup
+            // above compares against.
             string deleteCommand = $"DELETE FROM AvatarDataToStore WHERE UserSelfLink=?;";
-            ActionRunWithinWritableConnection(db => { db.Execute(deleteCommand, selfLink.AbsoluteUri); });
+            ActionRunWithinWritableConnection(db => { db.Execute(deleteCommand, selfLink.ToNullableString()); });
         }
     }
 
