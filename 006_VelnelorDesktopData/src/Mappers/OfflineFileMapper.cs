@@ -31,7 +31,7 @@ public static class OfflineFileMapper
     {
         return new OfflineFileData
         {
-            SelfLink = offlineFileData.SelfLink.ToNullableString(),
+            SelfLink = offlineFileData.DocumentSelfLink.ToNullableString(),
             WebLink = offlineFileData.WebLink.ToNullableString(),
             FileName = offlineFileData.FileName,
             FileExtension = offlineFileData.Extension,
