@@ -45,7 +45,7 @@ public static class UserMapper
         new User.Contact
         {
             Rel = contract.Rel,
-            Value = contract.Rel
+            Value = contract.Value
         };
 
     static Workspace Map(this WorkspaceData workspace)
