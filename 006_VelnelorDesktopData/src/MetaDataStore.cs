@@ -56,7 +56,7 @@ namespace Velnelor.Desktop.Data
             var desktopFile = GetDesktopFileFor(documentUri);
             var tuple = new DocumentMetadataTuple();
             tuple.DesktopFile = desktopFile;
-            tuple.Document = this.GetVelnelorDocumentFor(desktopFile);
+            tuple.Document = desktopFile == null ? null : this.GetVelnelorDocumentFor(desktopFile);
             this._logger.LogDebug("Fetched tuple for " + documentUri);
             return tuple;
         }
