@@ -154,9 +154,9 @@ public class RecentFileStore : SqlLiteStoreBase<RecentFileData>, IRecentFileStor
 
         foreach (var recentfile in All())
         {
-            // Compares by AbsoluteUri against the stored string, so a link stored in another form
+            // Compares by the link's string form against the stored string, so a link stored in another form
             // is deleted; an empty set deletes every record.
-            if (selfLinks.Any(x => x.AbsoluteUri == recentfile.SelfLink))
+            if (selfLinks.Any(x => x.ToString() == recentfile.SelfLink))
             {
                 continue;
             }
