@@ -152,13 +152,17 @@ namespace Velnelor.Desktop.Data.SQLite
 
         public T Dequeue()
         {
-            // The read and the delete take the lock separately, so two concurrent callers can
-            // dequeue the same item.
-            var foundItem = FirstOrDefault();
-            if (foundItem != null)
+            // The read and the delete share one connection under one lock, so concurrent callers
+            // on this instance do not dequeue the same item.
+            T foundItem = default;
+            ActionRunWithinWritableConnection(db =>
             {
-                ActionRunWithinWritableConnection(db => db.Delete(foundItem));
-            }
+                foundItem = db.Table<T>().FirstOrDefault();
+                if (foundItem != null)
+                {
+                    db.Delete(foundItem);
+                }
+            });
 
             return foundItem;
         }
