@@ -4,7 +4,7 @@ using Velnelor.Desktop.Data;
 namespace Velnelor.Desktop.Tests.Mac;
 
 /// <summary>
-/// Issue 6: the Velnelor Mac program's start-up, as NSApplication.Main runs it, builds its
+/// The Velnelor Mac program's start-up, as NSApplication.Main runs it, builds its
 /// container, window and session, and the session signs in with the stored credentials.
 /// </summary>
 public class MacStartupTests

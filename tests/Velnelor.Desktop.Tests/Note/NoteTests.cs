@@ -7,7 +7,7 @@ using WebKit;
 namespace Velnelor.Desktop.Tests.Note;
 
 /// <summary>
-/// Issue 13: Velnelor Note opens a .hn file, its page reads the note and saves edits into the file
+/// Velnelor Note opens a .hn file, its page reads the note and saves edits into the file
 /// (the page's calls go through the web view's prompt bridge, as in WKWebViewController). The
 /// window and Info.plist are not used: their files are not beside the test program.
 /// </summary>

@@ -32,10 +32,10 @@ using Velnelor.StubServer;
 namespace Velnelor.Desktop.Tests.Jobs;
 
 /// <summary>
-/// Issue 12: push updates, auto-update, analytics, a second instance, the timers and
+/// Push updates, auto-update, analytics, a second instance, the timers and
 /// housekeeping, with the Mac program started against the stub server.
 /// </summary>
-public class Issue12Tests
+public class BackgroundJobTests
 {
     /// <summary>An HTTP client of the stub server signed in as the user, as another device of theirs.</summary>
     private static HttpClient ClientAs(MacProgram program, int userId)

@@ -13,12 +13,12 @@ using WebKit;
 namespace Velnelor.Desktop.Tests.Jobs;
 
 /// <summary>
-/// Issue 10: sign in, the user and workspaces, browsing, search, avatars, web links and sign out,
+/// Sign in, the user and workspaces, browsing, search, avatars, web links and sign out,
 /// each from the page's bridge call (the program's IJavascriptAdaptor: the Mac bridge object keeps
 /// the adaptor of the first program a process starts), a velnelor:// link or the start-up,
 /// against the stub server.
 /// </summary>
-public class Issue10SignInAndBrowseTests
+public class SignInAndBrowseTests
 {
     private static IJavascriptAdaptor Page => MacProgram.Resolve<IJavascriptAdaptor>();
 

@@ -12,10 +12,10 @@ using UserNotifications;
 namespace Velnelor.Desktop.Tests.Jobs;
 
 /// <summary>
-/// Issue 11: the document jobs run from the page's runCommand (or a velnelor:// link) to their
+/// The document jobs run from the page's runCommand (or a velnelor:// link) to their
 /// result, in the Mac program against the stub server.
 /// </summary>
-public class Issue11DocumentTests
+public class DocumentTests
 {
     private static async Task<(MacProgram Program, IJavascriptAdaptor Page)> StartAsync(int userId = 12345, string[]? recents = null, string[]? offline = null)
     {
