@@ -299,7 +299,7 @@ namespace Velnelor.Desktop.Core.LoggingAndIoC
             services.AddSingleton<Core.Memory.IMemoryManager, Core.Memory.MemoryManager>();
             services.AddSingleton<Core.Health.IHealthMonitor, Core.Health.HealthMonitor>();
             // Starts the performance, memory and health monitors; ApplicationSession runs it.
-            services.AddHostedService<Phase3StartupService>();
+            services.AddHostedService<MonitoringStartupService>();
             services.AddSingleton<Core.Benchmarking.IBenchmarkSuite, Core.Benchmarking.VelnelorBenchmarkSuite>();
             
             RegisterCommandHandlers(services);

@@ -12,66 +12,17 @@ using Microsoft.Extensions.Logging;
 namespace Velnelor.Desktop.Core.Startup;
 
 /// <summary>
-/// Result of an application startup run
+/// Hosted service that manages platform optimization lifecycle
 /// </summary>
-public class ApplicationStartupResult
+public class MonitoringStartupService : IHostedService
 {
-    public bool IsSuccessful { get; set; }
-    public DateTime StartTime { get; set; }
-    public DateTime EndTime { get; set; }
-    /// <summary>
-    /// Duration is meaningful only after both StartTime and EndTime have been set; if EndTime is
-    /// unset the result is negative.
-    /// </summary>
-    public TimeSpan Duration => EndTime - StartTime;
-    public string? ErrorMessage { get; set; }
-    public List<ApplicationStartupStep> Steps { get; set; } = new();
-}
-
-public class ApplicationStartupStep
-{
-    public string StepName { get; set; } = string.Empty;
-    public bool IsSuccessful { get; set; }
-    public bool RequiresMigration { get; set; }
-    public DateTime StartTime { get; set; }
-    public DateTime EndTime { get; set; }
-    /// <summary>
-    /// Same rule as the run result: set EndTime before reading Duration.
-    /// </summary>
-    public TimeSpan Duration => EndTime - StartTime;
-    public string? Message { get; set; }
-    public string? ErrorMessage { get; set; }
-}
-
-/// <summary>
-/// Represents the application startup status with browser configuration
-/// </summary>
-public class ApplicationStartupStatus
-{
-    public bool IsInitialized { get; set; }
-    public DateTime? LastStartupTime { get; set; }
-    public bool HasPendingMigration { get; set; }
-    /// <summary>
-    /// WebView2 is the default engine when no status has been recorded.
-    /// </summary>
-    public WebViewEngineType CurrentBrowserEngine { get; set; } = WebViewEngineType.WebView2;
-    public bool LastStartupSuccessful { get; set; }
-}
-
-
-
-/// <summary>
-/// Hosted service that manages Phase 3 platform optimization lifecycle
-/// </summary>
-public class Phase3StartupService : IHostedService
-{
-    private readonly ILogger<Phase3StartupService> _logger;
+    private readonly ILogger<MonitoringStartupService> _logger;
     private readonly IHealthMonitor _healthMonitor;
     private readonly IPerformanceMonitor _performanceMonitor;
     private readonly IMemoryManager _memoryManager;
 
-    public Phase3StartupService(
-        ILogger<Phase3StartupService> logger,
+    public MonitoringStartupService(
+        ILogger<MonitoringStartupService> logger,
         IHealthMonitor healthMonitor,
         IPerformanceMonitor performanceMonitor,
         IMemoryManager memoryManager)
@@ -84,7 +35,7 @@ public class Phase3StartupService : IHostedService
 
     public async Task StartAsync(CancellationToken cancellationToken)
     {
-        _logger.LogInformation("Starting Phase 3 platform optimization services...");
+        _logger.LogInformation("Starting platform optimization services...");
 
         try
         {
@@ -99,11 +50,11 @@ public class Phase3StartupService : IHostedService
 
             // The three steps run in order and any exception stops the rest: a failure in
             // performance monitoring means memory and health monitoring never start.
-            _logger.LogInformation("Phase 3 platform optimization services started successfully");
+            _logger.LogInformation("platform optimization services started successfully");
         }
         catch (Exception ex)
         {
-            _logger.LogError(ex, "Failed to start Phase 3 services");
+            _logger.LogError(ex, "Failed to start platform optimization services");
             // Rethrowing lets the host treat a failed start as fatal instead of running without
             // monitoring.
             throw;
@@ -112,7 +63,7 @@ public class Phase3StartupService : IHostedService
 
     public async Task StopAsync(CancellationToken cancellationToken)
     {
-        _logger.LogInformation("Stopping Phase 3 platform optimization services...");
+        _logger.LogInformation("Stopping platform optimization services...");
 
         try
         {
@@ -124,13 +75,13 @@ public class Phase3StartupService : IHostedService
                 await _performanceMonitor.StopMonitoringAsync();
             }
 
-            _logger.LogInformation("Phase 3 platform optimization services stopped");
+            _logger.LogInformation("platform optimization services stopped");
         }
         catch (Exception ex)
         {
             // Errors during shutdown are logged and swallowed so a failing monitor cannot abort
             // host shutdown; start errors, by contrast, are rethrown.
-            _logger.LogError(ex, "Error stopping Phase 3 services");
+            _logger.LogError(ex, "Error stopping platform optimization services");
         }
     }
 
