@@ -84,7 +84,7 @@ public class GetUserAvatarCommandHandler : RetryableHandler<GetUserAvatarCommand
             // no state.
             if (avatarData != null)
             {
-                _avatarStore.UpdateAvatarFetchDate(avatarData.IsInStore, DateTime.UtcNow);
+                _avatarStore.UpdateAvatarFetchDate(avatarData.IdentityInStore, DateTime.UtcNow);
             }
         }
     }

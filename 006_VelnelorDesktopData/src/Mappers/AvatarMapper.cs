@@ -19,7 +19,7 @@ namespace Velnelor.Desktop.Data.Mappers
                 LastModifiedDate = avatarDataToStore.LastModifiedDate.ToDateTime(),
                 FilePath = avatarDataToStore.AvatarFilePath,
                 DateDownloadedUtc = avatarDataToStore.DateDownloadedUtc.ToDateTime(),
-                IsInStore = avatarDataToStore.Id
+                IdentityInStore = avatarDataToStore.Id
             };
         }
 
