@@ -196,7 +196,7 @@ public class HttpWrapper : IHttpWrapper
         {
             // Only a direct SocketException inner exception counts as transient here; deeper
             // nesting is rethrown unchanged.
-            if ((ioex.InnerException ?? null) is SocketException)
+            if (ioex.InnerException is SocketException)
                 throw new TransientConnectionIssueException(ioex.Message, ioex.InnerException);
 
             throw;
@@ -217,7 +217,7 @@ public class HttpWrapper : IHttpWrapper
         }
         catch (IOException ioex)
         {
-            if ((ioex.InnerException ?? null) is SocketException)
+            if (ioex.InnerException is SocketException)
                 throw new TransientConnectionIssueException(ioex.Message, ioex.InnerException);
 
             throw;

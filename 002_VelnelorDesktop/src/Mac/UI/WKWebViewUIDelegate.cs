@@ -42,7 +42,7 @@ public class WKWebViewUIDelegate : WKUIDelegate
             _log.LogError(e, "Error invoking JS bridge from RunJavaScriptTextInputPanel");
             // The completion handler must be called exactly once even on failure, or the page's
             // prompt() call never returns; null is returned to JavaScript.
-            completionHandler((string?)null);
+            completionHandler(null);
         }
     }
 }
