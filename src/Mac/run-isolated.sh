@@ -2,16 +2,16 @@
 # Runs the Mac installer here (built against the macOS stand-in, stubs/MacOS) without touching this machine:
 # in its own PID namespace (so "Velnelor"/"Velnelor Note" processes it kills are only its own) and on a
 # throw-away overlay of the root file system (so /Applications, the report under ~/Library/Logs and the
-# "open" it runs stay inside). Needs root (unshare, mount). Usage: sh 007_Mac/run-isolated.sh [payload-dir]
+# "open" it runs stay inside). Needs root (unshare, mount). Usage: sh src/Mac/run-isolated.sh [payload-dir]
 # payload-dir holds Velnelor.app and "Velnelor Note.app" (copied to the bundle's Contents/dist); without it
 # the installer stops at the copy and shows its failure alert. Exits 1 if the install report has errors.
 set -e
 if [ "$1" != "--inside" ]; then
     here=$(cd "$(dirname "$0")" && pwd)
-    dotnet build "$here/src/VelnelorInstaller.csproj" -v q -nologo
+    dotnet build "$here/VelnelorInstaller.csproj" -v q -nologo
     scratch=$(mktemp -d)
     status=0
-    unshare --pid --fork --mount-proc --mount sh "$here/run-isolated.sh" --inside "$scratch" "$here/src/bin/Debug/net10.0" "${1:+$(cd "$1" && pwd)}" || status=$?
+    unshare --pid --fork --mount-proc --mount sh "$here/run-isolated.sh" --inside "$scratch" "$here/bin/Debug/net10.0" "${1:+$(cd "$1" && pwd)}" || status=$?
     rmdir "$scratch"
     exit $status
 fi
