@@ -17,7 +17,7 @@ namespace Velnelor.Desktop.Core.CommandProcessor.Channels
         where TCommand : Command
     {
         private Timer _timer;
-        private object _commandBuffer;
+        private Action _commandBuffer;
         private readonly TimeSpan _interval;
         private readonly object _lockObj = new object();
 
@@ -55,7 +55,7 @@ namespace Velnelor.Desktop.Core.CommandProcessor.Channels
                 {
                     // Overwrites any buffered command, so earlier ones in the same window are
                     // dropped without compensation.
-                    _commandBuffer = new Action(() => base.SendInternal(command));
+                    _commandBuffer = () => base.SendInternal(command);
                 }
             }
         }
@@ -66,7 +66,7 @@ namespace Velnelor.Desktop.Core.CommandProcessor.Channels
             {
                 if (_commandBuffer != null)
                 {                    
-                    ((Action)_commandBuffer)();
+                    _commandBuffer();
                     _commandBuffer = null;
                 }
 
