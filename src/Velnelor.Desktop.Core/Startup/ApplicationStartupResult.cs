@@ -1,13 +1,4 @@
-using System.IO;
-using System.Threading.Tasks;
 using Velnelor.Desktop.Core.Browser;
-using Velnelor.Desktop.Core.Health;
-using Velnelor.Desktop.Core.Memory;
-using Velnelor.Desktop.Core.Performance;
-using Velnelor.Desktop.Core.Services;
-using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Hosting;
-using Microsoft.Extensions.Logging;
 
 namespace Velnelor.Desktop.Core.Startup;
 
