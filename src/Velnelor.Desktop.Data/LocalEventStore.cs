@@ -92,9 +92,9 @@ namespace Velnelor.Desktop.Data
                 .ToList();
 
 
-            // The Processing set holds stored SelfLink strings, compared here with AbsoluteUri, so
-            // both must be formatted the same way to match.
-            var finalSet = groupBySelfLinkPendingEvents.Where(pc => distinctProcessingChanges.All(processChange => processChange != pc.SelfLink.AbsoluteUri)).ToList();
+            // The Processing set holds stored SelfLink strings, which are written with ToString, so
+            // they are compared in that form.
+            var finalSet = groupBySelfLinkPendingEvents.Where(pc => distinctProcessingChanges.All(processChange => processChange != pc.SelfLink.ToString())).ToList();
 
             if(finalSet.Any())
             {
@@ -109,10 +109,11 @@ namespace Velnelor.Desktop.Data
         /// </summary>
         public LocalEvent GetDownloadEventForFilePath(string filePath)
         {
-            // SingleOrDefault expects at most one download event per path.
+            // Completed download events are kept, so a path can have several; the latest counts.
             var dbObject =
-                SingleOrDefault(
-                    led => led.ChangeType == FileSystemEventType.Downloaded.ToString() && led.FilePath == filePath);
+                Where(
+                    led => led.ChangeType == FileSystemEventType.Downloaded.ToString() && led.FilePath == filePath)
+                    .OrderByDescending(led => led.ChangeDateTime).FirstOrDefault();
 
             if(dbObject == null)
             {

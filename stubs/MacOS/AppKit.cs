@@ -546,12 +546,18 @@ namespace AppKit
             }
         }
 
+        // The answer of the next alert run, set by a test's own call; each run answers with the first
+        // button (NSAlertFirstButtonReturn) unless one is set.
+        public static nint NextResponse { get; set; } = 1000;
+
         public nint RunModal()
         {
             Console.WriteLine($"[NSAlert {AlertStyle}] {MessageText}: {InformativeText}");
             lock (_shown)
                 _shown.Add($"{MessageText}: {InformativeText}");
-            return 1000; // NSAlertFirstButtonReturn
+            var response = NextResponse;
+            NextResponse = 1000;
+            return response;
         }
     }
 

@@ -59,7 +59,8 @@ public class CommandLineAdapter : ICommandLineAdapter
             // A missing path is ignored silently rather than sending an upload with no file.
             if (args.Length >= 2)
             {
-                var path = args[1];
+                // Resolved here, against this process's current directory, before it is handed on.
+                var path = System.IO.Path.GetFullPath(args[1]);
 
                 _ipcMessenger.Send(new Velnelor.Desktop.Core.IPC.Commands.UploadFileCommand { FilePath = path });
             }

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Primitives;
 using Velnelor.Desktop.Core.Services;
 
 namespace Velnelor.Desktop.Core.Configuration
@@ -64,13 +65,13 @@ namespace Velnelor.Desktop.Core.Configuration
             return Task.CompletedTask;
         }
 
-        public Task<T> GetAsync<T>(string key, CancellationToken cancellationToken = default) where T : class
+        public Task<T?> GetAsync<T>(string key, CancellationToken cancellationToken = default) where T : class
         {
             // GetSection never returns null for a built root. A missing key yields an empty
-            // section whose Get<T> is null, so T needs a public parameterless constructor.
+            // section whose Get<T> is null, which is returned as it is.
             var section = _configRoot?.GetSection(key);
             var result = section != null ? section.Get<T>() : null;
-            return Task.FromResult(result ?? Activator.CreateInstance<T>());
+            return Task.FromResult(result);
         }
 
         public Task<T?> GetValueAsync<T>(string key, T? defaultValue = default, CancellationToken cancellationToken = default) where T : struct
@@ -234,11 +235,24 @@ namespace Velnelor.Desktop.Core.Configuration
                 // Add environment variables (VELNELOR_ prefix)
                 builder.AddEnvironmentVariables("VELNELOR_");
                 
-                _configRoot = builder.Build();
+                var configRoot = builder.Build();
+                _configRoot = configRoot;
                 
                 // Bind the Velnelor configuration section
                 _velnelorConfiguration = new VelnelorConfiguration();
                 _configRoot.GetSection("Velnelor").Bind(_velnelorConfiguration);
+                
+                // A watched file that changes reloads this root: the section is bound again and
+                // subscribers are told, unless a later load has replaced the root.
+                ChangeToken.OnChange(configRoot.GetReloadToken, () =>
+                {
+                    if (!ReferenceEquals(configRoot, _configRoot))
+                        return;
+                    var velnelorConfiguration = new VelnelorConfiguration();
+                    configRoot.GetSection("Velnelor").Bind(velnelorConfiguration);
+                    _velnelorConfiguration = velnelorConfiguration;
+                    ConfigurationChanged?.Invoke(this, new ConfigurationChangedEventArgs { Key = "*" });
+                });
                 
                 _logger.LogInformation("Configuration loaded successfully. " +
                     "Environment: {Environment}, " +

@@ -413,10 +413,7 @@ namespace Velnelor.Desktop.Core.EventSubscribers
             var exitPreferred = _modalDialogDisplayer.ConfirmUserWantsToExitAfterWarning(
                 new WarningQuitModalDialog("Closing Jalroro Collaboration Portal", "Closing this application will stop your changes being saved to Jalroro Collaboration Portal."));
 
-            if (!_metaDataStore.IsMetadataStoreEmpty() || !_connectionStatusPresenter.SignedIn)
-            {
-                if (!exitPreferred) return;
-            }
+            if (!exitPreferred) return;
 
             _hub.Publish(new ApplicationExitingEvent());
         }

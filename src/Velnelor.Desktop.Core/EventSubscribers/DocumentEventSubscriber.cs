@@ -1,5 +1,7 @@
 using System;
 using System.Threading.Tasks;
+using Microsoft.Extensions.Logging;
+using Velnelor.Desktop.Common.Logging;
 using Velnelor.Desktop.Common.Messaging;
 using Velnelor.Desktop.Common.Model;
 using Velnelor.Desktop.Core.CommandProcessor;
@@ -23,6 +25,7 @@ public class DocumentEventSubscriber : IDocumentEventSubscriber
     private readonly IRecentFileStore _recentFileStore;
     private readonly IMetaDataStore _metaDataStore;
     private readonly IUrlOpener _urlOpener;
+    private readonly ILogger _log = VelnelorDesktopLogger.GetALog<DocumentEventSubscriber>();
 
     public DocumentEventSubscriber(IMessageHub hub,
         ICommandProcessor commandProcessor,
@@ -92,24 +95,33 @@ public class DocumentEventSubscriber : IDocumentEventSubscriber
     private void OnOfflineFileClicked(OfflineFileClickedEvent obj)
     {
         // The metadata lookup and URL opening run on a thread-pool thread, so the hub's publishing
-        // thread is not blocked. Exceptions thrown here are not observed by the caller.
+        // thread is not blocked. Nothing awaits the task, so a failure is logged and reported here.
         Task.Run(() =>
         {
-            // Throws UriFormatException if OfflineFileUri is not an absolute URI. The returned
-            // document and its Workspace are dereferenced with no null check.
-            var velnelorDocument = _metaDataStore.GetVelnelorDocumentFor(new Uri(obj.OfflineFileUri));
+            try
+            {
+                // Throws UriFormatException if OfflineFileUri is not an absolute URI. The returned
+                // document and its Workspace are dereferenced with no null check; a missing one ends
+                // in the catch below.
+                var velnelorDocument = _metaDataStore.GetVelnelorDocumentFor(new Uri(obj.OfflineFileUri));
 
-            ProcessDocumentOpen(AnalyticEventType.DesktopOpenedOffline, velnelorDocument.SelfLink,
-                velnelorDocument.Title, velnelorDocument.DocumentWebLink, velnelorDocument.Size, velnelorDocument.Extension);
+                ProcessDocumentOpen(AnalyticEventType.DesktopOpenedOffline, velnelorDocument.SelfLink,
+                    velnelorDocument.Title, velnelorDocument.DocumentWebLink, velnelorDocument.Size, velnelorDocument.Extension);
 
-            // The analytics event and recent-file record are written before the file is opened. If
-            // opening throws, they remain, but AddRecentItemCommand is not sent.
-            _urlOpener.OpenOfflineUri(obj.OpenReadOnly, velnelorDocument);
+                // The analytics event and recent-file record are written before the file is opened. If
+                // opening throws, they remain, but AddRecentItemCommand is not sent.
+                _urlOpener.OpenOfflineUri(obj.OpenReadOnly, velnelorDocument);
 
 
-            var commandReference = new AddRecentItemCommand(velnelorDocument.SelfLink, velnelorDocument.Title,
-                velnelorDocument.ContentType, velnelorDocument.Workspace.Title, velnelorDocument.Extension);
-            _commandProcessor.Send(commandReference);
+                var commandReference = new AddRecentItemCommand(velnelorDocument.SelfLink, velnelorDocument.Title,
+                    velnelorDocument.ContentType, velnelorDocument.Workspace.Title, velnelorDocument.Extension);
+                _commandProcessor.Send(commandReference);
+            }
+            catch (Exception exception)
+            {
+                _log.LogError(exception, "Opening offline file {0} failed", obj.OfflineFileUri);
+                _hub.Publish(new DocumentDownloadUnknownErrorEvent(null));
+            }
         });
     }
 

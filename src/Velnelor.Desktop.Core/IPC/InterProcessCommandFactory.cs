@@ -40,8 +40,7 @@ namespace Velnelor.Desktop.Core.IPC
             if (commandBase as UploadFileCommand != null)
             {
                 var command = commandBase as UploadFileCommand;
-                // Relative paths are resolved against this process's current directory, which may
-                // differ from the sending process's.
+                // The sending process makes the path absolute, so it is only normalised here.
                 return new List<Command> {new ShowVelnelorBrowserCommand(Path.GetFullPath(command.FilePath)), new Velnelor.Desktop.Core.Commands.RestoreWindowCommand()};
             }
 

@@ -11,7 +11,11 @@ namespace Velnelor.Desktop.Core.Performance
     public class PerformanceMonitor : IPerformanceMonitor, IDisposable
     {
         private readonly ILogger<PerformanceMonitor> _logger;
-        private readonly ConcurrentBag<PerformanceMetric> _metrics;
+        /// <summary>
+        /// The latest MaxMetrics metrics; the oldest are dropped as new ones arrive.
+        /// </summary>
+        private readonly ConcurrentQueue<PerformanceMetric> _metrics;
+        private const int MaxMetrics = 10000;
         /// <summary>
         /// Holds the last 100 timings per metric name; each list is locked on its own because the
         /// dictionary only guards the list reference.
@@ -41,7 +45,7 @@ namespace Velnelor.Desktop.Core.Performance
         public PerformanceMonitor(ILogger<PerformanceMonitor> logger)
         {
             _logger = logger;
-            _metrics = new ConcurrentBag<PerformanceMetric>();
+            _metrics = new ConcurrentQueue<PerformanceMetric>();
             _operationTimes = new ConcurrentDictionary<string, List<double>>();
             _startTime = DateTime.UtcNow;
             _currentProcess = Process.GetCurrentProcess();
@@ -74,7 +78,9 @@ namespace Velnelor.Desktop.Core.Performance
             if (metadata != null)
                 metric.Metadata = new Dictionary<string, object>(metadata);
 
-            _metrics.Add(metric);
+            _metrics.Enqueue(metric);
+            while (_metrics.Count > MaxMetrics)
+                _metrics.TryDequeue(out _);
 
             // Track operation times for slow operation detection
             if (unit == "ms")

@@ -64,4 +64,30 @@ public class ConfigurationProviderTests : IDisposable
         Assert.Equal("100", configuration["Velnelor:Api:PingTimeoutMs"]);
         Assert.Equal("Information", configuration["LogLevel"]);
     }
+
+    [Fact]
+    public async Task TheConfigurationServiceRebindsItsSettingsWhenTheFileChanges()
+    {
+        // The service reads appsettings.json beside the program.
+        var path = Path.Combine(AppContext.BaseDirectory, "appsettings.json");
+        File.WriteAllText(path, """{ "Velnelor": { "Features": { "ShowDevTools": false } } }""");
+        try
+        {
+            using var service = new ModernConfigurationService(NullLogger<ModernConfigurationService>.Instance);
+            var changed = new TaskCompletionSource();
+            service.ConfigurationChanged += (_, _) => changed.TrySetResult();
+            // A missing key has no value, whatever the type asked for.
+            Assert.Null(await service.GetAsync<string>("Velnelor:Missing"));
+            Assert.Null(await service.GetAsync<FeatureSettings>("Velnelor:Missing"));
+
+            File.WriteAllText(path, """{ "Velnelor": { "Features": { "ShowDevTools": true } } }""");
+
+            await changed.Task.WaitAsync(TimeSpan.FromSeconds(30));
+            Assert.True(service.VelnelorConfig.Features.ShowDevTools);
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
 }

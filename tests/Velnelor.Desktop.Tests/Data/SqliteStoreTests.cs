@@ -74,4 +74,26 @@ public class SqliteStoreTests : IDisposable
 
         Assert.Equal("new.png", store.GetAvatarData(user).FilePath);
     }
+
+    [Fact]
+    public void LocalEventStoreTakesTheLatestDownloadAndHoldsBackADocumentBeingUploaded()
+    {
+        var store = new LocalEventStore(_configuration, _fileSystem, _logger);
+        var self = new Uri("http://127.0.0.1/api/documents/Q3%20plan");
+        var path = Path.Combine(_folder, "Q3 plan.docx");
+        // Synced down, then a newer version synced over it: two download events for one path.
+        var first = LocalEvent.DownloadEvent(path, self);
+        first.ChangeDateTime = DateTime.UtcNow.AddHours(-1);
+        store.Save(first);
+        store.Save(LocalEvent.DownloadEvent(path, self));
+
+        Assert.True(store.GetDownloadEventForFilePath(path).ChangeDateTime > DateTime.UtcNow.AddMinutes(-30));
+
+        // A saved change is being uploaded; a second save waits until that upload ends.
+        store.Save(new LocalEvent { SelfLink = self, FilePath = path, ChangeType = FileSystemEventType.Changed, ProcessingStatus = LocalEventProcessingStatus.Pending, ChangeDateTime = DateTime.UtcNow });
+        store.MarkPendingEventAsProcessing(self);
+        store.Save(new LocalEvent { SelfLink = self, FilePath = path, ChangeType = FileSystemEventType.Changed, ProcessingStatus = LocalEventProcessingStatus.Pending, ChangeDateTime = DateTime.UtcNow.AddSeconds(5) });
+
+        Assert.Empty(store.GetLatestPendingLocalEventsForAllDocuments());
+    }
 }

@@ -297,6 +297,12 @@ public class BackgroundJobTests
 
         MacProgram.WaitUntil(() => monitor.GetHealthHistory(TimeSpan.FromMinutes(1)).Select(e => e.HealthCheckName).Distinct().Count() == 2, "the memory and disk checks have run");
         Assert.DoesNotContain(monitor.GetHealthHistory(TimeSpan.FromMinutes(1)).ToList(), e => e.Status == HealthStatus.Unhealthy);
+
+        // The performance monitor keeps a bounded history however long the program runs.
+        var performance = MacProgram.Resolve<IPerformanceMonitor>();
+        for (var i = 0; i < 20000; i++)
+            performance.RecordMetric("GC_Gen0Collections", i, "count", "GC");
+        Assert.True(performance.GetStatistics().TotalOperations <= 10000);
     }
 
     [Fact]

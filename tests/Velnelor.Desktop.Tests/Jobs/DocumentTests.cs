@@ -344,6 +344,11 @@ public class DocumentTests
         MacProgram.WaitUntil(() => { lock (program.State.Sync) return program.State.Users[12345].Recents.Any(r => r.DocId == doc.Id); }, "the recent item is added");
         Assert.Equal(MacProgram.Resolve<IMetaDataStore>().GetLatestDesktopFileFor(new Uri(SelfLink(program, doc))).FilePath, OpenedFile(program, doc));
         Assert.False(new FileInfo(OpenedFile(program, doc)!).IsReadOnly);
+
+        // A document the page still lists but that has no offline copy here is reported.
+        var reported = UNUserNotificationCenter.Current.Requests.Count(r => r.Content.Body == "Please try again later");
+        page.RunCommand("openEditOffline", SelfLink(program, Doc(program, "Project Plan")), "bookmarks");
+        MacProgram.WaitUntil(() => UNUserNotificationCenter.Current.Requests.Count(r => r.Content.Body == "Please try again later") > reported, "the failure is reported");
     }
 
     [Fact]

@@ -3,6 +3,8 @@ using AppKit;
 using Foundation;
 using Velnelor.Desktop.Common.Abstractions;
 using Velnelor.Desktop.Common.Configuration;
+using Velnelor.Desktop.Common.Messaging;
+using Velnelor.Desktop.Core.TinyMessages;
 using Velnelor.Desktop.Core.Adapters;
 using Velnelor.Desktop.Core.UI.Presenters;
 using Velnelor.Desktop.Data;
@@ -257,6 +259,26 @@ public class SignInAndBrowseTests
         Assert.True(PageRan("refreshOnSignOut()"));
         Assert.Null(MacProgram.Resolve<ICredentialsStore>().GetStoredCredentials());
         Assert.Equal("{}", Page.GetUserData());
+    }
+
+    [Fact]
+    public async Task Quit_warns_first_and_ends_the_session_only_when_the_user_agrees()
+    {
+        await using var program = await MacProgram.StartAsync();
+        UserRead();
+        Page.PageReady();
+        var exiting = 0;
+        MacProgram.Resolve<IMessageHub>().Subscribe<ApplicationExitingEvent>(_ => Interlocked.Increment(ref exiting));
+        var warned = NSAlert.Shown.Count;
+
+        NSAlert.NextResponse = 1001; // the second button, Cancel
+        Page.RunCommand("runQuit", null, "menu");
+        MacProgram.WaitUntil(() => NSAlert.Shown.Count > warned, "the warning is shown");
+        Thread.Sleep(500);
+        Assert.Equal(0, exiting);
+
+        Page.RunCommand("runQuit", null, "menu");
+        MacProgram.WaitUntil(() => exiting == 1, "the program exits");
     }
 
     [Fact]
